@@ -4,11 +4,9 @@ namespace Swap_Configuration
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Windows.Forms;
-	using Global;
-	using Global.Debugging;
-	using CSLog;
+	using static Global;
     using Swap_Configuration.AISG;
-	using Swap_Configuration.TestTilt.SharedScript;
+	using static Swap_Configuration.TestTilt.SharedScript;
 
     [Serializable]
     public class DUT

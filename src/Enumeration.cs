@@ -47,6 +47,7 @@ namespace Swap_Configuration.AISG
 
     public enum enumDeviceType
     {
+        enumUnknowndevice = 0x00,
         enumSRETDevice = 0x01,
         enumTMADevice = 0x02,
         enumMRETDevice = 0x11,

@@ -1,9 +1,8 @@
 using System;
 using Swap_Configuration.AISG;
 using static Swap_Configuration.AISG.AISGComm;
-using Swap_Configuration.AISG.Fields;
-using Global;
-using Swap_Configuration.RETHandling;
+using static Swap_Configuration.AISG.Fields;
+using static Swap_Configuration.Global;
 
 
 namespace Swap_Configuration

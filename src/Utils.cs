@@ -464,6 +464,23 @@ namespace Swap_Configuration
             }
         }
 
+        public enum MessageType
+        {
+            NOT_BUSY,
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string getErrorMessage(MessageType type)
+        {
+            switch (type)
+            {
+                case MessageType.NOT_BUSY:
+                    return "Device is not busy";
+                default:
+                    return type.ToString();
+            }
+        }
+
         /// <summary>
         /// Special modulo function that returns positive difference between two numbers
         /// </summary>

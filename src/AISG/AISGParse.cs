@@ -31,6 +31,7 @@ namespace Swap_Configuration.AISG
             new AdditionalDataField(38, 2, DisplayFormat.int16, ""),
         };
         private static byte _lastAdditionalDataRequest;
+        private static string _requestedBaudRate;
         /// <summary>
         /// Lookup is by code only; the two flags are stored but not read in this class.
         /// </summary>
@@ -527,6 +528,15 @@ namespace Swap_Configuration.AISG
                             // rxData receives the baud rate from a request but is not used further
                             // in this method.
                             rxData = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
+                            // The rate of a baud-rate request is kept until the device accepts it;
+                            // the device has already switched when its OK reply comes back.
+                            if (rxData != null)
+                                _requestedBaudRate = rxData;
+                            else if (responseFrame && ba[8] == 0x90 && ba[9] == (byte)VendorReturnCode.VENDOR_OK && _requestedBaudRate != null)
+                            {
+                                SetBaudRate(Convert.ToInt32(_requestedBaudRate));
+                                _requestedBaudRate = null;
+                            }
                             break;
 
                         default:

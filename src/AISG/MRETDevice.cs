@@ -7,6 +7,11 @@ namespace Swap_Configuration.AISG
     [Serializable]
     public class MRETDevice : Device
     {
+        /// <summary>
+        /// Product-number part of the factory MRET units that connectToBus unlocks.
+        /// </summary>
+        private const string MRET_DEVICE_STRING = "MRET-FAC";
+
         #region Inherited Properties
 
         private IList<MRETSubunit> _subunits = null;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Swap_Configuration.AISG;
 using System.IO.Ports;
 using Swap_Configuration.ConformanceTest;
-using CSLog;
 
 namespace Swap_Configuration.AISG
 {

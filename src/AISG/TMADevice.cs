@@ -44,7 +44,7 @@ namespace Swap_Configuration.AISG
       this._invokeTMAGetDeviceData = (Device.InvokeProcedureDelegate) null;
       this.UniqueID = deviceID;
       this.Address = address;
-      this.DeviceType = Device.enumDeviceType.enumTMADevice;
+      this.DeviceType = enumDeviceType.enumTMADevice;
       this.Subunits = (IList<TMADevice.TMASubunit>) new List<TMADevice.TMASubunit>();
       this.Subunits.Clear();
     }
@@ -775,7 +775,7 @@ namespace Swap_Configuration.AISG
                   // The expected length is always taken from the AISG 2.0 field table, whatever
                   // this.AISGVersion holds. The reply must be exactly that field length plus 2
                   // header bytes. For a 4-byte field, that is a 6-byte payload.
-                  if (AISGComm.msg_in.payload.Length == Fields.getFieldLength(deviceDataArgs.fieldNo, Device.enumAISGVersion.enumAISG20) + 2)
+                  if (AISGComm.msg_in.payload.Length == Fields.getFieldLength(deviceDataArgs.fieldNo, enumAISGVersion.enumAISG20) + 2)
                   {
                     // The Fields entry for this field number is reused if one exists, otherwise it
                     // is created and added once, so repeated reads do not add duplicate entries.
@@ -788,7 +788,7 @@ namespace Swap_Configuration.AISG
                     }
                     // The raw value starts at payload offset 2, just after the subunit and return
                     // code bytes.
-                    _fieldNoToFieldClass.CopyRawValue(AISGComm.msg_in.payload, 2, Fields.getFieldLength(deviceDataArgs.fieldNo, Device.enumAISGVersion.enumAISG20));
+                    _fieldNoToFieldClass.CopyRawValue(AISGComm.msg_in.payload, 2, Fields.getFieldLength(deviceDataArgs.fieldNo, enumAISGVersion.enumAISG20));
                     return InvokeProcedure.enumRetVal.no_error;
                   }
                 }
@@ -839,13 +839,13 @@ namespace Swap_Configuration.AISG
       // a caller can read the state after either return.
       if (this.NotResponding = this.assignAddress() != 0)
         return 1;
-      this.Negotiate3GPPRelease(Device.enum3GPPRelease.Release_6);
+      this.Negotiate3GPPRelease(enum3GPPRelease.Release_6);
       this.SNRM();
       if (this.NotResponding = this.invokeProcedure(this.InvokeGetInfo, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
         return 1;
       // An AISG 1.1 device is enabled and gets a single subunit. Its name is the last character of
       // UniqueID, so UniqueID must not be empty.
-      if (this.AISGVersion == Device.enumAISGVersion.enumAISG11)
+      if (this.AISGVersion == enumAISGVersion.enumAISG11)
       {
         if (this.NotResponding = this.invokeProcedure(this.InvokeEnableDevice, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
           return 1;

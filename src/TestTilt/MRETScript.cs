@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using Swap_Configuration.AISG;
-using CSLog;
+using static Swap_Configuration.CSLog;
 using Swap_Configuration;
 
 namespace Swap_Configuration.TestTilt
@@ -153,7 +153,7 @@ namespace Swap_Configuration.TestTilt
             foreach (Device de in DeviceTable.Devices)
             {
                 // The exact type is compared, so subclasses of MRET_FAM are not counted.
-                if (de.GetType() == typeof(MRET_FAM))
+                if (de.GetType() == typeof(MRETDevice))
                 {
                     counter++;
                 }

@@ -86,7 +86,7 @@ namespace Swap_Configuration.TestTilt
             {
                 // The check compares against the exact type, so subclasses of SRET are not
                 // counted. Assigning by broadcast needs exactly one SRET on the bus.
-                if(device2.GetType() == typeof(SRET))
+                if(device2.GetType() == typeof(SRETDevice))
                 {
                     count += 1;
                 }

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Swap_Configuration.AISG;
-using CSLog;
-using Global;
+using static Swap_Configuration.CSLog;
+using static Swap_Configuration.Global;
 
 namespace Swap_Configuration.TestTilt
 {
     public partial class SharedScript
     {
-        private static PollStopwatchTimer stopwatch;
-
         /// <summary>
         /// Gets the CRET antenna configuration data.
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-using static CSLog.Output;
+using static Swap_Configuration.CSLog.Output;
 using Swap_Configuration.AISG;
 namespace Swap_Configuration.TestTilt
 {
@@ -35,8 +35,8 @@ namespace Swap_Configuration.TestTilt
 
             // Outgoing frames always carry the first vendor code. Replies are accepted with either
             // code.
-            byte[] ACUVenderCode = Utils.stringToBytes("2A E4");
-            byte[] RETVenderCode = Utils.stringToBytes("2B 0D");
+            byte[] ACUVenderCode = new byte[] { 0x2A, 0xE4 };
+            byte[] RETVenderCode = new byte[] { 0x2B, 0x0D };
             // index starts at the payload offset of the return-code byte: two vendor-code bytes
             // plus one command byte puts it at 3. It moves to 4 when the command carries a unit
             // number.

@@ -1,5 +1,5 @@
-using CSLog.Output;
-using Global;
+using static Swap_Configuration.CSLog.Output;
+using static Swap_Configuration.Global;
 using Swap_Configuration.AISG;
 using System;
 using System.Collections.Generic;
@@ -65,7 +65,7 @@ namespace Swap_Configuration.TestTilt
                 if (dut.ProcessingStatus == enumProcessingStatus.ReadyForTesting)
                 {
                     //Check device state
-                    result.UpdateResult(testPrerequisites(ref dev, (byte)mArgs.DeviceID));
+                    result.UpdateResult(testPrerequisites(ref dev, mArgs.DeviceID));
                     if (result.status == TestResult.enumTestStatus.Pass)
                     {
                         TestResult r;
@@ -302,7 +302,7 @@ namespace Swap_Configuration.TestTilt
                 else if (dut.ProcessingStatus == enumProcessingStatus.Moving)
                 {
                     //Check device state
-                    result.UpdateResult(testPrerequisitesNoPolling(ref dev, (byte)mArgs.DeviceID));
+                    result.UpdateResult(testPrerequisitesNoPolling(ref dev, mArgs.DeviceID));
 
                     // Active telemetry is taken once, at least 15 s into the move, while the motor
                     // is still running. The MeasActiveTelemetry flag ensures it is read only once

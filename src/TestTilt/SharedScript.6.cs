@@ -3,18 +3,9 @@ namespace Swap_Configuration.TestTilt
 	using System;
 	using System.Collections.Generic;
 	using System.Runtime.CompilerServices;
-	using CSLog;
-	using CSLog.Output;
-	using Global;
-	using AISG.Vendor;
-	using AISG.Methods;
-	using AISG.Logger;
-	using Swap_Configuration.AISG;
+	using static CSLog.Output;
+	using static Global;
 	using Swap_Configuration.AntennaFactorySoftware;
-	using Swap_Configuration.AISG.Logger;
-	using Swap_Configuration.ExceptionHandling.CustomExceptions;
-	using Swap_Configuration.ExceptionHandling.Logger;
-	using Swap_Configuration.Log.WriteLog;
 
 	public partial class SharedScript
 	{

@@ -1,8 +1,4 @@
-using AISG;
-using CommonFunc;
-using CSLog;
-using Global_only.Extensions;
-using Swap_Configuration.TestTilt.Shared_Functions;
+using static Swap_Configuration.CSLog;
 using Swap_Configuration.AISG;
 using System;
 using System.Collections.Generic;
@@ -11,9 +7,8 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using static CSLog.Output;
+using static Swap_Configuration.CSLog.Output;
 using static Swap_Configuration.TestTilt.SharedScript;
-using Swap_Configuration.Base_Stations;
 
 namespace Swap_Configuration.TestTilt
 {
@@ -58,6 +53,11 @@ namespace Swap_Configuration.TestTilt
             public const byte UNLOCK_MANUFACTURING_MODE = 0x40;
             public const byte SET_BAUD_RATE = 0x90;
         }
+
+        /// <summary>
+        /// Prefix of antenna sub-unit numbers written as "ANTENNA_n".
+        /// </summary>
+        public const string ANTENNA = "ANTENNA";
 
 
 

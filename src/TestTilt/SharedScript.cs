@@ -9,7 +9,7 @@ namespace Swap_Configuration.TestTilt
 {
     public partial class SharedScript
     {
-        static PollStopwatchTimer stopwatch;
+        static PollStopwatchTimer stopwatch = new PollStopwatchTimer();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SaveAISGTrace()
@@ -351,7 +351,7 @@ namespace Swap_Configuration.TestTilt
         }
 
         /// <summary>
-        /// Factory mode commands: UnlockFactoryMode & CRETSetBaudRate
+        /// Factory mode commands: UnlockFactoryMode, LockFactoryMode & CRETSetBaudRate
         /// </summary>
         /// <param name="args">Holds a ShareScriptArgs.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -361,6 +361,13 @@ namespace Swap_Configuration.TestTilt
             // Every vendor command wrapper casts args[0] to ShareScriptArgs, so any other object
             // there throws InvalidCastException.
             return SendVendorCommand(param, 0x40); // 0x40 == 64 unlock factory mode
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Global.TestResult LockFactoryMode(List<object> args)
+        {
+            ShareScriptArgs param = (ShareScriptArgs)args[0];
+            return SendVendorCommand(param, 0x41); // 0x41 == 65 lock factory mode
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

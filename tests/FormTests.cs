@@ -1,0 +1,55 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Swap_Configuration.Tests
+{
+    public class FormTests
+    {
+        [Fact]
+        public void StartShowsSettingsInOutputLog()
+        {
+            using (frmMain form = new frmMain())
+            {
+                form.Show();
+                TextBox output = (TextBox)form.Controls.Find("txtOutput", true)[0];
+                Assert.True(WaitFor(() => output.Text.Contains("TEST_BENCH_OFFLINE=True")), output.Text);
+                Assert.Equal(Global.ApplicationName, form.Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AisgMessagesReachOnlyTheAisgLog()
+        {
+            using (frmMain form = new frmMain())
+            {
+                form.Show();
+                TextBox output = (TextBox)form.Controls.Find("txtOutput", true)[0];
+                TextBox aisg = (TextBox)form.Controls.Find("txtAISG", true)[0];
+                CSLog.AISG.WriteLine("aisg-only line");
+                CSLog.Output.WriteLine("output line");
+                Assert.True(WaitFor(() => output.Text.Contains("output line")));
+                Assert.Contains("aisg-only line", aisg.Text);
+                Assert.DoesNotContain("aisg-only line", output.Text);
+                Assert.DoesNotContain("output line", aisg.Text);
+                form.Close();
+            }
+        }
+
+        internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (sw.ElapsedMilliseconds > timeoutMs)
+                    return false;
+                Application.DoEvents();
+            }
+            return true;
+        }
+    }
+}
