@@ -398,6 +398,7 @@ namespace Swap_Configuration
             returnModem.OEM_MfgWeek = this.OEM_MfgWeek;
             returnModem.OEM_MfgYear = this.OEM_MfgYear;
             returnModem.OEM_ProductNum = this.OEM_ProductNum;
+            returnModem.OEM_SequenceNo = this.OEM_SequenceNo;
             returnModem.OEM_UIDSuffix = this.OEM_UIDSuffix;
             returnModem.OEM_UIDPrefix = this.OEM_UIDPrefix;
             returnModem.OEM_VendorCode = this.OEM_VendorCode;

@@ -77,9 +77,8 @@ namespace Swap_Configuration
             StringBuilder temp = new StringBuilder(128);
             string temp1 = defaultVal.ToString();
 
-            short length = (short)ReadIni.GetPrivateProfileString(sectionStr, keyStr, temp1, temp, 128, FileName);
-
-            defaultVal = temp1;
+            // Callers pass the section with its brackets, as it stands in the file.
+            short length = (short)ReadIni.GetPrivateProfileString(sectionStr.Trim('[', ']'), keyStr, temp1, temp, 128, FileName);
 
             if (defaultVal is string) { returnVal = temp.ToString().Substring(0, length); }
             else if (defaultVal is float) { float vtmpResult; returnVal = float.TryParse(temp.ToString().Substring(0, length), out vtmpResult) ? vtmpResult : (float)0; }

@@ -195,7 +195,8 @@ namespace Swap_Configuration
             dut.Information.COMPort = "";
             dut.Information.Vendor = dev.UniqueID.Substring(0,2);
             dut.Information.SerialNumber = dev.SerialNr;
-            dut.Information.Type = dev.ConvertDeviceTypeToString();
+            // The plan compares Type with "SRET" and "MRET".
+            dut.Information.Type = dev.ConvertDeviceTypeToString().Replace("This is a ", "");
             dut.Information.ProductType = dev.ProdNr;
             dut.Information.HW = dev.HwVer;
             dut.Information.SW = dev.SwVer;

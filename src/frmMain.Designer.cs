@@ -24,6 +24,37 @@ namespace Swap_Configuration
             this.splitLogs = new System.Windows.Forms.SplitContainer();
             this.txtOutput = new System.Windows.Forms.TextBox();
             this.txtAISG = new System.Windows.Forms.TextBox();
+            this.tabBus = new System.Windows.Forms.TabPage();
+            this.lblPort = new System.Windows.Forms.Label();
+            this.cboPort = new System.Windows.Forms.ComboBox();
+            this.btnConnect = new System.Windows.Forms.Button();
+            this.btnScan = new System.Windows.Forms.Button();
+            this.btnNewPlan = new System.Windows.Forms.Button();
+            this.lvDevices = new System.Windows.Forms.ListView();
+            this.tabCommand = new System.Windows.Forms.TabPage();
+            this.lblScript = new System.Windows.Forms.Label();
+            this.cboScript = new System.Windows.Forms.ComboBox();
+            this.lblSubunit = new System.Windows.Forms.Label();
+            this.cboSubunit = new System.Windows.Forms.ComboBox();
+            this.lblField = new System.Windows.Forms.Label();
+            this.cboField = new System.Windows.Forms.ComboBox();
+            this.lblParam = new System.Windows.Forms.Label();
+            this.txtParam = new System.Windows.Forms.TextBox();
+            this.btnRun = new System.Windows.Forms.Button();
+            this.lblResult = new System.Windows.Forms.Label();
+            this.txtReadout = new System.Windows.Forms.TextBox();
+            this.tabNgcr2 = new System.Windows.Forms.TabPage();
+            this.lblFolder = new System.Windows.Forms.Label();
+            this.txtFolder = new System.Windows.Forms.TextBox();
+            this.btnBrowseFolder = new System.Windows.Forms.Button();
+            this.btnLoadFolder = new System.Windows.Forms.Button();
+            this.btnSaveModel = new System.Windows.Forms.Button();
+            this.tvNgcr2 = new System.Windows.Forms.TreeView();
+            this.pgPart = new System.Windows.Forms.PropertyGrid();
+            this.tabJobs.SuspendLayout();
+            this.tabNgcr2.SuspendLayout();
+            this.tabBus.SuspendLayout();
+            this.tabCommand.SuspendLayout();
             this.splitMain.Panel1.SuspendLayout();
             this.splitMain.Panel2.SuspendLayout();
             this.splitMain.SuspendLayout();
@@ -59,11 +90,240 @@ namespace Swap_Configuration
             this.tvPlan.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tvPlan.HideSelection = false;
             this.tvPlan.Name = "tvPlan";
+            this.tvPlan.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvPlan_AfterSelect);
             //
             // tabJobs
             //
+            this.tabJobs.Controls.Add(this.tabBus);
+            this.tabJobs.Controls.Add(this.tabCommand);
+            this.tabJobs.Controls.Add(this.tabNgcr2);
             this.tabJobs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabJobs.Name = "tabJobs";
+            //
+            // tabBus
+            //
+            this.tabBus.Controls.Add(this.lblPort);
+            this.tabBus.Controls.Add(this.cboPort);
+            this.tabBus.Controls.Add(this.btnConnect);
+            this.tabBus.Controls.Add(this.btnScan);
+            this.tabBus.Controls.Add(this.btnNewPlan);
+            this.tabBus.Controls.Add(this.lvDevices);
+            this.tabBus.Name = "tabBus";
+            this.tabBus.Text = "Bus";
+            //
+            // lblPort
+            //
+            this.lblPort.AutoSize = true;
+            this.lblPort.Location = new System.Drawing.Point(8, 12);
+            this.lblPort.Name = "lblPort";
+            this.lblPort.Text = "Port";
+            //
+            // cboPort
+            //
+            this.cboPort.Location = new System.Drawing.Point(48, 8);
+            this.cboPort.Name = "cboPort";
+            this.cboPort.Size = new System.Drawing.Size(200, 21);
+            //
+            // btnConnect
+            //
+            this.btnConnect.Location = new System.Drawing.Point(256, 7);
+            this.btnConnect.Name = "btnConnect";
+            this.btnConnect.Size = new System.Drawing.Size(90, 23);
+            this.btnConnect.Text = "Connect";
+            this.btnConnect.Click += new System.EventHandler(this.btnConnect_Click);
+            //
+            // btnScan
+            //
+            this.btnScan.Location = new System.Drawing.Point(352, 7);
+            this.btnScan.Name = "btnScan";
+            this.btnScan.Size = new System.Drawing.Size(90, 23);
+            this.btnScan.Text = "Scan";
+            this.btnScan.Click += new System.EventHandler(this.btnScan_Click);
+            //
+            // btnNewPlan
+            //
+            this.btnNewPlan.Location = new System.Drawing.Point(448, 7);
+            this.btnNewPlan.Name = "btnNewPlan";
+            this.btnNewPlan.Size = new System.Drawing.Size(90, 23);
+            this.btnNewPlan.Text = "New plan";
+            this.btnNewPlan.Click += new System.EventHandler(this.btnNewPlan_Click);
+            //
+            // lvDevices
+            //
+            this.lvDevices.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.lvDevices.Columns.Add("Unique ID", 120);
+            this.lvDevices.Columns.Add("Type", 100);
+            this.lvDevices.Columns.Add("Address", 60);
+            this.lvDevices.Columns.Add("Product", 100);
+            this.lvDevices.Columns.Add("Serial", 100);
+            this.lvDevices.Columns.Add("HW", 60);
+            this.lvDevices.Columns.Add("SW", 60);
+            this.lvDevices.FullRowSelect = true;
+            this.lvDevices.Location = new System.Drawing.Point(8, 40);
+            this.lvDevices.Name = "lvDevices";
+            this.lvDevices.Size = new System.Drawing.Size(740, 420);
+            this.lvDevices.View = System.Windows.Forms.View.Details;
+            //
+            // tabCommand
+            //
+            this.tabCommand.Controls.Add(this.lblScript);
+            this.tabCommand.Controls.Add(this.cboScript);
+            this.tabCommand.Controls.Add(this.lblSubunit);
+            this.tabCommand.Controls.Add(this.cboSubunit);
+            this.tabCommand.Controls.Add(this.lblField);
+            this.tabCommand.Controls.Add(this.cboField);
+            this.tabCommand.Controls.Add(this.lblParam);
+            this.tabCommand.Controls.Add(this.txtParam);
+            this.tabCommand.Controls.Add(this.btnRun);
+            this.tabCommand.Controls.Add(this.lblResult);
+            this.tabCommand.Controls.Add(this.txtReadout);
+            this.tabCommand.Name = "tabCommand";
+            this.tabCommand.Text = "Command";
+            //
+            // lblScript
+            //
+            this.lblScript.AutoSize = true;
+            this.lblScript.Location = new System.Drawing.Point(8, 12);
+            this.lblScript.Name = "lblScript";
+            this.lblScript.Text = "Script";
+            //
+            // cboScript
+            //
+            this.cboScript.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboScript.Location = new System.Drawing.Point(120, 8);
+            this.cboScript.Name = "cboScript";
+            this.cboScript.Size = new System.Drawing.Size(320, 21);
+            //
+            // lblSubunit
+            //
+            this.lblSubunit.AutoSize = true;
+            this.lblSubunit.Location = new System.Drawing.Point(8, 40);
+            this.lblSubunit.Name = "lblSubunit";
+            this.lblSubunit.Text = "Subunit";
+            //
+            // cboSubunit
+            //
+            this.cboSubunit.Location = new System.Drawing.Point(120, 36);
+            this.cboSubunit.Name = "cboSubunit";
+            this.cboSubunit.Size = new System.Drawing.Size(120, 21);
+            //
+            // lblField
+            //
+            this.lblField.AutoSize = true;
+            this.lblField.Location = new System.Drawing.Point(8, 68);
+            this.lblField.Name = "lblField";
+            this.lblField.Text = "Field number";
+            //
+            // cboField
+            //
+            this.cboField.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboField.Location = new System.Drawing.Point(120, 64);
+            this.cboField.Name = "cboField";
+            this.cboField.Size = new System.Drawing.Size(200, 21);
+            //
+            // lblParam
+            //
+            this.lblParam.AutoSize = true;
+            this.lblParam.Location = new System.Drawing.Point(8, 96);
+            this.lblParam.Name = "lblParam";
+            this.lblParam.Text = "Parameters (hex)";
+            //
+            // txtParam
+            //
+            this.txtParam.Location = new System.Drawing.Point(120, 92);
+            this.txtParam.Name = "txtParam";
+            this.txtParam.Size = new System.Drawing.Size(320, 20);
+            //
+            // btnRun
+            //
+            this.btnRun.Location = new System.Drawing.Point(448, 91);
+            this.btnRun.Name = "btnRun";
+            this.btnRun.Size = new System.Drawing.Size(90, 23);
+            this.btnRun.Text = "Run";
+            this.btnRun.Click += new System.EventHandler(this.btnRun_Click);
+            //
+            // lblResult
+            //
+            this.lblResult.AutoSize = true;
+            this.lblResult.Location = new System.Drawing.Point(8, 124);
+            this.lblResult.Name = "lblResult";
+            //
+            // txtReadout
+            //
+            this.txtReadout.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.txtReadout.Location = new System.Drawing.Point(8, 148);
+            this.txtReadout.Multiline = true;
+            this.txtReadout.Name = "txtReadout";
+            this.txtReadout.ReadOnly = true;
+            this.txtReadout.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+            this.txtReadout.Size = new System.Drawing.Size(740, 312);
+            this.txtReadout.WordWrap = false;
+            //
+            // tabNgcr2
+            //
+            this.tabNgcr2.Controls.Add(this.lblFolder);
+            this.tabNgcr2.Controls.Add(this.txtFolder);
+            this.tabNgcr2.Controls.Add(this.btnBrowseFolder);
+            this.tabNgcr2.Controls.Add(this.btnLoadFolder);
+            this.tabNgcr2.Controls.Add(this.btnSaveModel);
+            this.tabNgcr2.Controls.Add(this.tvNgcr2);
+            this.tabNgcr2.Controls.Add(this.pgPart);
+            this.tabNgcr2.Name = "tabNgcr2";
+            this.tabNgcr2.Text = "NGCR2";
+            //
+            // lblFolder
+            //
+            this.lblFolder.AutoSize = true;
+            this.lblFolder.Location = new System.Drawing.Point(8, 12);
+            this.lblFolder.Name = "lblFolder";
+            this.lblFolder.Text = "Folder";
+            //
+            // txtFolder
+            //
+            this.txtFolder.Location = new System.Drawing.Point(56, 8);
+            this.txtFolder.Name = "txtFolder";
+            this.txtFolder.Size = new System.Drawing.Size(360, 20);
+            //
+            // btnBrowseFolder
+            //
+            this.btnBrowseFolder.Location = new System.Drawing.Point(420, 7);
+            this.btnBrowseFolder.Name = "btnBrowseFolder";
+            this.btnBrowseFolder.Size = new System.Drawing.Size(30, 23);
+            this.btnBrowseFolder.Text = "...";
+            this.btnBrowseFolder.Click += new System.EventHandler(this.btnBrowseFolder_Click);
+            //
+            // btnLoadFolder
+            //
+            this.btnLoadFolder.Location = new System.Drawing.Point(456, 7);
+            this.btnLoadFolder.Name = "btnLoadFolder";
+            this.btnLoadFolder.Size = new System.Drawing.Size(90, 23);
+            this.btnLoadFolder.Text = "Load";
+            this.btnLoadFolder.Click += new System.EventHandler(this.btnLoadFolder_Click);
+            //
+            // btnSaveModel
+            //
+            this.btnSaveModel.Location = new System.Drawing.Point(552, 7);
+            this.btnSaveModel.Name = "btnSaveModel";
+            this.btnSaveModel.Size = new System.Drawing.Size(90, 23);
+            this.btnSaveModel.Text = "Save";
+            this.btnSaveModel.Click += new System.EventHandler(this.btnSaveModel_Click);
+            //
+            // tvNgcr2
+            //
+            this.tvNgcr2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left)));
+            this.tvNgcr2.HideSelection = false;
+            this.tvNgcr2.Location = new System.Drawing.Point(8, 40);
+            this.tvNgcr2.Name = "tvNgcr2";
+            this.tvNgcr2.Size = new System.Drawing.Size(260, 420);
+            this.tvNgcr2.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.tvNgcr2_AfterSelect);
+            //
+            // pgPart
+            //
+            this.pgPart.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.pgPart.Location = new System.Drawing.Point(276, 40);
+            this.pgPart.Name = "pgPart";
+            this.pgPart.Size = new System.Drawing.Size(472, 420);
+            this.pgPart.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this.pgPart_PropertyValueChanged);
             //
             // splitLogs
             //
@@ -99,6 +359,13 @@ namespace Swap_Configuration
             this.Name = "frmMain";
             this.Load += new System.EventHandler(this.frmMain_Load);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmMain_FormClosing);
+            this.tabBus.ResumeLayout(false);
+            this.tabBus.PerformLayout();
+            this.tabCommand.ResumeLayout(false);
+            this.tabCommand.PerformLayout();
+            this.tabNgcr2.ResumeLayout(false);
+            this.tabNgcr2.PerformLayout();
+            this.tabJobs.ResumeLayout(false);
             this.splitMain.Panel1.ResumeLayout(false);
             this.splitMain.Panel2.ResumeLayout(false);
             this.splitMain.ResumeLayout(false);
@@ -122,5 +389,32 @@ namespace Swap_Configuration
         private System.Windows.Forms.SplitContainer splitLogs;
         private System.Windows.Forms.TextBox txtOutput;
         private System.Windows.Forms.TextBox txtAISG;
+        private System.Windows.Forms.TabPage tabBus;
+        private System.Windows.Forms.Label lblPort;
+        private System.Windows.Forms.ComboBox cboPort;
+        private System.Windows.Forms.Button btnConnect;
+        private System.Windows.Forms.Button btnScan;
+        private System.Windows.Forms.Button btnNewPlan;
+        private System.Windows.Forms.ListView lvDevices;
+        private System.Windows.Forms.TabPage tabCommand;
+        private System.Windows.Forms.Label lblScript;
+        private System.Windows.Forms.ComboBox cboScript;
+        private System.Windows.Forms.Label lblSubunit;
+        private System.Windows.Forms.ComboBox cboSubunit;
+        private System.Windows.Forms.Label lblField;
+        private System.Windows.Forms.ComboBox cboField;
+        private System.Windows.Forms.Label lblParam;
+        private System.Windows.Forms.TextBox txtParam;
+        private System.Windows.Forms.Button btnRun;
+        private System.Windows.Forms.Label lblResult;
+        private System.Windows.Forms.TextBox txtReadout;
+        private System.Windows.Forms.TabPage tabNgcr2;
+        private System.Windows.Forms.Label lblFolder;
+        private System.Windows.Forms.TextBox txtFolder;
+        private System.Windows.Forms.Button btnBrowseFolder;
+        private System.Windows.Forms.Button btnLoadFolder;
+        private System.Windows.Forms.Button btnSaveModel;
+        private System.Windows.Forms.TreeView tvNgcr2;
+        private System.Windows.Forms.PropertyGrid pgPart;
     }
 }

@@ -1,20 +1,57 @@
 using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using Swap_Configuration.AISG;
+using Swap_Configuration.TestTilt;
 
 namespace Swap_Configuration
 {
     /// <summary>
-    /// Main window: the test plan tree, one tab per job, and the Output and AISG logs.
+    /// Main window: the test plan tree, one tab per job, and the Output and AISG logs. Bus work
+    /// runs as AISGTasks on the single AISG worker; the test plan's own methods run on this thread
+    /// and pump messages while they wait.
     /// </summary>
     public partial class frmMain : Form
     {
         private TextboxTraceListener outputListener;
         private TextboxTraceListener aisgListener;
 
+        /// <summary>
+        /// A script that can be run from the Command tab, by its class and name.
+        /// </summary>
+        private class ScriptEntry
+        {
+            public Type ClassName;
+            public string MethodName;
+
+            public override string ToString()
+            {
+                return ClassName.Name + "." + MethodName;
+            }
+        }
+
         public frmMain()
         {
             InitializeComponent();
             this.Text = Global.ApplicationName;
+            cboPort.Items.AddRange(SerialPort.GetPortNames());
+            // Every public static TestResult X(List<object>) script of the three classes takes a
+            // ShareScriptArgs, except the firmware download.
+            foreach (Type type in new Type[] { typeof(SharedScript), typeof(SRETScript), typeof(MRETScript) })
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly).OrderBy(m => m.Name))
+                {
+                    ParameterInfo[] parameters = method.GetParameters();
+                    if (method.ReturnType == typeof(Global.TestResult) && parameters.Length == 1 && parameters[0].ParameterType == typeof(List<object>) && method.Name != "aisg20Download")
+                        cboScript.Items.Add(new ScriptEntry { ClassName = type, MethodName = method.Name });
+                }
+            }
+            cboField.DataSource = Enum.GetValues(typeof(Fields.enumFieldNo));
         }
 
         private void frmMain_Load(object sender, EventArgs e)
@@ -27,8 +64,331 @@ namespace Swap_Configuration
 
         private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            outputListener.RemoveListener();
-            aisgListener.RemoveListener();
+            // The log thread holds the listener list while its write waits for this thread, so the
+            // listeners are removed from another thread while this one keeps pumping.
+            Thread remover = new Thread(() =>
+            {
+                outputListener.RemoveListener();
+                aisgListener.RemoveListener();
+            });
+            remover.Start();
+            while (remover.IsAlive)
+                Application.DoEvents();
         }
+
+        #region Running tasks
+
+        private void setBusy(bool busy)
+        {
+            tabJobs.Enabled = !busy;
+            tvPlan.Enabled = !busy;
+        }
+
+        /// <summary>
+        /// Queues a task on the AISG worker and hands its result to done on this thread.
+        /// </summary>
+        private void runTask(AISGTask task, Action<Global.TestResult> done)
+        {
+            setBusy(true);
+            task.OnTaskComplete += (sender, e) => BeginInvoke((MethodInvoker)delegate
+            {
+                setBusy(false);
+                done(e.TestResults);
+            });
+            AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(task);
+        }
+
+        private static string describe(object item)
+        {
+            StringBuilder text = new StringBuilder();
+            if (item != null)
+            {
+                foreach (PropertyInfo property in item.GetType().GetProperties())
+                {
+                    if (property.GetIndexParameters().Length == 0)
+                        text.AppendLine(property.Name + " = " + property.GetValue(item, null));
+                }
+            }
+            return text.ToString();
+        }
+
+        #endregion
+
+        #region Bus and plan
+
+        private void btnConnect_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                AISGComm.OpenPort(cboPort.Text);
+                CSLog.Output.WriteLine("Connected to " + cboPort.Text + " at " + Global.AsyncSerialBaudRate + " baud");
+            }
+            catch (Exception ex)
+            {
+                CSLog.Output.WriteLine("Cannot open " + cboPort.Text + ": " + ex.Message);
+            }
+        }
+
+        private void btnScan_Click(object sender, EventArgs e)
+        {
+            AISGPoller.getSharedInstance().stop();
+            AISGTask scan = new AISGTask();
+            scan.ClassName = typeof(SharedScript);
+            scan.MethodName = "aisg20Reset";
+            scan.Args = new List<object>();
+            runTask(scan, result =>
+            {
+                refreshDevices();
+                AISGPoller.getSharedInstance().run();
+            });
+        }
+
+        private void btnNewPlan_Click(object sender, EventArgs e)
+        {
+            setBusy(true);
+            try
+            {
+                Global.TiltTestPlanDoc.createNewTestPlan();
+            }
+            finally
+            {
+                setBusy(false);
+            }
+            refreshDevices();
+            refreshPlanTree();
+        }
+
+        private void refreshDevices()
+        {
+            lvDevices.Items.Clear();
+            lock (DeviceTable.Mutex)
+            {
+                foreach (Device device in DeviceTable.Devices)
+                {
+                    lvDevices.Items.Add(new ListViewItem(new string[] { device.UniqueID, device.ConvertDeviceTypeToString(), device.Address.ToString(),
+                        device.ProdNr, device.SerialNr, device.HwVer, device.SwVer }));
+                }
+            }
+        }
+
+        private static string rowText(string[] row)
+        {
+            return string.Join(" | ", row.Where(x => !string.IsNullOrEmpty(x)));
+        }
+
+        /// <summary>
+        /// Builds the tree of RET systems, their DUTs and sub-units from the row data of the plan,
+        /// keeping the selected item selected.
+        /// </summary>
+        private void refreshPlanTree()
+        {
+            object selected = tvPlan.SelectedNode == null ? null : tvPlan.SelectedNode.Tag;
+            tvPlan.BeginUpdate();
+            tvPlan.Nodes.Clear();
+            foreach (RETSystem sys in Global.TiltTestPlanDoc.RETSystemList)
+            {
+                TreeNode sysNode = tvPlan.Nodes.Add(rowText(sys.GetSysRowData()));
+                sysNode.Tag = sys;
+                foreach (DUT dut in sys.DUTs)
+                {
+                    TreeNode dutNode = sysNode.Nodes.Add(rowText(new string[] { dut.Information.DeviceID, dut.Information.Type, dut.Information.ProductType }));
+                    dutNode.Tag = dut;
+                    foreach (Subunit subunit in dut.Subunits)
+                    {
+                        TreeNode subunitNode = dutNode.Nodes.Add(rowText(dut.GetSubunitTestResultData(subunit)));
+                        subunitNode.Tag = subunit;
+                        if (subunit == selected)
+                            tvPlan.SelectedNode = subunitNode;
+                    }
+                    if (dut == selected)
+                        tvPlan.SelectedNode = dutNode;
+                }
+                if (sys == selected)
+                    tvPlan.SelectedNode = sysNode;
+            }
+            tvPlan.ExpandAll();
+            tvPlan.EndUpdate();
+        }
+
+        /// <summary>
+        /// The item of type T on the selected node or on one of its parents.
+        /// </summary>
+        private T selectedItem<T>() where T : class
+        {
+            for (TreeNode node = tvPlan.SelectedNode; node != null; node = node.Parent)
+            {
+                if (node.Tag is T)
+                    return (T)node.Tag;
+            }
+            return null;
+        }
+
+        private void tvPlan_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            DUT dut = selectedItem<DUT>();
+            Subunit subunit = selectedItem<Subunit>();
+            cboSubunit.Items.Clear();
+            cboSubunit.Items.Add(string.Empty);
+            if (dut != null)
+                cboSubunit.Items.AddRange(dut.Subunits.Select(s => s.Information.SubunitNr).ToArray());
+            cboSubunit.Text = subunit == null ? string.Empty : subunit.Information.SubunitNr;
+        }
+
+        #endregion
+
+        #region Command
+
+        private void showResult(Global.TestResult result, DUT dut, Subunit subunit)
+        {
+            lblResult.Text = result.ConvertStatusToString();
+            txtReadout.Text = "Result: " + result.ConvertStatusToString() + Environment.NewLine + result.results + Environment.NewLine + Environment.NewLine
+                + (dut == null ? string.Empty : describe(dut.Information)) + Environment.NewLine + (subunit == null ? string.Empty : describe(subunit.Information));
+        }
+
+        private void btnRun_Click(object sender, EventArgs e)
+        {
+            RETSystem sys = selectedItem<RETSystem>();
+            DUT dut = selectedItem<DUT>();
+            ScriptEntry script = cboScript.SelectedItem as ScriptEntry;
+            if (dut == null || script == null)
+            {
+                showResult(new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Choose a device in the plan tree and a script first."), null, null);
+                return;
+            }
+            byte[] parameters;
+            try
+            {
+                parameters = txtParam.Text.Split(new char[] { ' ', ',', '-' }, StringSplitOptions.RemoveEmptyEntries).Select(x => Convert.ToByte(x, 16)).ToArray();
+            }
+            catch (Exception ex)
+            {
+                showResult(new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Parameters must be hex bytes: " + ex.Message), dut, null);
+                return;
+            }
+            string subunitNr = cboSubunit.Text;
+            Subunit subunit = dut.Subunits.FirstOrDefault(s => s.Information.SubunitNr == subunitNr);
+            if (subunit != null)
+                subunit.TargetFieldNo = (Fields.enumFieldNo)cboField.SelectedItem;
+            dut.DeliveryParam = parameters.Length == 0 ? null : parameters;
+
+            AISGTask task = new AISGTask();
+            task.ClassName = script.ClassName;
+            task.MethodName = script.MethodName;
+            task.Args = new List<object> { new SharedScript.ShareScriptArgs(sys, dut.Information.DeviceID, subunitNr, new Global.TestResult(Global.TestResult.enumTestStatus.Pass)) };
+            // Failures are only reported between Init and Done.
+            CSLog.Output.LogTest.Init(script.ToString());
+            runTask(task, result =>
+            {
+                CSLog.Output.LogTest.Done();
+                showResult(result, dut, subunit);
+                refreshPlanTree();
+            });
+        }
+
+        #endregion
+
+        #region NGCR2 models
+
+        /// <summary>
+        /// Edits made in the grid on the parts of a loaded model: the model, the INI section and
+        /// key, and the new value. Edits on a controller part, a copy, are not kept.
+        /// </summary>
+        private List<Tuple<Ngcr2sModel, string, string, object>> ngcr2Edits = new List<Tuple<Ngcr2sModel, string, string, object>>();
+
+        private static readonly string[] ngcr2RetKeys = { "ShipOffsetTilt", "PositionSensing", "RetMap", "SbtMap", "AilpMap", "CalPort", "BeamMaster", "AilpNumber", "HideRetArr", "cRETv2s_pn", "cRETv2s_type" };
+
+        private void btnBrowseFolder_Click(object sender, EventArgs e)
+        {
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+            {
+                dialog.SelectedPath = txtFolder.Text;
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    txtFolder.Text = dialog.SelectedPath;
+                    btnLoadFolder.PerformClick();
+                }
+            }
+        }
+
+        private static void addNgcr2Parts(TreeNode node, Ngcr2sModel model)
+        {
+            node.Nodes.Add("Header").Tag = model.Header;
+            node.Nodes.Add("OEM").Tag = model.OEM;
+            foreach (Ngcr2s_Band band in model.Bands)
+                node.Nodes.Add("Band " + band.BandNumber).Tag = band;
+        }
+
+        /// <summary>
+        /// Lists the models of the folder by antenna model, each with its header, OEM data, bands
+        /// and the per-controller parts that SplitToSubList makes of it.
+        /// </summary>
+        private void btnLoadFolder_Click(object sender, EventArgs e)
+        {
+            tvNgcr2.Nodes.Clear();
+            pgPart.SelectedObject = null;
+            ngcr2Edits.Clear();
+            try
+            {
+                Global.ReadAllNgcr2sModels(txtFolder.Text);
+            }
+            catch (Exception ex)
+            {
+                CSLog.Output.WriteLine("Cannot load " + txtFolder.Text + ": " + ex.Message);
+            }
+            foreach (Ngcr2sModel model in Global.Ngcr2sFiles)
+            {
+                TreeNode modelNode = tvNgcr2.Nodes.Add(model.Header.AntennaModel);
+                modelNode.Tag = model;
+                addNgcr2Parts(modelNode, model);
+                try
+                {
+                    List<Ngcr2sModel> controllers = model.SplitToSubList();
+                    for (int i = 0; i < controllers.Count; i++)
+                        addNgcr2Parts(modelNode.Nodes.Add("Controller " + (i + 1) + " " + controllers[i].Header.cRETv2s_pn), controllers[i]);
+                }
+                catch (Exception ex)
+                {
+                    CSLog.Output.WriteLine(model.Header.AntennaModel + ": " + ex.Message);
+                }
+            }
+            CSLog.Output.WriteLine(Global.Ngcr2sFiles.Count + " NGCR2 models in " + txtFolder.Text);
+        }
+
+        private void tvNgcr2_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            pgPart.SelectedObject = e.Node.Tag is Ngcr2sModel ? null : e.Node.Tag;
+        }
+
+        private void pgPart_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            TreeNode node = tvNgcr2.SelectedNode;
+            Ngcr2sModel model = node == null || node.Parent == null ? null : node.Parent.Tag as Ngcr2sModel;
+            if (model == null)
+                return;
+            string key = e.ChangedItem.PropertyDescriptor.Name;
+            string section;
+            if (node.Tag is Ngcr2s_Band)
+                section = "Ngcr2s_Band" + ((Ngcr2s_Band)node.Tag).BandNumber;
+            else if (node.Tag is Ngcr2s_OEM)
+                section = "VINP";
+            else if (key == "SbtPort")
+                section = "Hardware";
+            else
+                section = ngcr2RetKeys.Contains(key) ? "RET" : "Header";
+            ngcr2Edits.Add(Tuple.Create(model, section, key, e.ChangedItem.Value));
+        }
+
+        private void btnSaveModel_Click(object sender, EventArgs e)
+        {
+            foreach (Tuple<Ngcr2sModel, string, string, object> edit in ngcr2Edits)
+            {
+                if (!ReadIni.WriteNGCRDataToFile(edit.Item2, edit.Item3, edit.Item4, edit.Item1.IniFile))
+                    CSLog.Output.WriteLine("Cannot write " + edit.Item3 + " to " + edit.Item1.IniFile);
+            }
+            CSLog.Output.WriteLine(ngcr2Edits.Count + " changes saved");
+            ngcr2Edits.Clear();
+        }
+
+        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using Swap_Configuration.AntennaFactorySoftware;
 
@@ -503,8 +504,16 @@ namespace Swap_Configuration.AISG
                     return;
                 }
                 byte[] wire = stuff(frame);
-                serial_port.DiscardInBuffer();
-                serial_port.Write(wire, 0, wire.Length);
+                try
+                {
+                    serial_port.DiscardInBuffer();
+                    serial_port.Write(wire, 0, wire.Length);
+                }
+                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException)
+                {
+                    CSLog.Output.WriteLine("AISG port error: " + ex.Message);
+                    return;
+                }
                 trace(frame, AISGParse.Direction.Command);
 
                 bool broadcast = msg_out.address == BROADCAST_ADDRESS;
@@ -523,7 +532,7 @@ namespace Swap_Configuration.AISG
                         serial_port.ReadTimeout = remaining;
                         b = serial_port.ReadByte();
                     }
-                    catch (TimeoutException)
+                    catch (Exception ex) when (ex is TimeoutException || ex is IOException || ex is InvalidOperationException)
                     {
                         break;
                     }

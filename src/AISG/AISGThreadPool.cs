@@ -104,8 +104,19 @@ namespace Swap_Configuration.AISG
 
                         // The target must be a public static method that takes a single
                         // List<object> and returns Global.TestResult.
-                        args.TestResults = (Global.TestResult)(task.ClassName).InvokeMember(task.MethodName, System.Reflection.BindingFlags.Public |
+                        try
+                        {
+                            args.TestResults = (Global.TestResult)(task.ClassName).InvokeMember(task.MethodName, System.Reflection.BindingFlags.Public |
                                         System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.InvokeMethod, null, null, new object[] { task.Args });
+                        }
+                        catch (Exception ex)
+                        {
+                            // A script that throws, or a name that does not exist, completes its
+                            // task with an Error result, and the worker goes on with the queue.
+                            Exception cause = ex.InnerException ?? ex;
+                            args.TestResults = new Global.TestResult(Global.TestResult.enumTestStatus.Error, task.MethodName + ": " + cause.Message);
+                            CSLog.Output.WriteLine(args.TestResults.results);
+                        }
 
                         task.taskCompletedEventCallBack(args);
                     }

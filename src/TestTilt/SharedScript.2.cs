@@ -440,7 +440,7 @@ namespace Swap_Configuration.TestTilt
                 }
             }
 
-            if (scriptArgs.SubunitNr != null || scriptArgs.SubunitNr != string.Empty)
+            if (!string.IsNullOrEmpty(scriptArgs.SubunitNr))
             {
                 foreach (Subunit tmpSubunit in dut.Subunits)
                 {

@@ -40,9 +40,8 @@ namespace Swap_Configuration.TestTilt
                     break;
                 }
             }
-            // This condition is true for any string, so the subunit search always runs. dut must
-            // therefore be found, or the loop throws.
-            if (scriptArgs.SubunitNr != null || scriptArgs.SubunitNr != string.Empty)
+            // The subunit is looked up only when one is named; dut must then be found.
+            if (!string.IsNullOrEmpty(scriptArgs.SubunitNr))
             {
                 foreach (Subunit s in dut.Subunits)
                 {
@@ -148,7 +147,7 @@ namespace Swap_Configuration.TestTilt
             }
             else //since handling new message in EP tuning or reading, no need to dump it again.
             {
-                if (device.DeviceType == enumDeviceType.enumMRETDevice)
+                if (device.DeviceType == enumDeviceType.enumMRETDevice && CommandNeedSubunitNr(Command))
                 {
                     // Polls do not rebuild the frame, but countFrom must still match the reply
                     // layout, so the MRET offset is set here as well.
