@@ -383,11 +383,26 @@ namespace Swap_Configuration
             // The iterator is lazy, so the table is only fetched when enumeration starts.
             OleCheck("", GetRunningObjectTable(0, out var rot));
             // A single slot is reused for every Next call. Each moniker is yielded before the slot
-            // is overwritten.
-            var moniker = new IMoniker[1];
+            // is overwritten. The slot takes pointers, because Mono does not fill an IMoniker[]
+            // that the call writes into.
+            var moniker = new IntPtr[1];
             rot.EnumRunning(out var enumerator);
             enumerator.Reset();
-            while (enumerator.Next(1, moniker, IntPtr.Zero) == 0) yield return moniker[0];
+            while (((IEnumMonikerPointers)enumerator).Next(1, moniker, IntPtr.Zero) == 0)
+            {
+                yield return (IMoniker)Marshal.GetObjectForIUnknown(moniker[0]);
+                Marshal.Release(moniker[0]);
+            }
+        }
+
+        /// <summary>
+        /// IEnumMoniker.Next, with the monikers returned as interface pointers.
+        /// </summary>
+        [ComImport, Guid("00000102-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IEnumMonikerPointers
+        {
+            [PreserveSig]
+            int Next(int celt, [Out] IntPtr[] rgelt, IntPtr pceltFetched);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -51,6 +51,10 @@ namespace Swap_Configuration
             this.btnSaveModel = new System.Windows.Forms.Button();
             this.tvNgcr2 = new System.Windows.Forms.TreeView();
             this.pgPart = new System.Windows.Forms.PropertyGrid();
+            this.menuMain = new System.Windows.Forms.MenuStrip();
+            this.menuTools = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuComObjects = new System.Windows.Forms.ToolStripMenuItem();
+            this.menuMain.SuspendLayout();
             this.tabJobs.SuspendLayout();
             this.tabNgcr2.SuspendLayout();
             this.tabBus.SuspendLayout();
@@ -352,10 +356,29 @@ namespace Swap_Configuration
             this.txtAISG.ScrollBars = System.Windows.Forms.ScrollBars.Both;
             this.txtAISG.WordWrap = false;
             //
+            // menuMain
+            //
+            this.menuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuTools });
+            this.menuMain.Name = "menuMain";
+            //
+            // menuTools
+            //
+            this.menuTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuComObjects });
+            this.menuTools.Name = "menuTools";
+            this.menuTools.Text = "Tools";
+            //
+            // menuComObjects
+            //
+            this.menuComObjects.Name = "menuComObjects";
+            this.menuComObjects.Text = "Running COM objects";
+            this.menuComObjects.Click += new System.EventHandler(this.menuComObjects_Click);
+            //
             // frmMain
             //
             this.ClientSize = new System.Drawing.Size(1184, 761);
             this.Controls.Add(this.splitMain);
+            this.Controls.Add(this.menuMain);
+            this.MainMenuStrip = this.menuMain;
             this.Name = "frmMain";
             this.Load += new System.EventHandler(this.frmMain_Load);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmMain_FormClosing);
@@ -377,11 +400,17 @@ namespace Swap_Configuration
             this.splitLogs.Panel2.ResumeLayout(false);
             this.splitLogs.Panel2.PerformLayout();
             this.splitLogs.ResumeLayout(false);
+            this.menuMain.ResumeLayout(false);
+            this.menuMain.PerformLayout();
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
 
         #endregion
 
+        private System.Windows.Forms.MenuStrip menuMain;
+        private System.Windows.Forms.ToolStripMenuItem menuTools;
+        private System.Windows.Forms.ToolStripMenuItem menuComObjects;
         private System.Windows.Forms.SplitContainer splitMain;
         private System.Windows.Forms.SplitContainer splitWork;
         private System.Windows.Forms.TreeView tvPlan;

@@ -76,6 +76,18 @@ namespace Swap_Configuration
                 Application.DoEvents();
         }
 
+        private void menuComObjects_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Utils.CheckRegisteredCOMObjects();
+            }
+            catch (Exception ex)
+            {
+                CSLog.Output.WriteLine("Running COM objects: " + ex.Message);
+            }
+        }
+
         #region Running tasks
 
         private void setBusy(bool busy)

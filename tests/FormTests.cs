@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,6 +37,32 @@ namespace Swap_Configuration.Tests
                 Assert.Contains("aisg-only line", aisg.Text);
                 Assert.DoesNotContain("aisg-only line", output.Text);
                 Assert.DoesNotContain("output line", aisg.Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ToolsMenuListsRunningComObjects()
+        {
+            using (frmMain form = new frmMain())
+            {
+                form.Show();
+                TextBox output = (TextBox)form.Controls.Find("txtOutput", true)[0];
+                ToolStripMenuItem item = ((MenuStrip)form.Controls.Find("menuMain", true)[0]).Items.OfType<ToolStripMenuItem>()
+                    .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).Single(m => m.Name == "menuComObjects");
+
+                Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", null);
+                item.PerformClick();
+                CSLog.Output.WriteLine("end of empty table");
+                Assert.True(WaitFor(() => output.Text.Contains("end of empty table")));
+                Assert.EndsWith("Connection checking" + Environment.NewLine + "end of empty table" + Environment.NewLine, output.Text);
+
+                Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", "!First.Object|clsid:Second");
+                item.PerformClick();
+                Assert.True(WaitFor(() => output.Text.Contains("clsid:Second")), output.Text);
+                int heading = output.Text.LastIndexOf("Connection checking");
+                Assert.True(heading < output.Text.IndexOf("!First.Object") && output.Text.IndexOf("!First.Object") < output.Text.IndexOf("clsid:Second"));
+                Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", null);
                 form.Close();
             }
         }
