@@ -55,6 +55,39 @@ namespace Swap_Configuration
             this.menuTools = new System.Windows.Forms.ToolStripMenuItem();
             this.menuComObjects = new System.Windows.Forms.ToolStripMenuItem();
             this.menuMain.SuspendLayout();
+            this.tabTma = new System.Windows.Forms.TabPage();
+            this.lblTma = new System.Windows.Forms.Label();
+            this.cboTma = new System.Windows.Forms.ComboBox();
+            this.lblTmaSubunit = new System.Windows.Forms.Label();
+            this.cboTmaSubunit = new System.Windows.Forms.ComboBox();
+            this.btnTmaRead = new System.Windows.Forms.Button();
+            this.btnTmaClearAlarms = new System.Windows.Forms.Button();
+            this.cboTmaMode = new System.Windows.Forms.ComboBox();
+            this.btnTmaSetMode = new System.Windows.Forms.Button();
+            this.numTmaGain = new System.Windows.Forms.NumericUpDown();
+            this.btnTmaSetGain = new System.Windows.Forms.Button();
+            this.cboTmaField = new System.Windows.Forms.ComboBox();
+            this.btnTmaReadField = new System.Windows.Forms.Button();
+            this.txtTmaReadout = new System.Windows.Forms.TextBox();
+            this.tabConfig = new System.Windows.Forms.TabPage();
+            this.lblAntModel = new System.Windows.Forms.Label();
+            this.txtAntModel = new System.Windows.Forms.TextBox();
+            this.gridBusMap = new System.Windows.Forms.DataGridView();
+            this.colPort = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colMode = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colRodIds = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.btnConfigRead = new System.Windows.Forms.Button();
+            this.chkUnlock = new System.Windows.Forms.CheckBox();
+            this.btnConfigWrite = new System.Windows.Forms.Button();
+            this.lblFirmware = new System.Windows.Forms.Label();
+            this.txtFirmware = new System.Windows.Forms.TextBox();
+            this.btnBrowseFirmware = new System.Windows.Forms.Button();
+            this.btnDownload = new System.Windows.Forms.Button();
+            this.lblConfigResult = new System.Windows.Forms.Label();
+            ((System.ComponentModel.ISupportInitialize)(this.numTmaGain)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.gridBusMap)).BeginInit();
+            this.tabTma.SuspendLayout();
+            this.tabConfig.SuspendLayout();
             this.tabJobs.SuspendLayout();
             this.tabNgcr2.SuspendLayout();
             this.tabBus.SuspendLayout();
@@ -100,6 +133,8 @@ namespace Swap_Configuration
             //
             this.tabJobs.Controls.Add(this.tabBus);
             this.tabJobs.Controls.Add(this.tabCommand);
+            this.tabJobs.Controls.Add(this.tabTma);
+            this.tabJobs.Controls.Add(this.tabConfig);
             this.tabJobs.Controls.Add(this.tabNgcr2);
             this.tabJobs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabJobs.Name = "tabJobs";
@@ -263,6 +298,236 @@ namespace Swap_Configuration
             this.txtReadout.Size = new System.Drawing.Size(740, 312);
             this.txtReadout.WordWrap = false;
             //
+            // tabTma
+            //
+            this.tabTma.Controls.Add(this.lblTma);
+            this.tabTma.Controls.Add(this.cboTma);
+            this.tabTma.Controls.Add(this.lblTmaSubunit);
+            this.tabTma.Controls.Add(this.cboTmaSubunit);
+            this.tabTma.Controls.Add(this.btnTmaRead);
+            this.tabTma.Controls.Add(this.btnTmaClearAlarms);
+            this.tabTma.Controls.Add(this.cboTmaMode);
+            this.tabTma.Controls.Add(this.btnTmaSetMode);
+            this.tabTma.Controls.Add(this.numTmaGain);
+            this.tabTma.Controls.Add(this.btnTmaSetGain);
+            this.tabTma.Controls.Add(this.cboTmaField);
+            this.tabTma.Controls.Add(this.btnTmaReadField);
+            this.tabTma.Controls.Add(this.txtTmaReadout);
+            this.tabTma.Name = "tabTma";
+            this.tabTma.Text = "TMA";
+            this.tabTma.Enter += new System.EventHandler(this.tabTma_Enter);
+            //
+            // lblTma
+            //
+            this.lblTma.AutoSize = true;
+            this.lblTma.Location = new System.Drawing.Point(8, 12);
+            this.lblTma.Name = "lblTma";
+            this.lblTma.Text = "TMA";
+            //
+            // cboTma
+            //
+            this.cboTma.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboTma.Location = new System.Drawing.Point(80, 8);
+            this.cboTma.Name = "cboTma";
+            this.cboTma.Size = new System.Drawing.Size(200, 21);
+            this.cboTma.SelectedIndexChanged += new System.EventHandler(this.cboTma_SelectedIndexChanged);
+            //
+            // lblTmaSubunit
+            //
+            this.lblTmaSubunit.AutoSize = true;
+            this.lblTmaSubunit.Location = new System.Drawing.Point(296, 12);
+            this.lblTmaSubunit.Name = "lblTmaSubunit";
+            this.lblTmaSubunit.Text = "Subunit";
+            //
+            // cboTmaSubunit
+            //
+            this.cboTmaSubunit.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboTmaSubunit.Location = new System.Drawing.Point(352, 8);
+            this.cboTmaSubunit.Name = "cboTmaSubunit";
+            this.cboTmaSubunit.Size = new System.Drawing.Size(80, 21);
+            //
+            // btnTmaRead
+            //
+            this.btnTmaRead.Location = new System.Drawing.Point(448, 7);
+            this.btnTmaRead.Name = "btnTmaRead";
+            this.btnTmaRead.Size = new System.Drawing.Size(90, 23);
+            this.btnTmaRead.Text = "Read";
+            this.btnTmaRead.Click += new System.EventHandler(this.btnTmaRead_Click);
+            //
+            // btnTmaClearAlarms
+            //
+            this.btnTmaClearAlarms.Location = new System.Drawing.Point(544, 7);
+            this.btnTmaClearAlarms.Name = "btnTmaClearAlarms";
+            this.btnTmaClearAlarms.Size = new System.Drawing.Size(110, 23);
+            this.btnTmaClearAlarms.Text = "Clear alarms";
+            this.btnTmaClearAlarms.Click += new System.EventHandler(this.btnTmaClearAlarms_Click);
+            //
+            // cboTmaMode
+            //
+            this.cboTmaMode.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboTmaMode.Location = new System.Drawing.Point(80, 40);
+            this.cboTmaMode.Name = "cboTmaMode";
+            this.cboTmaMode.Size = new System.Drawing.Size(200, 21);
+            //
+            // btnTmaSetMode
+            //
+            this.btnTmaSetMode.Location = new System.Drawing.Point(296, 39);
+            this.btnTmaSetMode.Name = "btnTmaSetMode";
+            this.btnTmaSetMode.Size = new System.Drawing.Size(90, 23);
+            this.btnTmaSetMode.Text = "Set mode";
+            this.btnTmaSetMode.Click += new System.EventHandler(this.btnTmaSetMode_Click);
+            //
+            // numTmaGain
+            //
+            this.numTmaGain.Location = new System.Drawing.Point(80, 72);
+            this.numTmaGain.Maximum = new decimal(new int[] { 255, 0, 0, 0 });
+            this.numTmaGain.Name = "numTmaGain";
+            this.numTmaGain.Size = new System.Drawing.Size(200, 20);
+            //
+            // btnTmaSetGain
+            //
+            this.btnTmaSetGain.Location = new System.Drawing.Point(296, 71);
+            this.btnTmaSetGain.Name = "btnTmaSetGain";
+            this.btnTmaSetGain.Size = new System.Drawing.Size(90, 23);
+            this.btnTmaSetGain.Text = "Set gain";
+            this.btnTmaSetGain.Click += new System.EventHandler(this.btnTmaSetGain_Click);
+            //
+            // cboTmaField
+            //
+            this.cboTmaField.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboTmaField.Location = new System.Drawing.Point(80, 104);
+            this.cboTmaField.Name = "cboTmaField";
+            this.cboTmaField.Size = new System.Drawing.Size(200, 21);
+            //
+            // btnTmaReadField
+            //
+            this.btnTmaReadField.Location = new System.Drawing.Point(296, 103);
+            this.btnTmaReadField.Name = "btnTmaReadField";
+            this.btnTmaReadField.Size = new System.Drawing.Size(90, 23);
+            this.btnTmaReadField.Text = "Read field";
+            this.btnTmaReadField.Click += new System.EventHandler(this.btnTmaReadField_Click);
+            //
+            // txtTmaReadout
+            //
+            this.txtTmaReadout.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.txtTmaReadout.Location = new System.Drawing.Point(8, 136);
+            this.txtTmaReadout.Multiline = true;
+            this.txtTmaReadout.Name = "txtTmaReadout";
+            this.txtTmaReadout.ReadOnly = true;
+            this.txtTmaReadout.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+            this.txtTmaReadout.Size = new System.Drawing.Size(740, 324);
+            //
+            // tabConfig
+            //
+            this.tabConfig.Controls.Add(this.lblAntModel);
+            this.tabConfig.Controls.Add(this.txtAntModel);
+            this.tabConfig.Controls.Add(this.gridBusMap);
+            this.tabConfig.Controls.Add(this.btnConfigRead);
+            this.tabConfig.Controls.Add(this.chkUnlock);
+            this.tabConfig.Controls.Add(this.btnConfigWrite);
+            this.tabConfig.Controls.Add(this.lblFirmware);
+            this.tabConfig.Controls.Add(this.txtFirmware);
+            this.tabConfig.Controls.Add(this.btnBrowseFirmware);
+            this.tabConfig.Controls.Add(this.btnDownload);
+            this.tabConfig.Controls.Add(this.lblConfigResult);
+            this.tabConfig.Name = "tabConfig";
+            this.tabConfig.Text = "Configuration";
+            //
+            // lblAntModel
+            //
+            this.lblAntModel.AutoSize = true;
+            this.lblAntModel.Location = new System.Drawing.Point(8, 12);
+            this.lblAntModel.Name = "lblAntModel";
+            this.lblAntModel.Text = "Antenna model";
+            //
+            // txtAntModel
+            //
+            this.txtAntModel.Location = new System.Drawing.Point(104, 8);
+            this.txtAntModel.Name = "txtAntModel";
+            this.txtAntModel.Size = new System.Drawing.Size(240, 20);
+            //
+            // gridBusMap
+            //
+            this.gridBusMap.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] { this.colPort, this.colMode, this.colRodIds });
+            this.gridBusMap.Location = new System.Drawing.Point(8, 40);
+            this.gridBusMap.Name = "gridBusMap";
+            this.gridBusMap.Size = new System.Drawing.Size(440, 200);
+            //
+            // colPort
+            //
+            this.colPort.HeaderText = "AISG port";
+            this.colPort.Name = "colPort";
+            //
+            // colMode
+            //
+            this.colMode.HeaderText = "Protocol mode";
+            this.colMode.Name = "colMode";
+            this.colMode.Width = 140;
+            //
+            // colRodIds
+            //
+            this.colRodIds.HeaderText = "Drive rod IDs";
+            this.colRodIds.Name = "colRodIds";
+            //
+            // btnConfigRead
+            //
+            this.btnConfigRead.Location = new System.Drawing.Point(456, 7);
+            this.btnConfigRead.Name = "btnConfigRead";
+            this.btnConfigRead.Size = new System.Drawing.Size(90, 23);
+            this.btnConfigRead.Text = "Read";
+            this.btnConfigRead.Click += new System.EventHandler(this.btnConfigRead_Click);
+            //
+            // chkUnlock
+            //
+            this.chkUnlock.AutoSize = true;
+            this.chkUnlock.Checked = true;
+            this.chkUnlock.Location = new System.Drawing.Point(456, 42);
+            this.chkUnlock.Name = "chkUnlock";
+            this.chkUnlock.Text = "Unlock factory mode first";
+            //
+            // btnConfigWrite
+            //
+            this.btnConfigWrite.Location = new System.Drawing.Point(456, 67);
+            this.btnConfigWrite.Name = "btnConfigWrite";
+            this.btnConfigWrite.Size = new System.Drawing.Size(90, 23);
+            this.btnConfigWrite.Text = "Write";
+            this.btnConfigWrite.Click += new System.EventHandler(this.btnConfigWrite_Click);
+            //
+            // lblFirmware
+            //
+            this.lblFirmware.AutoSize = true;
+            this.lblFirmware.Location = new System.Drawing.Point(8, 256);
+            this.lblFirmware.Name = "lblFirmware";
+            this.lblFirmware.Text = "Firmware";
+            //
+            // txtFirmware
+            //
+            this.txtFirmware.Location = new System.Drawing.Point(104, 252);
+            this.txtFirmware.Name = "txtFirmware";
+            this.txtFirmware.Size = new System.Drawing.Size(300, 20);
+            //
+            // btnBrowseFirmware
+            //
+            this.btnBrowseFirmware.Location = new System.Drawing.Point(408, 251);
+            this.btnBrowseFirmware.Name = "btnBrowseFirmware";
+            this.btnBrowseFirmware.Size = new System.Drawing.Size(30, 23);
+            this.btnBrowseFirmware.Text = "...";
+            this.btnBrowseFirmware.Click += new System.EventHandler(this.btnBrowseFirmware_Click);
+            //
+            // btnDownload
+            //
+            this.btnDownload.Location = new System.Drawing.Point(456, 251);
+            this.btnDownload.Name = "btnDownload";
+            this.btnDownload.Size = new System.Drawing.Size(90, 23);
+            this.btnDownload.Text = "Download";
+            this.btnDownload.Click += new System.EventHandler(this.btnDownload_Click);
+            //
+            // lblConfigResult
+            //
+            this.lblConfigResult.AutoSize = true;
+            this.lblConfigResult.Location = new System.Drawing.Point(8, 288);
+            this.lblConfigResult.Name = "lblConfigResult";
+            //
             // tabNgcr2
             //
             this.tabNgcr2.Controls.Add(this.lblFolder);
@@ -386,6 +651,12 @@ namespace Swap_Configuration
             this.tabBus.PerformLayout();
             this.tabCommand.ResumeLayout(false);
             this.tabCommand.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.numTmaGain)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.gridBusMap)).EndInit();
+            this.tabTma.ResumeLayout(false);
+            this.tabTma.PerformLayout();
+            this.tabConfig.ResumeLayout(false);
+            this.tabConfig.PerformLayout();
             this.tabNgcr2.ResumeLayout(false);
             this.tabNgcr2.PerformLayout();
             this.tabJobs.ResumeLayout(false);
@@ -437,6 +708,35 @@ namespace Swap_Configuration
         private System.Windows.Forms.Button btnRun;
         private System.Windows.Forms.Label lblResult;
         private System.Windows.Forms.TextBox txtReadout;
+        private System.Windows.Forms.TabPage tabTma;
+        private System.Windows.Forms.Label lblTma;
+        private System.Windows.Forms.ComboBox cboTma;
+        private System.Windows.Forms.Label lblTmaSubunit;
+        private System.Windows.Forms.ComboBox cboTmaSubunit;
+        private System.Windows.Forms.Button btnTmaRead;
+        private System.Windows.Forms.Button btnTmaClearAlarms;
+        private System.Windows.Forms.ComboBox cboTmaMode;
+        private System.Windows.Forms.Button btnTmaSetMode;
+        private System.Windows.Forms.NumericUpDown numTmaGain;
+        private System.Windows.Forms.Button btnTmaSetGain;
+        private System.Windows.Forms.ComboBox cboTmaField;
+        private System.Windows.Forms.Button btnTmaReadField;
+        private System.Windows.Forms.TextBox txtTmaReadout;
+        private System.Windows.Forms.TabPage tabConfig;
+        private System.Windows.Forms.Label lblAntModel;
+        private System.Windows.Forms.TextBox txtAntModel;
+        private System.Windows.Forms.DataGridView gridBusMap;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colPort;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colMode;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colRodIds;
+        private System.Windows.Forms.Button btnConfigRead;
+        private System.Windows.Forms.CheckBox chkUnlock;
+        private System.Windows.Forms.Button btnConfigWrite;
+        private System.Windows.Forms.Label lblFirmware;
+        private System.Windows.Forms.TextBox txtFirmware;
+        private System.Windows.Forms.Button btnBrowseFirmware;
+        private System.Windows.Forms.Button btnDownload;
+        private System.Windows.Forms.Label lblConfigResult;
         private System.Windows.Forms.TabPage tabNgcr2;
         private System.Windows.Forms.Label lblFolder;
         private System.Windows.Forms.TextBox txtFolder;

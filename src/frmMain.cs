@@ -52,6 +52,9 @@ namespace Swap_Configuration
                 }
             }
             cboField.DataSource = Enum.GetValues(typeof(Fields.enumFieldNo));
+            cboTma.DisplayMember = "UniqueID";
+            cboTmaMode.DataSource = new TMADevice.TMASubunit.enumMode[] { TMADevice.TMASubunit.enumMode.enumAmplifier, TMADevice.TMASubunit.enumMode.enumBypass };
+            cboTmaField.DataSource = Enum.GetValues(typeof(Fields.enumFieldNo)).Cast<Fields.enumFieldNo>().Where(f => f >= Fields.enumFieldNo.enumTMASubunitType && f <= Fields.enumFieldNo.enumTMASubunitGainRes).ToArray();
         }
 
         private void frmMain_Load(object sender, EventArgs e)
@@ -108,6 +111,24 @@ namespace Swap_Configuration
                 done(e.TestResults);
             });
             AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(task);
+        }
+
+        /// <summary>
+        /// Task target that runs a procedure of the window, given as args[0], on the AISG worker
+        /// with the rest of the bus traffic.
+        /// </summary>
+        public static Global.TestResult RunOnWorker(List<object> args)
+        {
+            return ((Func<Global.TestResult>)args[0])();
+        }
+
+        private void runOnWorker(Func<Global.TestResult> procedure, Action<Global.TestResult> done)
+        {
+            AISGTask task = new AISGTask();
+            task.ClassName = typeof(frmMain);
+            task.MethodName = "RunOnWorker";
+            task.Args = new List<object> { procedure };
+            runTask(task, done);
         }
 
         private static string describe(object item)
@@ -294,6 +315,241 @@ namespace Swap_Configuration
                 CSLog.Output.LogTest.Done();
                 showResult(result, dut, subunit);
                 refreshPlanTree();
+            });
+        }
+
+        #endregion
+
+        #region TMA
+
+        private void tabTma_Enter(object sender, EventArgs e)
+        {
+            object selected = cboTma.SelectedItem;
+            cboTma.Items.Clear();
+            lock (DeviceTable.Mutex)
+            {
+                cboTma.Items.AddRange(DeviceTable.Devices.OfType<TMADevice>().ToArray());
+            }
+            if (selected != null && cboTma.Items.Contains(selected))
+                cboTma.SelectedItem = selected;
+            else if (cboTma.Items.Count > 0)
+                cboTma.SelectedIndex = 0;
+        }
+
+        private void cboTma_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            TMADevice tma = cboTma.SelectedItem as TMADevice;
+            cboTmaSubunit.Items.Clear();
+            if (tma != null)
+                cboTmaSubunit.Items.AddRange(tma.Subunits.Select(s => s.SubunitNr).ToArray());
+            if (cboTmaSubunit.Items.Count > 0)
+                cboTmaSubunit.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// Runs the procedures, each with its argument, on the chosen TMA sub-unit on the AISG
+        /// worker, logs each outcome and shows the sub-unit.
+        /// </summary>
+        private void runTma(params Tuple<string, Func<TMADevice, Device.InvokeProcedureDelegate>, Func<int, object>>[] procedures)
+        {
+            TMADevice tma = cboTma.SelectedItem as TMADevice;
+            if (tma == null || cboTmaSubunit.SelectedIndex < 0)
+            {
+                txtTmaReadout.Text = "Choose a TMA and a subunit first.";
+                return;
+            }
+            int subunitNr = Convert.ToInt32(cboTmaSubunit.SelectedItem);
+            runOnWorker(() =>
+            {
+                Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
+                foreach (var procedure in procedures)
+                {
+                    InvokeProcedure.enumRetVal ret = tma.invokeProcedure(procedure.Item2(tma), Device.TIMEOUT_MSEC, new List<object> { procedure.Item3(subunitNr) });
+                    string text = tma.UniqueID + " subunit " + subunitNr + " " + procedure.Item1 + ": " + InvokeProcedure.ConvertRetValToString(ret);
+                    CSLog.Output.WriteLine(text);
+                    result.UpdateResult(new Global.TestResult(ret == InvokeProcedure.enumRetVal.no_error ? Global.TestResult.enumTestStatus.Pass : Global.TestResult.enumTestStatus.Fail, text));
+                }
+                return result;
+            }, result =>
+            {
+                TMADevice.TMASubunit subunit = tma.Subunits[subunitNr - 1];
+                txtTmaReadout.Text = "Result: " + result.ConvertStatusToString() + Environment.NewLine + result.results + Environment.NewLine + Environment.NewLine
+                    + describe(subunit) + "Active alarms = " + string.Join(", ", subunit.alarms) + Environment.NewLine
+                    + string.Join(Environment.NewLine, subunit.fields.Select(f => f.FieldNo + " = " + BitConverter.ToString(f.RawValue)));
+            });
+        }
+
+        private static Tuple<string, Func<TMADevice, Device.InvokeProcedureDelegate>, Func<int, object>> tmaProcedure(string name, Func<TMADevice, Device.InvokeProcedureDelegate> procedure, Func<int, object> args)
+        {
+            return Tuple.Create(name, procedure, args);
+        }
+
+        private void btnTmaRead_Click(object sender, EventArgs e)
+        {
+            runTma(tmaProcedure("get mode", t => t.InvokeTMAGetMode, nr => new TMADevice.tmaGetModeArgs(nr)),
+                tmaProcedure("get supported functions", t => t.InvokeTMAGetSupportedFunctions, nr => new TMADevice.tmaGetSupportedFunctionsArgs(nr)),
+                tmaProcedure("get gain", t => t.InvokeTMAGetGain, nr => new TMADevice.tmaGetGainArgs(nr)),
+                tmaProcedure("get active alarms", t => t.InvokeTMAGetActiveAlarms, nr => new TMADevice.tmaGetActiveAlarmsArgs(nr)));
+        }
+
+        private void btnTmaSetMode_Click(object sender, EventArgs e)
+        {
+            TMADevice.TMASubunit.enumMode mode = (TMADevice.TMASubunit.enumMode)cboTmaMode.SelectedItem;
+            runTma(tmaProcedure("set mode " + mode, t => t.InvokeTMASetMode, nr => new TMADevice.tmaSetModeArgs(nr, mode)),
+                tmaProcedure("get mode", t => t.InvokeTMAGetMode, nr => new TMADevice.tmaGetModeArgs(nr)));
+        }
+
+        private void btnTmaSetGain_Click(object sender, EventArgs e)
+        {
+            byte gain = (byte)numTmaGain.Value;
+            runTma(tmaProcedure("set gain " + gain, t => t.InvokeTMASetGain, nr => new TMADevice.tmaSetGainArgs(nr, gain)),
+                tmaProcedure("get gain", t => t.InvokeTMAGetGain, nr => new TMADevice.tmaGetGainArgs(nr)));
+        }
+
+        private void btnTmaClearAlarms_Click(object sender, EventArgs e)
+        {
+            runTma(tmaProcedure("clear active alarms", t => t.InvokeTMAClearActiveAlarms, nr => new TMADevice.tmaClearActiveAlarmsArgs(nr)),
+                tmaProcedure("get active alarms", t => t.InvokeTMAGetActiveAlarms, nr => new TMADevice.tmaGetActiveAlarmsArgs(nr)));
+        }
+
+        private void btnTmaReadField_Click(object sender, EventArgs e)
+        {
+            Fields.enumFieldNo field = (Fields.enumFieldNo)cboTmaField.SelectedItem;
+            runTma(tmaProcedure("get " + field, t => t.InvokeTMAGetDeviceData, nr => new TMADevice.tmaGetDeviceDataArgs(nr, field)));
+        }
+
+        #endregion
+
+        #region Configuration and firmware
+
+        private SharedScript.ShareScriptArgs selectedDeviceArgs()
+        {
+            DUT dut = selectedItem<DUT>();
+            if (dut == null)
+            {
+                lblConfigResult.Text = "Choose a RET in the plan tree first.";
+                return null;
+            }
+            return new SharedScript.ShareScriptArgs(selectedItem<RETSystem>(), dut.Information.DeviceID, string.Empty, new Global.TestResult(Global.TestResult.enumTestStatus.Pass));
+        }
+
+        /// <summary>
+        /// Shows the antenna configuration last read from the chosen RET.
+        /// </summary>
+        private void showAntConfig(Global.TestResult result)
+        {
+            lblConfigResult.Text = result.ConvertStatusToString() + " " + result.results;
+            AntConfigData data = selectedItem<DUT>().Information.AntennaConfigData;
+            txtAntModel.Text = data.AntModel;
+            gridBusMap.Rows.Clear();
+            foreach (BusMap map in data.AISGBusMap)
+                gridBusMap.Rows.Add(map.AISGPortNum.ToString(), map.ProtocolMode.ToString(), new string(map.DriveRodID.ToArray()));
+        }
+
+        private void btnConfigRead_Click(object sender, EventArgs e)
+        {
+            SharedScript.ShareScriptArgs args = selectedDeviceArgs();
+            if (args == null)
+                return;
+            CSLog.Output.LogTest.Init("Read antenna configuration");
+            runOnWorker(() => SharedScript.GetCRETAntennaConfigData(new List<object> { args }), result =>
+            {
+                CSLog.Output.LogTest.Done();
+                showAntConfig(result);
+            });
+        }
+
+        /// <summary>
+        /// Formats the antenna model and bus map into the payload of the write, writes it, after
+        /// unlocking factory mode when asked, and reads the configuration back.
+        /// </summary>
+        private void btnConfigWrite_Click(object sender, EventArgs e)
+        {
+            SharedScript.ShareScriptArgs args = selectedDeviceArgs();
+            if (args == null)
+                return;
+            AntConfigData data = new AntConfigData();
+            data.AntModel = txtAntModel.Text;
+            try
+            {
+                foreach (DataGridViewRow row in gridBusMap.Rows)
+                {
+                    if (row.IsNewRow)
+                        continue;
+                    BusMap map = new BusMap();
+                    map.AISGPortNum = Convert.ToByte(row.Cells[0].Value);
+                    map.ProtocolMode = (enumProtocolMode)Enum.Parse(typeof(enumProtocolMode), Convert.ToString(row.Cells[1].Value));
+                    foreach (char rodId in Convert.ToString(row.Cells[2].Value))
+                        map.DriveRodID.Add(rodId);
+                    data.AISGBusMap.Add(map);
+                }
+            }
+            catch (Exception ex)
+            {
+                lblConfigResult.Text = "Bus map: " + ex.Message;
+                return;
+            }
+            byte[] payload = Utils.FormatAntConfigData(data);
+            bool unlock = chkUnlock.Checked;
+            DUT dut = selectedItem<DUT>();
+            CSLog.Output.LogTest.Init("Write antenna configuration");
+            runOnWorker(() =>
+            {
+                List<object> scriptArgs = new List<object> { args };
+                Global.TestResult result = unlock ? SharedScript.UnlockFactoryMode(scriptArgs) : new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
+                dut.DeliveryParam = payload;
+                result.UpdateResult(SharedScript.SetCRETAntennaConfigData(scriptArgs));
+                result.UpdateResult(SharedScript.GetCRETAntennaConfigData(scriptArgs));
+                return result;
+            }, result =>
+            {
+                CSLog.Output.LogTest.Done();
+                showAntConfig(result);
+            });
+        }
+
+        private void btnBrowseFirmware_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    txtFirmware.Text = dialog.FileName;
+            }
+        }
+
+        /// <summary>
+        /// Downloads the file to the chosen device. The download stops the poller, so it is started
+        /// again afterwards.
+        /// </summary>
+        private void btnDownload_Click(object sender, EventArgs e)
+        {
+            DUT dut = selectedItem<DUT>();
+            byte[] firmware;
+            try
+            {
+                firmware = System.IO.File.ReadAllBytes(txtFirmware.Text);
+            }
+            catch (Exception ex)
+            {
+                lblConfigResult.Text = "Cannot read the firmware file: " + ex.Message;
+                return;
+            }
+            if (dut == null)
+            {
+                lblConfigResult.Text = "Choose a device in the plan tree first.";
+                return;
+            }
+            Global.TestResult downloadResult = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
+            AISGTask task = new AISGTask();
+            task.ClassName = typeof(SharedScript);
+            task.MethodName = "aisg20Download";
+            task.Args = new List<object> { new SharedScript.AISG20DownloadArgs(dut.Information.DeviceID, firmware, ref downloadResult) };
+            CSLog.Output.LogTest.Init("Firmware download " + txtFirmware.Text);
+            runTask(task, result =>
+            {
+                CSLog.Output.LogTest.Done();
+                lblConfigResult.Text = "Download: " + result.ConvertStatusToString() + " " + result.results;
+                AISGPoller.getSharedInstance().run();
             });
         }
 

@@ -81,4 +81,20 @@ namespace Swap_Configuration.Tests
             Assert.False(AISGComm.CheckErrorInDecodeMsgInResult(AISGComm.decodeMsgIn(device), AISGComm.decodeMsgInSuccess));
         }
     }
+
+    [Collection("Bus")]
+    public class BusScanTests
+    {
+        [Fact]
+        public void ScanFindsEveryStandInDeviceOnce()
+        {
+            AISGComm.aisg20Reset_task();
+            Assert.Equal(new[] { "AB00001234X1", "AB00001234X2", "AB00005678M1", "CD00009012T1" }, DeviceTable.Devices.Select(d => d.UniqueID).OrderBy(id => id));
+            Assert.Equal(4, DeviceTable.Devices.Select(d => d.Address).Distinct().Count());
+            Assert.All(DeviceTable.Devices, d => Assert.False(d.NotResponding));
+            Assert.Equal(3, ((MRETDevice)DeviceTable.getDevice("AB00005678M1")).Subunits.Count);
+            Assert.Equal(2, ((TMADevice)DeviceTable.getDevice("CD00009012T1")).Subunits.Count);
+            Assert.IsType<SRETDevice>(DeviceTable.getDevice("AB00001234X2"));
+        }
+    }
 }

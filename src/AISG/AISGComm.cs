@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Text;
 using Swap_Configuration.AntennaFactorySoftware;
 
 namespace Swap_Configuration.AISG
@@ -485,106 +486,122 @@ namespace Swap_Configuration.AISG
         /// <summary>
         /// Sends msg_out and waits up to timeout_ms, plus the time the frame takes on the line, for
         /// one reply frame, which is decoded into msg_in. Mono never raises DataReceived, so the
-        /// port is polled. To a broadcast, a second frame or a cut-off frame is a collision.
+        /// port is polled. To a broadcast, a second frame or a cut-off frame is a collision. The
+        /// frames of the exchange go to the AISG log as one message.
         /// </summary>
         public static void SendMsgWithTimeOut(int timeout_ms = 500)
         {
+            StringBuilder log = new StringBuilder();
             lock (portLock)
             {
-                byte[] frame = encodeFrame(msg_out);
-                if (msg_out.frameType == 0)
-                    lastEp[msg_out.address] = msg_out.ep;
-                msg_in = newMessage();
-                aisg_no_reply = true;
-                messageGarbled = false;
-                badChecksum = false;
-                if (serial_port == null || !serial_port.IsOpen)
-                {
-                    CSLog.Output.WriteLine("AISG port is not open");
-                    return;
-                }
-                byte[] wire = stuff(frame);
                 try
                 {
-                    serial_port.DiscardInBuffer();
-                    serial_port.Write(wire, 0, wire.Length);
+                    exchange(timeout_ms, log);
                 }
-                catch (Exception ex) when (ex is IOException || ex is InvalidOperationException)
+                finally
                 {
-                    CSLog.Output.WriteLine("AISG port error: " + ex.Message);
-                    return;
+                    if (log.Length > 0)
+                        CSLog.AISG.WriteLine(log.ToString().TrimEnd('\n'));
                 }
-                trace(frame, AISGParse.Direction.Command);
-
-                bool broadcast = msg_out.address == BROADCAST_ADDRESS;
-                DateTime deadline = DateTime.Now.AddMilliseconds(timeout_ms + wire.Length * 10000 / serial_port.BaudRate);
-                List<byte> rx = null;
-                byte[] reply = null;
-                bool escaped = false, extra = false;
-                while (true)
-                {
-                    int remaining = (int)(deadline - DateTime.Now).TotalMilliseconds;
-                    if (remaining <= 0)
-                        break;
-                    int b;
-                    try
-                    {
-                        serial_port.ReadTimeout = remaining;
-                        b = serial_port.ReadByte();
-                    }
-                    catch (Exception ex) when (ex is TimeoutException || ex is IOException || ex is InvalidOperationException)
-                    {
-                        break;
-                    }
-                    if (reply != null)
-                    {
-                        extra = true;
-                        break;
-                    }
-                    if (b == FLAG)
-                    {
-                        if (rx != null && rx.Count > 1)
-                        {
-                            rx.Add(FLAG);
-                            reply = rx.ToArray();
-                            if (!broadcast)
-                                break;
-                        }
-                        rx = new List<byte> { FLAG };
-                        escaped = false;
-                    }
-                    else if (rx != null)
-                    {
-                        if (b == ESCAPE)
-                            escaped = true;
-                        else
-                        {
-                            rx.Add((byte)(escaped ? b ^ 0x20 : b));
-                            escaped = false;
-                        }
-                    }
-                }
-                if (reply == null && rx == null)
-                    return;
-                aisg_no_reply = false;
-                if (reply == null)
-                {
-                    messageGarbled = true;
-                    trace(rx.ToArray(), AISGParse.Direction.Response);
-                    return;
-                }
-                trace(reply, AISGParse.Direction.Response);
-                decodeMsgWithRxBuff(reply);
-                if (extra)
-                    messageGarbled = true;
             }
         }
 
+        private static void exchange(int timeout_ms, StringBuilder log)
+        {
+            byte[] frame = encodeFrame(msg_out);
+            if (msg_out.frameType == 0)
+                lastEp[msg_out.address] = msg_out.ep;
+            msg_in = newMessage();
+            aisg_no_reply = true;
+            messageGarbled = false;
+            badChecksum = false;
+            if (serial_port == null || !serial_port.IsOpen)
+            {
+                CSLog.Output.WriteLine("AISG port is not open");
+                return;
+            }
+            byte[] wire = stuff(frame);
+            try
+            {
+                serial_port.DiscardInBuffer();
+                serial_port.Write(wire, 0, wire.Length);
+            }
+            catch (Exception ex) when (ex is IOException || ex is InvalidOperationException)
+            {
+                CSLog.Output.WriteLine("AISG port error: " + ex.Message);
+                return;
+            }
+            trace(frame, AISGParse.Direction.Command, log);
+
+            bool broadcast = msg_out.address == BROADCAST_ADDRESS;
+            DateTime deadline = DateTime.Now.AddMilliseconds(timeout_ms + wire.Length * 10000 / serial_port.BaudRate);
+            List<byte> rx = null;
+            byte[] reply = null;
+            bool escaped = false, extra = false;
+            while (true)
+            {
+                int remaining = (int)(deadline - DateTime.Now).TotalMilliseconds;
+                if (remaining <= 0)
+                    break;
+                int b;
+                try
+                {
+                    serial_port.ReadTimeout = remaining;
+                    b = serial_port.ReadByte();
+                }
+                catch (Exception ex) when (ex is TimeoutException || ex is IOException || ex is InvalidOperationException)
+                {
+                    break;
+                }
+                if (reply != null)
+                {
+                    extra = true;
+                    break;
+                }
+                if (b == FLAG)
+                {
+                    if (rx != null && rx.Count > 1)
+                    {
+                        rx.Add(FLAG);
+                        reply = rx.ToArray();
+                        if (!broadcast)
+                            break;
+                    }
+                    rx = new List<byte> { FLAG };
+                    escaped = false;
+                }
+                else if (rx != null)
+                {
+                    if (b == ESCAPE)
+                        escaped = true;
+                    else
+                    {
+                        rx.Add((byte)(escaped ? b ^ 0x20 : b));
+                        escaped = false;
+                    }
+                }
+            }
+            if (reply == null && rx == null)
+                return;
+            aisg_no_reply = false;
+            if (reply == null)
+            {
+                messageGarbled = true;
+                trace(rx.ToArray(), AISGParse.Direction.Response, log);
+                return;
+            }
+            trace(reply, AISGParse.Direction.Response, log);
+            decodeMsgWithRxBuff(reply);
+            if (extra)
+                messageGarbled = true;
+        }
+
         /// <summary>
-        /// Logs a frame to the AISG pane and the trace list. InterpretFrame decodes the frame into
-        /// the shared buffers itself, so they are kept and put back.
+        /// Adds a frame to the trace list and, with its interpretation, to the log text.
+        /// InterpretFrame decodes the frame into the shared buffers itself, so they are kept and
+        /// put back.
         /// </summary>
-        private static void trace(byte[] frame, AISGParse.Direction direction)
+        private static void trace(byte[] frame, AISGParse.Direction direction, StringBuilder log)
         {
             string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             string line = time + (direction == AISGParse.Direction.Command ? " TX " : " RX ") + BitConverter.ToString(frame).Replace('-', ' ');
@@ -608,7 +625,9 @@ namespace Swap_Configuration.AISG
             msg_in = saved;
             messageGarbled = savedGarbled;
             badChecksum = savedChecksum;
-            CSLog.AISG.WriteLine(text == null ? line : line + "\n" + text);
+            log.Append(line).Append('\n');
+            if (text != null)
+                log.Append(text).Append('\n');
         }
 
         #endregion

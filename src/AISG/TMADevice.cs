@@ -93,9 +93,11 @@ namespace Swap_Configuration.AISG
             if (AISGComm.msg_in.payload.Length != 0)
             {
               // Payload byte 0 is the return code (0 is success, 11 is failure) and byte 1 is the
-              // subunit count. A count of 3 adds subunits named "1", "2" and "3".
+              // subunit count. A count of 3 gives subunits named "1", "2" and "3", replacing those
+              // of an earlier connect.
               if ((int) AISGComm.msg_in.payload[0] == 0)
               {
+                this.Subunits.Clear();
                 for (byte index = (byte) 0; (int) index < (int) AISGComm.msg_in.payload[1]; ++index)
                   this.Subunits.Add(new TMADevice.TMASubunit(((int) index + 1).ToString()));
                 return InvokeProcedure.enumRetVal.no_error;
@@ -857,7 +859,7 @@ namespace Swap_Configuration.AISG
       else
       {
         // AISG 2.0 devices subscribe to alarms first, then ask the device how many subunits it
-        // has. That query appends to Subunits and does not replace them.
+        // has. That query replaces the subunits.
         if (this.NotResponding = this.invokeProcedure(this.InvokeAlarmSubscribe, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
           return 1;
         if (this.NotResponding = this.invokeProcedure(this.InvokeTMAGetNumberSubunits, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
