@@ -271,10 +271,10 @@ namespace Swap_Configuration
 
         #region Command
 
-        private void showResult(Global.TestResult result, DUT dut, Subunit subunit)
+        private void showResult(string command, Global.TestResult result, DUT dut, Subunit subunit)
         {
-            lblResult.Text = result.ConvertStatusToString();
-            txtReadout.Text = "Result: " + result.ConvertStatusToString() + Environment.NewLine + result.results + Environment.NewLine + Environment.NewLine
+            lblResult.Text = command;
+            txtReadout.Text = "Result: " + result.ConvertStatusToString() + Environment.NewLine + command + Environment.NewLine + result.results + Environment.NewLine + Environment.NewLine
                 + (dut == null ? string.Empty : describe(dut.Information)) + Environment.NewLine + (subunit == null ? string.Empty : describe(subunit.Information));
         }
 
@@ -285,7 +285,7 @@ namespace Swap_Configuration
             ScriptEntry script = cboScript.SelectedItem as ScriptEntry;
             if (dut == null || script == null)
             {
-                showResult(new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Choose a device in the plan tree and a script first."), null, null);
+                showResult("No device or script chosen", new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Choose a device in the plan tree and a script first."), null, null);
                 return;
             }
             byte[] parameters;
@@ -295,10 +295,11 @@ namespace Swap_Configuration
             }
             catch (Exception ex)
             {
-                showResult(new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Parameters must be hex bytes: " + ex.Message), dut, null);
+                showResult(script + " not run", new Global.TestResult(Global.TestResult.enumTestStatus.Fail, "Parameters must be hex bytes: " + ex.Message), dut, null);
                 return;
             }
             string subunitNr = cboSubunit.Text;
+            string command = script + " on " + dut.Information.DeviceID + ", subunit " + (subunitNr == string.Empty ? "(none)" : subunitNr);
             Subunit subunit = dut.Subunits.FirstOrDefault(s => s.Information.SubunitNr == subunitNr);
             if (subunit != null)
                 subunit.TargetFieldNo = (Fields.enumFieldNo)cboField.SelectedItem;
@@ -313,7 +314,7 @@ namespace Swap_Configuration
             runTask(task, result =>
             {
                 CSLog.Output.LogTest.Done();
-                showResult(result, dut, subunit);
+                showResult(command, result, dut, subunit);
                 refreshPlanTree();
             });
         }

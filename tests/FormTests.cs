@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
@@ -65,6 +66,22 @@ namespace Swap_Configuration.Tests
                 Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", null);
                 form.Close();
             }
+        }
+
+        [Fact]
+        public void WorkerSurvivesAThrowingScript()
+        {
+            List<Global.TestResult> results = new List<Global.TestResult>();
+            foreach (AISG.AISGTask task in new[] { new AISG.AISGTask { ClassName = typeof(TestTilt.SharedScript), MethodName = "getInfo", Args = new List<object>() },
+                new AISG.AISGTask { ClassName = typeof(frmMain), MethodName = "RunOnWorker", Args = new List<object> { (Func<Global.TestResult>)(() => new Global.TestResult(Global.TestResult.enumTestStatus.Pass)) } } })
+            {
+                task.OnTaskComplete += (sender, e) => { lock (results) results.Add(e.TestResults); };
+                AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(task);
+            }
+            Assert.True(WaitFor(() => { lock (results) return results.Count == 2; }));
+            Assert.Equal(Global.TestResult.enumTestStatus.Error, results[0].status);
+            Assert.StartsWith("getInfo", results[0].results);
+            Assert.Equal(Global.TestResult.enumTestStatus.Pass, results[1].status);
         }
 
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)

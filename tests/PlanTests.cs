@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Swap_Configuration.AISG;
+using Xunit;
+
+namespace Swap_Configuration.Tests
+{
+    [Collection("Bus")]
+    public class PlanTests
+    {
+        private static T find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>
+        /// Opens the window on the plan made by an earlier test, or on a new one.
+        /// </summary>
+        private static frmMain openWithPlan()
+        {
+            if (Global.TiltTestPlanDoc.RETSystemList.Count == 0)
+                Global.TiltTestPlanDoc.createNewTestPlan();
+            frmMain form = new frmMain();
+            form.Show();
+            typeof(frmMain).GetMethod("refreshPlanTree", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            find<TabControl>(form, "tabJobs").SelectedTab = find<TabPage>(form, "tabCommand");
+            return form;
+        }
+
+        private static void select(frmMain form, string deviceId)
+        {
+            TreeView tree = find<TreeView>(form, "tvPlan");
+            tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Single(n => ((DUT)n.Tag).Information.DeviceID == deviceId);
+        }
+
+        /// <summary>
+        /// Runs a script from the Command tab and returns the read-out once it has finished.
+        /// </summary>
+        private static string run(frmMain form, string script, string subunit, string parameters)
+        {
+            ComboBox scripts = find<ComboBox>(form, "cboScript");
+            scripts.SelectedItem = scripts.Items.Cast<object>().Single(i => i.ToString() == script);
+            find<ComboBox>(form, "cboSubunit").Text = subunit;
+            find<TextBox>(form, "txtParam").Text = parameters;
+            find<Button>(form, "btnRun").PerformClick();
+            TabControl tabs = find<TabControl>(form, "tabJobs");
+            Assert.True(FormTests.WaitFor(() => tabs.Enabled, 60000));
+            return find<TextBox>(form, "txtReadout").Text;
+        }
+
+        [Fact]
+        public void NewPlanShowsSystemsWithModelAndLimits()
+        {
+            using (frmMain form = new frmMain())
+            {
+                form.Show();
+                find<Button>(form, "btnNewPlan").PerformClick();
+                TreeView tree = find<TreeView>(form, "tvPlan");
+                Assert.Equal(2, tree.Nodes.Count);
+                RETSystem mret = tree.Nodes.Cast<TreeNode>().Select(n => (RETSystem)n.Tag).Single(s => s.GroupName == "AB00005678M1");
+                RETSystem srets = tree.Nodes.Cast<TreeNode>().Select(n => (RETSystem)n.Tag).Single(s => s.GroupName == "AB00001234");
+                Assert.Equal(new[] { "1", "2", "3" }, mret.DUTs.Single().Subunits.Select(s => s.Information.SubunitNr));
+                Assert.Equal(new[] { "AB00001234X1", "AB00001234X2" }, srets.DUTs.Select(d => d.Information.DeviceID).OrderBy(id => id));
+                Assert.All(mret.DUTs.Single().Subunits, s => Assert.Equal(100u, s.Information.MaxTilt));
+                Assert.All(srets.DUTs.SelectMany(d => d.Subunits), s => Assert.Equal(150u, s.Information.MaxTilt));
+                Assert.All(srets.DUTs.Concat(mret.DUTs).SelectMany(d => d.Subunits), s =>
+                {
+                    Assert.Equal(0u, s.Information.MinTilt);
+                    Assert.StartsWith("ANT-MODEL-", s.Information.AntennaModel);
+                });
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CommandsSetAndReadTheChosenTilt()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                select(form, "AB00001234X1");
+                Assert.Contains("Result: Pass", run(form, "SRETScript.setTiltNormal", "1", "37 00"));
+                Assert.Contains("CurrentTilt = 55", run(form, "SRETScript.getTilt", "1", ""));
+
+                select(form, "AB00005678M1");
+                Assert.Contains("Result: Pass", run(form, "MRETScript.antennaSetTiltNormal", "2", "28 00"));
+                Assert.Contains("CurrentTilt = 40", run(form, "MRETScript.antennaGetTilt", "2", ""));
+                Assert.Contains("CurrentTilt = 0", run(form, "MRETScript.antennaGetTilt", "1", ""));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CommandFailuresAreReadable()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                find<TreeView>(form, "tvPlan").SelectedNode = null;
+                Assert.Contains("Choose a device", run(form, "SRETScript.getTilt", "1", ""));
+
+                select(form, "AB00001234X2");
+                string outOfRange = run(form, "SRETScript.setTiltNormal", "1", "D0 07");
+                Assert.Contains("Result: Fail", outOfRange);
+                Assert.Contains("Out of range", outOfRange);
+
+                select(form, "AB00005678M1");
+                string noSubunit = run(form, "MRETScript.antennaGetTilt", "", "");
+                Assert.DoesNotContain("Result: Pass", noSubunit);
+                Assert.Contains("subunit (none)", noSubunit);
+                form.Close();
+            }
+        }
+    }
+}
