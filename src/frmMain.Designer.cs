@@ -138,6 +138,7 @@ namespace Swap_Configuration
             this.tabJobs.Controls.Add(this.tabNgcr2);
             this.tabJobs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabJobs.Name = "tabJobs";
+            this.tabJobs.SelectedIndexChanged += new System.EventHandler(this.tabJobs_SelectedIndexChanged);
             //
             // tabBus
             //
@@ -315,7 +316,6 @@ namespace Swap_Configuration
             this.tabTma.Controls.Add(this.txtTmaReadout);
             this.tabTma.Name = "tabTma";
             this.tabTma.Text = "TMA";
-            this.tabTma.Enter += new System.EventHandler(this.tabTma_Enter);
             //
             // lblTma
             //

@@ -323,8 +323,10 @@ namespace Swap_Configuration
 
         #region TMA
 
-        private void tabTma_Enter(object sender, EventArgs e)
+        private void tabJobs_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (tabJobs.SelectedTab != tabTma)
+                return;
             object selected = cboTma.SelectedItem;
             cboTma.Items.Clear();
             lock (DeviceTable.Mutex)

@@ -1,0 +1,67 @@
+using System.Linq;
+using System.Windows.Forms;
+using Swap_Configuration.AISG;
+using Xunit;
+
+namespace Swap_Configuration.Tests
+{
+    [Collection("Bus")]
+    public class TmaTests
+    {
+        private static T find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true)[0];
+        }
+
+        private static string click(frmMain form, string button)
+        {
+            find<Button>(form, button).PerformClick();
+            TabControl tabs = find<TabControl>(form, "tabJobs");
+            Assert.True(FormTests.WaitFor(() => tabs.Enabled, 30000));
+            return find<TextBox>(form, "txtTmaReadout").Text;
+        }
+
+        [Fact]
+        public void TmaGainModeAndAlarms()
+        {
+            if (!DeviceTable.Devices.OfType<TMADevice>().Any())
+                AISGComm.aisg20Reset_task();
+            using (frmMain form = new frmMain())
+            {
+                form.Show();
+                find<TabControl>(form, "tabJobs").SelectedTab = find<TabPage>(form, "tabTma");
+                Assert.Equal("CD00009012T1", ((TMADevice)find<ComboBox>(form, "cboTma").SelectedItem).UniqueID);
+                TMADevice tma = (TMADevice)find<ComboBox>(form, "cboTma").SelectedItem;
+                ComboBox subunits = find<ComboBox>(form, "cboTmaSubunit");
+                Assert.Equal(new object[] { "1", "2" }, subunits.Items.Cast<object>());
+
+                subunits.SelectedItem = "1";
+                string before = click(form, "btnTmaRead");
+                Assert.Contains("Active alarms = 26, 31", before);
+                Assert.Contains("MaxGain = 24", before);
+                int gainOfFirst = tma.Subunits[0].GainFigure;
+                string cleared = click(form, "btnTmaClearAlarms");
+                Assert.Contains("Result: Pass", cleared);
+                Assert.Contains("Active alarms = " + System.Environment.NewLine, cleared);
+
+                subunits.SelectedItem = "2";
+                find<NumericUpDown>(form, "numTmaGain").Value = 7;
+                Assert.Contains("GainFigure = 7", click(form, "btnTmaSetGain"));
+                find<NumericUpDown>(form, "numTmaGain").Value = 30;
+                string outside = click(form, "btnTmaSetGain");
+                Assert.Contains("Result: Fail", outside);
+                Assert.Contains("set gain 30: Error code returned from Device", outside);
+                Assert.Contains("GainFigure = 7", outside);
+
+                find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumBypass;
+                Assert.Contains("Mode = enumBypass", click(form, "btnTmaSetMode"));
+                find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumAmplifier;
+                Assert.Contains("Mode = enumAmplifier", click(form, "btnTmaSetMode"));
+
+                subunits.SelectedItem = "1";
+                Assert.Contains("GainFigure = " + gainOfFirst, click(form, "btnTmaRead"));
+                form.Close();
+            }
+        }
+    }
+}
