@@ -10,7 +10,7 @@ namespace Swap_Configuration.Tests
     [Collection("Bus")]
     public class PlanTests
     {
-        private static T find<T>(Form form, string name) where T : Control
+        internal static T find<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
         }
@@ -18,7 +18,7 @@ namespace Swap_Configuration.Tests
         /// <summary>
         /// Opens the window on the plan made by an earlier test, or on a new one.
         /// </summary>
-        private static frmMain openWithPlan()
+        internal static frmMain openWithPlan()
         {
             if (Global.TiltTestPlanDoc.RETSystemList.Count == 0)
                 Global.TiltTestPlanDoc.createNewTestPlan();
@@ -29,7 +29,7 @@ namespace Swap_Configuration.Tests
             return form;
         }
 
-        private static void select(frmMain form, string deviceId)
+        internal static void select(frmMain form, string deviceId)
         {
             TreeView tree = find<TreeView>(form, "tvPlan");
             tree.SelectedNode = tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Single(n => ((DUT)n.Tag).Information.DeviceID == deviceId);
@@ -38,7 +38,7 @@ namespace Swap_Configuration.Tests
         /// <summary>
         /// Runs a script from the Command tab and returns the read-out once it has finished.
         /// </summary>
-        private static string run(frmMain form, string script, string subunit, string parameters)
+        internal static string run(frmMain form, string script, string subunit, string parameters)
         {
             ComboBox scripts = find<ComboBox>(form, "cboScript");
             scripts.SelectedItem = scripts.Items.Cast<object>().Single(i => i.ToString() == script);
