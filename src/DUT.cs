@@ -336,7 +336,7 @@ namespace Swap_Configuration
 
         public DateTime MoveEndTime { get; set; }
 
-        private string _activeSubunitNr;
+        private string _activeSubunitNr = string.Empty;
 
         public string ActiveSubunitNr
         {

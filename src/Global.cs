@@ -558,8 +558,8 @@ namespace Swap_Configuration
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static GlobalSettings.TestParameters GetTestParameter(string ProdName) {
-            GlobalSettings.TestParameters tp = new GlobalSettings.TestParameters();
-            return tp;
+            GlobalSettings.TestParameters tp = globalSettings == null ? null : globalSettings.GetParamByProdName(ProdName);
+            return tp ?? new GlobalSettings.TestParameters();
         }
 
         /// <summary>

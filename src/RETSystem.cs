@@ -202,9 +202,6 @@ namespace Swap_Configuration
             }
         }
 
-        /// <summary>
-        /// Adds the unit's value once per subunit. A unit with 3 subunits is counted three times.
-        /// </summary>
         public int EffectiveTestedMovements
         {
             get
@@ -213,12 +210,7 @@ namespace Swap_Configuration
 
                 foreach (DUT dut in DUTs)
                 {
-                    foreach (Subunit subunit in dut.Subunits)
-                    {
-                        tested += dut.EffectiveTestedMovements;
-
-                    }
-
+                    tested += dut.EffectiveTestedMovements;
                 }
 
                 return tested;

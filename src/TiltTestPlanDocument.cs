@@ -1026,7 +1026,7 @@ namespace Swap_Configuration
         /// <summary>
         /// Advances the one-by-one state machine. ColdDown becomes ReadyForTesting once cool-down
         /// ends. Stop at the end position moves on to the next queued sub-unit; Stop elsewhere goes
-        /// back to ColdDown. The very first call does not activate anything by itself.
+        /// back to ColdDown. The first call activates the first queued sub-unit.
         /// </summary>
         private void SetOneSubunitUnderTest()
         {
@@ -1041,6 +1041,10 @@ namespace Swap_Configuration
             {
                 ActivatedSubunitID = AllSubunitIDList[0];
                 DUT dut = ActivatedDUT;
+                // The first sub-unit of a run is activated here; the next ones are activated below
+                // once the previous one has reached its end position.
+                if (!dut.GetSubunitbySubunitID(ActivatedSubunitID).Activated)
+                    ActiveOneSubunit();
                 // ActivatedDUT is assumed non-null here; a stale ID no longer in any system would
                 // throw.
                 switch (dut.ProcessingStatus)

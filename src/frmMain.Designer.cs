@@ -88,6 +88,27 @@ namespace Swap_Configuration
             ((System.ComponentModel.ISupportInitialize)(this.gridBusMap)).BeginInit();
             this.tabTma.SuspendLayout();
             this.tabConfig.SuspendLayout();
+            this.components = new System.ComponentModel.Container();
+            this.tabTest = new System.Windows.Forms.TabPage();
+            this.gridParams = new System.Windows.Forms.DataGridView();
+            this.colParamName = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colParamValue = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.chkAllSystems = new System.Windows.Forms.CheckBox();
+            this.btnApply = new System.Windows.Forms.Button();
+            this.rbAllAtOnce = new System.Windows.Forms.RadioButton();
+            this.rbOneByOne = new System.Windows.Forms.RadioButton();
+            this.lblReportFolder = new System.Windows.Forms.Label();
+            this.txtReportFolder = new System.Windows.Forms.TextBox();
+            this.lblChamberTemp = new System.Windows.Forms.Label();
+            this.txtChamberTemp = new System.Windows.Forms.TextBox();
+            this.btnStart = new System.Windows.Forms.Button();
+            this.btnPause = new System.Windows.Forms.Button();
+            this.btnStop = new System.Windows.Forms.Button();
+            this.btnSave = new System.Windows.Forms.Button();
+            this.lblRunStatus = new System.Windows.Forms.Label();
+            this.tmrRun = new System.Windows.Forms.Timer(this.components);
+            ((System.ComponentModel.ISupportInitialize)(this.gridParams)).BeginInit();
+            this.tabTest.SuspendLayout();
             this.tabJobs.SuspendLayout();
             this.tabNgcr2.SuspendLayout();
             this.tabBus.SuspendLayout();
@@ -136,6 +157,7 @@ namespace Swap_Configuration
             this.tabJobs.Controls.Add(this.tabTma);
             this.tabJobs.Controls.Add(this.tabConfig);
             this.tabJobs.Controls.Add(this.tabNgcr2);
+            this.tabJobs.Controls.Add(this.tabTest);
             this.tabJobs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabJobs.Name = "tabJobs";
             this.tabJobs.SelectedIndexChanged += new System.EventHandler(this.tabJobs_SelectedIndexChanged);
@@ -528,6 +550,151 @@ namespace Swap_Configuration
             this.lblConfigResult.Location = new System.Drawing.Point(8, 288);
             this.lblConfigResult.Name = "lblConfigResult";
             //
+            // tabTest
+            //
+            this.tabTest.Controls.Add(this.gridParams);
+            this.tabTest.Controls.Add(this.chkAllSystems);
+            this.tabTest.Controls.Add(this.btnApply);
+            this.tabTest.Controls.Add(this.rbAllAtOnce);
+            this.tabTest.Controls.Add(this.rbOneByOne);
+            this.tabTest.Controls.Add(this.lblReportFolder);
+            this.tabTest.Controls.Add(this.txtReportFolder);
+            this.tabTest.Controls.Add(this.lblChamberTemp);
+            this.tabTest.Controls.Add(this.txtChamberTemp);
+            this.tabTest.Controls.Add(this.btnStart);
+            this.tabTest.Controls.Add(this.btnPause);
+            this.tabTest.Controls.Add(this.btnStop);
+            this.tabTest.Controls.Add(this.btnSave);
+            this.tabTest.Controls.Add(this.lblRunStatus);
+            this.tabTest.Name = "tabTest";
+            this.tabTest.Text = "Test";
+            //
+            // gridParams
+            //
+            this.gridParams.AllowUserToAddRows = false;
+            this.gridParams.AllowUserToDeleteRows = false;
+            this.gridParams.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left)));
+            this.gridParams.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] { this.colParamName, this.colParamValue });
+            this.gridParams.Location = new System.Drawing.Point(8, 8);
+            this.gridParams.Name = "gridParams";
+            this.gridParams.RowHeadersVisible = false;
+            this.gridParams.Size = new System.Drawing.Size(360, 452);
+            //
+            // colParamName
+            //
+            this.colParamName.HeaderText = "Parameter";
+            this.colParamName.Name = "colParamName";
+            this.colParamName.ReadOnly = true;
+            this.colParamName.Width = 160;
+            //
+            // colParamValue
+            //
+            this.colParamValue.HeaderText = "Value";
+            this.colParamValue.Name = "colParamValue";
+            this.colParamValue.Width = 180;
+            //
+            // chkAllSystems
+            //
+            this.chkAllSystems.AutoSize = true;
+            this.chkAllSystems.Checked = true;
+            this.chkAllSystems.Location = new System.Drawing.Point(380, 12);
+            this.chkAllSystems.Name = "chkAllSystems";
+            this.chkAllSystems.Text = "All systems (else the chosen one)";
+            //
+            // btnApply
+            //
+            this.btnApply.Location = new System.Drawing.Point(380, 36);
+            this.btnApply.Name = "btnApply";
+            this.btnApply.Size = new System.Drawing.Size(90, 23);
+            this.btnApply.Text = "Apply";
+            this.btnApply.Click += new System.EventHandler(this.btnApply_Click);
+            //
+            // rbAllAtOnce
+            //
+            this.rbAllAtOnce.AutoSize = true;
+            this.rbAllAtOnce.Checked = true;
+            this.rbAllAtOnce.Location = new System.Drawing.Point(380, 72);
+            this.rbAllAtOnce.Name = "rbAllAtOnce";
+            this.rbAllAtOnce.Text = "All at once";
+            //
+            // rbOneByOne
+            //
+            this.rbOneByOne.AutoSize = true;
+            this.rbOneByOne.Location = new System.Drawing.Point(480, 72);
+            this.rbOneByOne.Name = "rbOneByOne";
+            this.rbOneByOne.Text = "One by one";
+            //
+            // lblReportFolder
+            //
+            this.lblReportFolder.AutoSize = true;
+            this.lblReportFolder.Location = new System.Drawing.Point(380, 104);
+            this.lblReportFolder.Name = "lblReportFolder";
+            this.lblReportFolder.Text = "Report folder";
+            //
+            // txtReportFolder
+            //
+            this.txtReportFolder.Location = new System.Drawing.Point(470, 100);
+            this.txtReportFolder.Name = "txtReportFolder";
+            this.txtReportFolder.Size = new System.Drawing.Size(270, 20);
+            //
+            // lblChamberTemp
+            //
+            this.lblChamberTemp.AutoSize = true;
+            this.lblChamberTemp.Location = new System.Drawing.Point(380, 132);
+            this.lblChamberTemp.Name = "lblChamberTemp";
+            this.lblChamberTemp.Text = "Chamber temp";
+            //
+            // txtChamberTemp
+            //
+            this.txtChamberTemp.Location = new System.Drawing.Point(470, 128);
+            this.txtChamberTemp.Name = "txtChamberTemp";
+            this.txtChamberTemp.Size = new System.Drawing.Size(90, 20);
+            //
+            // btnStart
+            //
+            this.btnStart.Location = new System.Drawing.Point(380, 164);
+            this.btnStart.Name = "btnStart";
+            this.btnStart.Size = new System.Drawing.Size(80, 23);
+            this.btnStart.Text = "Start";
+            this.btnStart.Click += new System.EventHandler(this.btnStart_Click);
+            //
+            // btnPause
+            //
+            this.btnPause.Enabled = false;
+            this.btnPause.Location = new System.Drawing.Point(466, 164);
+            this.btnPause.Name = "btnPause";
+            this.btnPause.Size = new System.Drawing.Size(80, 23);
+            this.btnPause.Text = "Pause";
+            this.btnPause.Click += new System.EventHandler(this.btnPause_Click);
+            //
+            // btnStop
+            //
+            this.btnStop.Enabled = false;
+            this.btnStop.Location = new System.Drawing.Point(552, 164);
+            this.btnStop.Name = "btnStop";
+            this.btnStop.Size = new System.Drawing.Size(80, 23);
+            this.btnStop.Text = "Stop";
+            this.btnStop.Click += new System.EventHandler(this.btnStop_Click);
+            //
+            // btnSave
+            //
+            this.btnSave.Location = new System.Drawing.Point(638, 164);
+            this.btnSave.Name = "btnSave";
+            this.btnSave.Size = new System.Drawing.Size(80, 23);
+            this.btnSave.Text = "Save";
+            this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
+            //
+            // lblRunStatus
+            //
+            this.lblRunStatus.AutoSize = true;
+            this.lblRunStatus.Location = new System.Drawing.Point(380, 200);
+            this.lblRunStatus.Name = "lblRunStatus";
+            //
+            // tmrRun
+            //
+            this.tmrRun.Interval = 200;
+            this.tmrRun.Tick += new System.EventHandler(this.tmrRun_Tick);
+            //
             // tabNgcr2
             //
             this.tabNgcr2.Controls.Add(this.lblFolder);
@@ -657,6 +824,9 @@ namespace Swap_Configuration
             this.tabTma.PerformLayout();
             this.tabConfig.ResumeLayout(false);
             this.tabConfig.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.gridParams)).EndInit();
+            this.tabTest.ResumeLayout(false);
+            this.tabTest.PerformLayout();
             this.tabNgcr2.ResumeLayout(false);
             this.tabNgcr2.PerformLayout();
             this.tabJobs.ResumeLayout(false);
@@ -738,6 +908,24 @@ namespace Swap_Configuration
         private System.Windows.Forms.Button btnDownload;
         private System.Windows.Forms.Label lblConfigResult;
         private System.Windows.Forms.TabPage tabNgcr2;
+        private System.Windows.Forms.TabPage tabTest;
+        private System.Windows.Forms.DataGridView gridParams;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colParamName;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colParamValue;
+        private System.Windows.Forms.CheckBox chkAllSystems;
+        private System.Windows.Forms.Button btnApply;
+        private System.Windows.Forms.RadioButton rbAllAtOnce;
+        private System.Windows.Forms.RadioButton rbOneByOne;
+        private System.Windows.Forms.Label lblReportFolder;
+        private System.Windows.Forms.TextBox txtReportFolder;
+        private System.Windows.Forms.Label lblChamberTemp;
+        private System.Windows.Forms.TextBox txtChamberTemp;
+        private System.Windows.Forms.Button btnStart;
+        private System.Windows.Forms.Button btnPause;
+        private System.Windows.Forms.Button btnStop;
+        private System.Windows.Forms.Button btnSave;
+        private System.Windows.Forms.Label lblRunStatus;
+        private System.Windows.Forms.Timer tmrRun;
         private System.Windows.Forms.Label lblFolder;
         private System.Windows.Forms.TextBox txtFolder;
         private System.Windows.Forms.Button btnBrowseFolder;

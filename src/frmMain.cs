@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
@@ -52,6 +54,19 @@ namespace Swap_Configuration
                 }
             }
             cboField.DataSource = Enum.GetValues(typeof(Fields.enumFieldNo));
+            if (Global.globalSettings == null)
+            {
+                Global.globalSettings = new Global.GlobalSettings();
+                Global.globalSettings.ReportSavePath = Path.Combine(Global.UserAppDataPath, "Reports");
+            }
+            txtReportFolder.Text = Global.globalSettings.ReportSavePath;
+            txtChamberTemp.Text = Global.ChamberTemp;
+            Global.GlobalSettings.TestParameters defaults = new Global.GlobalSettings.TestParameters();
+            foreach (FieldInfo field in typeof(Global.GlobalSettings.TestParameters).GetFields())
+            {
+                if (field.Name != "ProdName")
+                    gridParams.Rows.Add(field.Name, Convert.ToString(field.GetValue(defaults), CultureInfo.InvariantCulture));
+            }
             cboTma.DisplayMember = "UniqueID";
             cboTmaMode.DataSource = new TMADevice.TMASubunit.enumMode[] { TMADevice.TMASubunit.enumMode.enumAmplifier, TMADevice.TMASubunit.enumMode.enumBypass };
             cboTmaField.DataSource = Enum.GetValues(typeof(Fields.enumFieldNo)).Cast<Fields.enumFieldNo>().Where(f => f >= Fields.enumFieldNo.enumTMASubunitType && f <= Fields.enumFieldNo.enumTMASubunitGainRes).ToArray();
@@ -554,6 +569,239 @@ namespace Swap_Configuration
                 lblConfigResult.Text = "Download: " + result.ConvertStatusToString() + " " + result.results;
                 AISGPoller.getSharedInstance().run();
             });
+        }
+
+        #endregion
+
+        #region Test run
+
+        private bool runPaused;
+        private bool stopRequested;
+        private bool inRunTick;
+        private Dictionary<DUT, int> testedMovements = new Dictionary<DUT, int>();
+
+        /// <summary>
+        /// The run methods as the plan dispatches them; WAIVE and TILTTEST are queued under the
+        /// name as given, which is the name of the script.
+        /// </summary>
+        private static readonly string[] runMethods = { "Waive", "TiltTest", "MULTIMULTITILTTEST", "MULTISINGLETILTTEST" };
+
+        private static readonly string[] reportColumns = { "Name", "RET model", "Antenna model", "HW", "SW", "AISG mode", "Method", "Total movements",
+            "Tested movements", "Selected", "Test", "Failures", "Max failures", "Latest failure", "Status" };
+
+        /// <summary>
+        /// The test parameters in the grid, for the product of the given system.
+        /// </summary>
+        private Global.GlobalSettings.TestParameters readParameters(RETSystem sys)
+        {
+            Global.GlobalSettings.TestParameters parameters = new Global.GlobalSettings.TestParameters();
+            foreach (DataGridViewRow row in gridParams.Rows)
+            {
+                FieldInfo field = typeof(Global.GlobalSettings.TestParameters).GetField((string)row.Cells[0].Value);
+                field.SetValue(parameters, Convert.ChangeType(Convert.ToString(row.Cells[1].Value), field.FieldType, CultureInfo.InvariantCulture));
+            }
+            string method = runMethods.FirstOrDefault(m => string.Equals(m, parameters.MethodName, StringComparison.OrdinalIgnoreCase));
+            if (method == null)
+                throw new ArgumentException("MethodName must be one of " + string.Join(", ", runMethods));
+            parameters.MethodName = method;
+            parameters.ProdName = sys.Ret_Model;
+            return parameters;
+        }
+
+        /// <summary>
+        /// Sets the parameters on all systems, or on the chosen one, and keeps them for their
+        /// product. The other systems are not selected for the run.
+        /// </summary>
+        private void btnApply_Click(object sender, EventArgs e)
+        {
+            RETSystem chosen = selectedItem<RETSystem>();
+            try
+            {
+                foreach (RETSystem sys in Global.TiltTestPlanDoc.RETSystemList)
+                {
+                    bool apply = chkAllSystems.Checked || sys == chosen;
+                    if (apply)
+                    {
+                        Global.GlobalSettings.TestParameters parameters = readParameters(sys);
+                        sys.SetupParameter(parameters);
+                        Global.globalSettings.TestParameterList.RemoveAll(p => p.ProdName == parameters.ProdName);
+                        Global.globalSettings.TestParameterList.Add(parameters);
+                    }
+                    sys.Selected = apply;
+                }
+                lblRunStatus.Text = "Parameters applied";
+            }
+            catch (Exception ex)
+            {
+                lblRunStatus.Text = "Parameters: " + ex.Message;
+            }
+            refreshPlanTree();
+        }
+
+        private void setRunning(bool running)
+        {
+            foreach (TabPage page in tabJobs.TabPages)
+                page.Enabled = !running || page == tabTest;
+            btnStart.Enabled = !running || runPaused;
+            btnApply.Enabled = !running;
+            btnSave.Enabled = !running;
+            btnPause.Enabled = running && !runPaused;
+            btnStop.Enabled = running;
+        }
+
+        private void btnStart_Click(object sender, EventArgs e)
+        {
+            if (!Global.IsRunning)
+            {
+                foreach (RETSystem sys in Global.TiltTestPlanDoc.RETSystemList)
+                    sys.InitTestSequence();
+                Global.TiltTestPlanDoc.TestStartTime = DateTime.Now;
+                testedMovements.Clear();
+                Global.globalSettings.ReportSavePath = txtReportFolder.Text;
+                Directory.CreateDirectory(txtReportFolder.Text);
+                Global.ChamberTemp = txtChamberTemp.Text;
+                // Failures are only reported between Init and Done.
+                CSLog.Output.LogTest.Init("Tilt test");
+                Global.IsRunning = true;
+            }
+            runPaused = false;
+            Global.TestPause = false;
+            lblRunStatus.Text = "Running";
+            setRunning(true);
+            tmrRun.Start();
+        }
+
+        private void btnPause_Click(object sender, EventArgs e)
+        {
+            runPaused = true;
+            Global.TestPause = true;
+            lblRunStatus.Text = "Paused";
+            setRunning(true);
+        }
+
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            stopRequested = true;
+            if (!inRunTick)
+                finishRun();
+        }
+
+        /// <summary>
+        /// One pass of the run: every active sub-unit, or the single one, makes its next step
+        /// until no system has a sub-unit left to test.
+        /// </summary>
+        private void tmrRun_Tick(object sender, EventArgs e)
+        {
+            if (inRunTick || runPaused || stopRequested)
+                return;
+            inRunTick = true;
+            try
+            {
+                if (Global.TiltTestPlanDoc.RETSystemList.Any(sys => sys.HasDUTNeedToBeTested))
+                {
+                    if (rbOneByOne.Checked)
+                        Global.TiltTestPlanDoc.RunTestOneByOne();
+                    else
+                        Global.TiltTestPlanDoc.RunTest();
+                    foreach (RETSystem sys in Global.TiltTestPlanDoc.RETSystemList)
+                    {
+                        foreach (DUT dut in sys.DUTs)
+                        {
+                            int tested;
+                            testedMovements.TryGetValue(dut, out tested);
+                            if (dut.TestedMovements != tested)
+                                sys.UpdateSubunitTestSequence(dut);
+                            testedMovements[dut] = dut.TestedMovements;
+                        }
+                    }
+                    refreshPlanTree();
+                }
+                else
+                    stopRequested = true;
+            }
+            finally
+            {
+                inRunTick = false;
+            }
+            if (stopRequested)
+                finishRun();
+        }
+
+        /// <summary>
+        /// Ends the run: moves still running are completed when it was stopped, the sub-units go
+        /// to their end positions, and the records of the run are kept.
+        /// </summary>
+        private void finishRun()
+        {
+            tmrRun.Stop();
+            TiltTestPlanDocument plan = Global.TiltTestPlanDoc;
+            plan.CompleteMoving();
+            foreach (RETSystem sys in plan.RETSystemList)
+            {
+                foreach (DUT dut in sys.DUTs)
+                    dut.MoveSubunitsToEndPosition(sys);
+                sys.TestRecords.AddRange(sys.TempTestRecords);
+                sys.TempTestRecords.Clear();
+                sys.TelemetryRecords.AddRange(sys.TempTelemetryRecords);
+                sys.TempTelemetryRecords.Clear();
+            }
+            plan.TestEndTime = DateTime.Now;
+            Global.IsRunning = false;
+            runPaused = false;
+            stopRequested = false;
+            CSLog.Output.LogTest.Done();
+            lblRunStatus.Text = "Run ended";
+            setRunning(false);
+            refreshPlanTree();
+        }
+
+        private static string csv(IEnumerable<object> values)
+        {
+            return string.Join(",", values.Select(value =>
+            {
+                string text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
+                return text.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
+            }));
+        }
+
+        private static void writeRecords<T>(string path, IEnumerable<T> records)
+        {
+            PropertyInfo[] properties = typeof(T).GetProperties();
+            List<string> lines = new List<string> { csv(properties.Select(p => p.Name)) };
+            lines.AddRange(records.Select(record => csv(properties.Select(p => p.GetValue(record, null)))));
+            File.WriteAllLines(path, lines);
+        }
+
+        /// <summary>
+        /// Writes the report rows, the movement and telemetry records and the AISG trace into the
+        /// report folder.
+        /// </summary>
+        private void btnSave_Click(object sender, EventArgs e)
+        {
+            string folder = txtReportFolder.Text;
+            try
+            {
+                Directory.CreateDirectory(folder);
+                Global.globalSettings.ReportSavePath = folder;
+                string stamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                IList<RETSystem> systems = Global.TiltTestPlanDoc.RETSystemList;
+                List<string> report = new List<string> { csv(reportColumns) };
+                foreach (RETSystem sys in systems)
+                {
+                    report.Add(csv(sys.GetSysReportRowData()));
+                    foreach (DUT dut in sys.DUTs)
+                        report.AddRange(dut.Subunits.Select(subunit => csv(dut.GetSubunitReportTestData(subunit))));
+                }
+                File.WriteAllLines(Path.Combine(folder, "Report_" + stamp + ".csv"), report);
+                writeRecords(Path.Combine(folder, "TestRecords_" + stamp + ".csv"), systems.SelectMany(sys => sys.TestRecords));
+                writeRecords(Path.Combine(folder, "TelemetryRecords_" + stamp + ".csv"), systems.SelectMany(sys => sys.TelemetryRecords));
+                SharedScript.SaveAISGTrace();
+                lblRunStatus.Text = "Saved to " + folder;
+            }
+            catch (Exception ex)
+            {
+                lblRunStatus.Text = "Cannot save to " + folder + ": " + ex.Message;
+            }
         }
 
         #endregion

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Swap_Configuration.TestTilt;
 
@@ -44,6 +46,60 @@ namespace Swap_Configuration.ScriptLibrary
         public static Global.TestResult ReadMretTargetFieldData(List<object> args)
         {
             return MRETScript.antennaGetDeviceData(args);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Global.TestResult MultiMultiTiltLoopTest(List<object> args)
+        {
+            return MRETScript.antennaSetTilt(args);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Global.TestResult SingleMultiTiltLoopTest(List<object> args)
+        {
+            return SRETScript.setTilt(args);
+        }
+
+        private static Subunit subunitOf(SharedScript.ShareScriptArgs args, out DUT dut)
+        {
+            dut = args.system.GetDUTbyDeviceID(args.DeviceID);
+            return dut.Subunits.First(s => s.Information.SubunitNr == args.SubunitNr);
+        }
+
+        /// <summary>
+        /// TILTTEST: one step of the movement test that the sub-unit supports, tried in the order
+        /// fast set tilt, set position, find range.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Global.TestResult TiltTest(List<object> args)
+        {
+            DUT dut;
+            Subunit subunit = subunitOf((SharedScript.ShareScriptArgs)args[0], out dut);
+            if (subunit.TestParam.FastSetTiltSupport)
+                return SharedScript.FastSetTilt(args);
+            if (subunit.TestParam.SetPositionSupport)
+                return SharedScript.SetPosition(args);
+            if (subunit.TestParam.FindRangeSupport)
+                return SharedScript.FindRange(args);
+            CSLog.Output.LogTest.Warning(subunit.Information.SubunitID + " supports no tilt test and is waived");
+            return Waive(args);
+        }
+
+        /// <summary>
+        /// WAIVE: nothing moves; the sub-unit is counted as done and at its end position, so that
+        /// the run can end.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Global.TestResult Waive(List<object> args)
+        {
+            DUT dut;
+            Subunit subunit = subunitOf((SharedScript.ShareScriptArgs)args[0], out dut);
+            subunit.TestedMovements = subunit.TestParam.TotalMovements;
+            subunit.MovedToEndPosition = true;
+            dut.MovedToEndPosition = true;
+            dut.ProcessingStatus = enumProcessingStatus.Stop;
+            dut.MoveEndTime = DateTime.Now;
+            return new Global.TestResult(Global.TestResult.enumTestStatus.Pass, subunit.Information.SubunitID + " waived");
         }
     }
 }

@@ -1108,6 +1108,7 @@ namespace Swap_Configuration.TestTilt
                     // must not count.
                     subunitundertest.TestedMovements++;
                 }
+                sharedargs.Result.UpdateResult(result);
             }
             return result;
         }

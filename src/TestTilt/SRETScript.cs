@@ -872,6 +872,7 @@ namespace Swap_Configuration.TestTilt
                     // the following call.
                     subunitundertest.TestedMovements++;
                 }
+                shareArgs.Result.UpdateResult(retVal);
             }
 
             return retVal;

@@ -180,10 +180,9 @@ namespace Swap_Configuration.TestTilt
                                 }
                                 else
                                 {
-                                    // With unsigned math, a current position below maxTilt wraps
-                                    // to a large number, so this test is false and the subtraction
-                                    // below wraps as well.
-                                    if ((mSubunit.Information.CurrentSensorPosition - maxTilt) <= minPositionRange)
+                                    // Signed, so that a current position below maxTilt clamps to
+                                    // min instead of wrapping.
+                                    if (((long)mSubunit.Information.CurrentSensorPosition - maxTilt) <= minPositionRange)
                                     {
                                         nextTargetPosition = minPositionRange;
                                         mSubunit.MoveToMax = true;
@@ -480,6 +479,7 @@ namespace Swap_Configuration.TestTilt
                     // once per finished move.
                     mSubunit.TestedMovements++;
                 }
+                mArgs.Result.UpdateResult(result);
             }
 
             return result;

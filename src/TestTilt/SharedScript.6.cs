@@ -383,17 +383,24 @@ namespace Swap_Configuration.TestTilt
 					}
 					// With FailureLogOnly set, failures are recorded here, and the Stop block
 					// below skips recording so each result is written once.
-					if(Global.globalSettings.FailureLogOnly) AddedTestRecord(a.system, dut, tilt, result);
+					if(Global.globalSettings.FailureLogOnly) {
+						AddedTestRecord(a.system, dut, tilt, result);
+						AddTelemRecord(a.system, dut, tilt, result);
+					}
 					dut.ProcessingStatus = enumProcessingStatus.Stop;
 				}
 				
 				if(dut.ProcessingStatus == enumProcessingStatus.Stop){
-					if(!Global.globalSettings.FailureLogOnly)	 AddedTestRecord(a.system, dut, tilt, result);
+					if(!Global.globalSettings.FailureLogOnly) {
+						AddedTestRecord(a.system, dut, tilt, result);
+						AddTelemRecord(a.system, dut, tilt, result);
+					}
 					dut.MoveEndTime = System.DateTime.Now;
 					// TestedMovements is incremented only once the move has stopped, which flips
 					// the parity the next call uses to pick min or max.
 					tilt.TestedMovements++;
 				}
+				a.Result.UpdateResult(result);
 			}
 			return result;
 		}
@@ -441,11 +448,10 @@ namespace Swap_Configuration.TestTilt
 			// The final end-position move runs only when both the subunit and the DUT are marked
 			// as having reached their end; otherwise the end-position move is issued.
 			if( tilt.MovedToEndPosition && dut.MovedToEndPosition) {
-				FindRange1(args);
+				return FindRange1(args);
 			} else {
-				SetEndPositionAfterFindRange(args);
+				return SetEndPositionAfterFindRange(args);
 			}
-			return result;
 		}
 		
 		//IST_SCRPT_00208
@@ -576,6 +582,7 @@ namespace Swap_Configuration.TestTilt
 					dut.MovedToEndPosition = true;
 					dut.MoveEndTime = System.DateTime.Now;
 				}
+				a.Result.UpdateResult(result);
 			}
 			return result;
 		}

@@ -386,6 +386,7 @@ namespace Swap_Configuration.TestTilt
                     // Counted once per completed pass through Stop, not once per poll.
                     su.TestedMovements++;
                 }
+                a.Result.UpdateResult(retVal);
             }
             return retVal;
         }

@@ -223,10 +223,13 @@ namespace AisgDevices
                         return Refused(h, ReasonUnsupportedValue);
                     jamRetries = args[0] != 0;
                     return Done(h);
-                case 0xBC: // set tilt to target: index speed, drive speed, target counts
+                case 0xBC: // set tilt to target: index speed, drive speed, target tilt
                     if (args.Length < 4)
                         return Refused(h, ReasonUnsupportedValue);
-                    return MoveToPosition(a, args[2] | (args[3] << 8), h);
+                    int targetTilt = args[2] | (args[3] << 8);
+                    if (targetTilt < a.MinTilt || targetTilt > a.MaxTilt)
+                        return Refused(h, ReasonOutOfRange);
+                    return MoveToPosition(a, a.PositionOf(targetTilt), h);
                 case 0xD0: // start calibration
                     return LongOp(h, () => { CalibrateNow(a); return Reply(h); });
                 case 0xD1: // calibration table: (position, tilt) pairs
