@@ -92,6 +92,21 @@ namespace Swap_Configuration.Tests
         }
 
         [Fact]
+        public void PortFollowsTheAcceptedBaudRate()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                select(form, "AB00001234X1");
+                Assert.Contains("Result: Pass", run(form, "SharedScript.CRETSetBaudRate", "", "01"));
+                Assert.Equal(38400, AISGComm.serial_port.BaudRate);
+                Assert.Contains("Result: Pass", run(form, "SharedScript.CRETSetBaudRate", "", "00"));
+                Assert.Equal(9600, AISGComm.serial_port.BaudRate);
+                Assert.Equal(9600, Global.AsyncSerialBaudRate);
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void CommandFailuresAreReadable()
         {
             using (frmMain form = openWithPlan())
