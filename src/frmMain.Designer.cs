@@ -62,6 +62,9 @@ namespace Swap_Configuration
             this.cboTmaSubunit = new System.Windows.Forms.ComboBox();
             this.btnTmaRead = new System.Windows.Forms.Button();
             this.btnTmaClearAlarms = new System.Windows.Forms.Button();
+            this.lblTmaMode = new System.Windows.Forms.Label();
+            this.lblTmaGain = new System.Windows.Forms.Label();
+            this.lblTmaField = new System.Windows.Forms.Label();
             this.cboTmaMode = new System.Windows.Forms.ComboBox();
             this.btnTmaSetMode = new System.Windows.Forms.Button();
             this.numTmaGain = new System.Windows.Forms.NumericUpDown();
@@ -253,6 +256,7 @@ namespace Swap_Configuration
             //
             this.cboScript.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cboScript.Location = new System.Drawing.Point(120, 8);
+            this.cboScript.MaxDropDownItems = 30;
             this.cboScript.Name = "cboScript";
             this.cboScript.Size = new System.Drawing.Size(320, 21);
             //
@@ -329,6 +333,9 @@ namespace Swap_Configuration
             this.tabTma.Controls.Add(this.cboTmaSubunit);
             this.tabTma.Controls.Add(this.btnTmaRead);
             this.tabTma.Controls.Add(this.btnTmaClearAlarms);
+            this.tabTma.Controls.Add(this.lblTmaMode);
+            this.tabTma.Controls.Add(this.lblTmaGain);
+            this.tabTma.Controls.Add(this.lblTmaField);
             this.tabTma.Controls.Add(this.cboTmaMode);
             this.tabTma.Controls.Add(this.btnTmaSetMode);
             this.tabTma.Controls.Add(this.numTmaGain);
@@ -383,6 +390,27 @@ namespace Swap_Configuration
             this.btnTmaClearAlarms.Size = new System.Drawing.Size(110, 23);
             this.btnTmaClearAlarms.Text = "Clear alarms";
             this.btnTmaClearAlarms.Click += new System.EventHandler(this.btnTmaClearAlarms_Click);
+            //
+            // lblTmaMode
+            //
+            this.lblTmaMode.AutoSize = true;
+            this.lblTmaMode.Location = new System.Drawing.Point(8, 44);
+            this.lblTmaMode.Name = "lblTmaMode";
+            this.lblTmaMode.Text = "Mode";
+            //
+            // lblTmaGain
+            //
+            this.lblTmaGain.AutoSize = true;
+            this.lblTmaGain.Location = new System.Drawing.Point(8, 76);
+            this.lblTmaGain.Name = "lblTmaGain";
+            this.lblTmaGain.Text = "Gain";
+            //
+            // lblTmaField
+            //
+            this.lblTmaField.AutoSize = true;
+            this.lblTmaField.Location = new System.Drawing.Point(8, 108);
+            this.lblTmaField.Name = "lblTmaField";
+            this.lblTmaField.Text = "Field";
             //
             // cboTmaMode
             //
@@ -885,6 +913,9 @@ namespace Swap_Configuration
         private System.Windows.Forms.ComboBox cboTmaSubunit;
         private System.Windows.Forms.Button btnTmaRead;
         private System.Windows.Forms.Button btnTmaClearAlarms;
+        private System.Windows.Forms.Label lblTmaMode;
+        private System.Windows.Forms.Label lblTmaGain;
+        private System.Windows.Forms.Label lblTmaField;
         private System.Windows.Forms.ComboBox cboTmaMode;
         private System.Windows.Forms.Button btnTmaSetMode;
         private System.Windows.Forms.NumericUpDown numTmaGain;

@@ -153,8 +153,12 @@ namespace Swap_Configuration
             {
                 foreach (PropertyInfo property in item.GetType().GetProperties())
                 {
-                    if (property.GetIndexParameters().Length == 0)
-                        text.AppendLine(property.Name + " = " + property.GetValue(item, null));
+                    if (property.GetIndexParameters().Length > 0)
+                        continue;
+                    object value = property.GetValue(item, null);
+                    if (value is System.Collections.IEnumerable && !(value is string))
+                        value = string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>());
+                    text.AppendLine(property.Name + " = " + value);
                 }
             }
             return text.ToString();
@@ -392,8 +396,7 @@ namespace Swap_Configuration
             {
                 TMADevice.TMASubunit subunit = tma.Subunits[subunitNr - 1];
                 txtTmaReadout.Text = "Result: " + result.ConvertStatusToString() + Environment.NewLine + result.results + Environment.NewLine + Environment.NewLine
-                    + describe(subunit) + "Active alarms = " + string.Join(", ", subunit.alarms) + Environment.NewLine
-                    + string.Join(Environment.NewLine, subunit.fields.Select(f => f.FieldNo + " = " + BitConverter.ToString(f.RawValue)));
+                    + describe(subunit) + string.Join(Environment.NewLine, subunit.fields.Select(f => f.FieldNo + " = " + BitConverter.ToString(f.RawValue)));
             });
         }
 

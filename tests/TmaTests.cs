@@ -37,12 +37,12 @@ namespace Swap_Configuration.Tests
 
                 subunits.SelectedItem = "1";
                 string before = click(form, "btnTmaRead");
-                Assert.Contains("Active alarms = 26, 31", before);
+                Assert.Contains("alarms = 26, 31" + System.Environment.NewLine, before);
                 Assert.Contains("MaxGain = 24", before);
                 int gainOfFirst = tma.Subunits[0].GainFigure;
                 string cleared = click(form, "btnTmaClearAlarms");
                 Assert.Contains("Result: Pass", cleared);
-                Assert.Contains("Active alarms = " + System.Environment.NewLine, cleared);
+                Assert.Contains("alarms = " + System.Environment.NewLine, cleared);
 
                 subunits.SelectedItem = "2";
                 find<NumericUpDown>(form, "numTmaGain").Value = 7;
