@@ -163,6 +163,7 @@ namespace Swap_Configuration
             this.tabJobs.Controls.Add(this.tabTest);
             this.tabJobs.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabJobs.Name = "tabJobs";
+            this.tabJobs.Size = new System.Drawing.Size(760, 500);
             this.tabJobs.SelectedIndexChanged += new System.EventHandler(this.tabJobs_SelectedIndexChanged);
             //
             // tabBus
@@ -174,6 +175,7 @@ namespace Swap_Configuration
             this.tabBus.Controls.Add(this.btnNewPlan);
             this.tabBus.Controls.Add(this.lvDevices);
             this.tabBus.Name = "tabBus";
+            this.tabBus.Size = new System.Drawing.Size(752, 474);
             this.tabBus.Text = "Bus";
             //
             // lblPort
@@ -243,6 +245,7 @@ namespace Swap_Configuration
             this.tabCommand.Controls.Add(this.lblResult);
             this.tabCommand.Controls.Add(this.txtReadout);
             this.tabCommand.Name = "tabCommand";
+            this.tabCommand.Size = new System.Drawing.Size(752, 474);
             this.tabCommand.Text = "Command";
             //
             // lblScript
@@ -344,6 +347,7 @@ namespace Swap_Configuration
             this.tabTma.Controls.Add(this.btnTmaReadField);
             this.tabTma.Controls.Add(this.txtTmaReadout);
             this.tabTma.Name = "tabTma";
+            this.tabTma.Size = new System.Drawing.Size(752, 474);
             this.tabTma.Text = "TMA";
             //
             // lblTma
@@ -481,6 +485,7 @@ namespace Swap_Configuration
             this.tabConfig.Controls.Add(this.btnDownload);
             this.tabConfig.Controls.Add(this.lblConfigResult);
             this.tabConfig.Name = "tabConfig";
+            this.tabConfig.Size = new System.Drawing.Size(752, 474);
             this.tabConfig.Text = "Configuration";
             //
             // lblAntModel
@@ -595,6 +600,7 @@ namespace Swap_Configuration
             this.tabTest.Controls.Add(this.btnSave);
             this.tabTest.Controls.Add(this.lblRunStatus);
             this.tabTest.Name = "tabTest";
+            this.tabTest.Size = new System.Drawing.Size(752, 474);
             this.tabTest.Text = "Test";
             //
             // gridParams
@@ -733,6 +739,7 @@ namespace Swap_Configuration
             this.tabNgcr2.Controls.Add(this.tvNgcr2);
             this.tabNgcr2.Controls.Add(this.pgPart);
             this.tabNgcr2.Name = "tabNgcr2";
+            this.tabNgcr2.Size = new System.Drawing.Size(752, 474);
             this.tabNgcr2.Text = "NGCR2";
             //
             // lblFolder
