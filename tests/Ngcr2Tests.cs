@@ -72,7 +72,7 @@ namespace Swap_Configuration.Tests
                 txtFolder.Text = Path.Combine(folder, "empty");
                 Directory.CreateDirectory(txtFolder.Text);
                 load.PerformClick();
-                Assert.Equal(0, tree.Nodes.Count);
+                Assert.Empty(tree.Nodes);
 
                 txtFolder.Text = folder;
                 load.PerformClick();

@@ -8,17 +8,12 @@ namespace Swap_Configuration.Tests
     [Collection("Bus")]
     public class TmaTests
     {
-        private static T find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
-        }
-
         private static string click(frmMain form, string button)
         {
-            find<Button>(form, button).PerformClick();
-            TabControl tabs = find<TabControl>(form, "tabJobs");
+            PlanTests.find<Button>(form, button).PerformClick();
+            TabControl tabs = PlanTests.find<TabControl>(form, "tabJobs");
             Assert.True(FormTests.WaitFor(() => tabs.Enabled, 30000));
-            return find<TextBox>(form, "txtTmaReadout").Text;
+            return PlanTests.find<TextBox>(form, "txtTmaReadout").Text;
         }
 
         [Fact]
@@ -29,10 +24,10 @@ namespace Swap_Configuration.Tests
             using (frmMain form = new frmMain())
             {
                 form.Show();
-                find<TabControl>(form, "tabJobs").SelectedTab = find<TabPage>(form, "tabTma");
-                Assert.Equal("CD00009012T1", ((TMADevice)find<ComboBox>(form, "cboTma").SelectedItem).UniqueID);
-                TMADevice tma = (TMADevice)find<ComboBox>(form, "cboTma").SelectedItem;
-                ComboBox subunits = find<ComboBox>(form, "cboTmaSubunit");
+                PlanTests.find<TabControl>(form, "tabJobs").SelectedTab = PlanTests.find<TabPage>(form, "tabTma");
+                Assert.Equal("CD00009012T1", ((TMADevice)PlanTests.find<ComboBox>(form, "cboTma").SelectedItem).UniqueID);
+                TMADevice tma = (TMADevice)PlanTests.find<ComboBox>(form, "cboTma").SelectedItem;
+                ComboBox subunits = PlanTests.find<ComboBox>(form, "cboTmaSubunit");
                 Assert.Equal(new object[] { "1", "2" }, subunits.Items.Cast<object>());
 
                 subunits.SelectedItem = "1";
@@ -45,17 +40,17 @@ namespace Swap_Configuration.Tests
                 Assert.Contains("alarms = " + System.Environment.NewLine, cleared);
 
                 subunits.SelectedItem = "2";
-                find<NumericUpDown>(form, "numTmaGain").Value = 7;
+                PlanTests.find<NumericUpDown>(form, "numTmaGain").Value = 7;
                 Assert.Contains("GainFigure = 7", click(form, "btnTmaSetGain"));
-                find<NumericUpDown>(form, "numTmaGain").Value = 30;
+                PlanTests.find<NumericUpDown>(form, "numTmaGain").Value = 30;
                 string outside = click(form, "btnTmaSetGain");
                 Assert.Contains("Result: Fail", outside);
                 Assert.Contains("set gain 30: Error code returned from Device", outside);
                 Assert.Contains("GainFigure = 7", outside);
 
-                find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumBypass;
+                PlanTests.find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumBypass;
                 Assert.Contains("Mode = enumBypass", click(form, "btnTmaSetMode"));
-                find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumAmplifier;
+                PlanTests.find<ComboBox>(form, "cboTmaMode").SelectedItem = TMADevice.TMASubunit.enumMode.enumAmplifier;
                 Assert.Contains("Mode = enumAmplifier", click(form, "btnTmaSetMode"));
 
                 subunits.SelectedItem = "1";

@@ -311,6 +311,9 @@ namespace Swap_Configuration.AISG
             return msg;
         }
 
+        /// <summary>
+        /// Starts the information field of a new I-frame. Both AISG versions use the same layout.
+        /// </summary>
         public static void aisgMsgOutAddEp(byte ep, enumAISGVersion aisgVersion)
         {
             msg_out.ep = ep;
