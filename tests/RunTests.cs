@@ -15,13 +15,21 @@ namespace Swap_Configuration.Tests
             grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == parameter).Cells[1].Value = Convert.ToString(value);
         }
 
-        private static void runToEnd(frmMain form, int timeoutMs)
+        /// <summary>
+        /// Applies the parameters, starts the run and waits for its end, calling whileRunning
+        /// between the passes.
+        /// </summary>
+        private static void runToEnd(frmMain form, int timeoutMs, Action whileRunning = null)
         {
             PlanTests.find<Button>(form, "btnApply").PerformClick();
             Assert.Equal("Parameters applied", PlanTests.find<Label>(form, "lblRunStatus").Text);
             PlanTests.find<Button>(form, "btnStart").PerformClick();
             Label status = PlanTests.find<Label>(form, "lblRunStatus");
-            Assert.True(FormTests.WaitFor(() => status.Text == "Run ended", timeoutMs), status.Text);
+            Assert.True(FormTests.WaitFor(() =>
+            {
+                whileRunning?.Invoke();
+                return status.Text == "Run ended";
+            }, timeoutMs), status.Text);
         }
 
         private static frmMain openTestTab()
@@ -114,15 +122,8 @@ namespace Swap_Configuration.Tests
                 set(form, "MethodName", "MultiMultiTiltTest");
                 set(form, "EndOfPosition", "CUSTOM MIN");
                 PlanTests.find<RadioButton>(form, "rbOneByOne").Checked = true;
-                PlanTests.find<Button>(form, "btnApply").PerformClick();
-                PlanTests.find<Button>(form, "btnStart").PerformClick();
-                Label status = PlanTests.find<Label>(form, "lblRunStatus");
                 int mostActive = 0;
-                Assert.True(FormTests.WaitFor(() =>
-                {
-                    mostActive = Math.Max(mostActive, subunits().Count(s => s.Activated));
-                    return status.Text == "Run ended";
-                }, 240000), status.Text);
+                runToEnd(form, 240000, () => mostActive = Math.Max(mostActive, subunits().Count(s => s.Activated)));
                 Assert.Equal(1, mostActive);
                 Assert.All(subunits(), s => Assert.True(s.TestedMovements >= s.TestParam.TotalMovements));
                 form.Close();
