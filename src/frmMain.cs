@@ -422,7 +422,18 @@ namespace Swap_Configuration
 
         private void btnTmaSetGain_Click(object sender, EventArgs e)
         {
-            byte gain = (byte)numTmaGain.Value;
+            byte gain;
+            try
+            {
+                // Under Mono the typed text is not the box's Value until the box loses focus.
+                numTmaGain.Value = decimal.Parse(numTmaGain.Text);
+                gain = (byte)numTmaGain.Value;
+            }
+            catch (Exception ex)
+            {
+                txtTmaReadout.Text = "Gain must be a number from " + numTmaGain.Minimum + " to " + numTmaGain.Maximum + ": " + ex.Message;
+                return;
+            }
             runTma(tmaProcedure("set gain " + gain, t => t.InvokeTMASetGain, nr => new TMADevice.tmaSetGainArgs(nr, gain)),
                 tmaProcedure("get gain", t => t.InvokeTMAGetGain, nr => new TMADevice.tmaGetGainArgs(nr)));
         }

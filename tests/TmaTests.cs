@@ -40,9 +40,12 @@ namespace Swap_Configuration.Tests
                 Assert.Contains("alarms = " + System.Environment.NewLine, cleared);
 
                 subunits.SelectedItem = "2";
-                PlanTests.find<NumericUpDown>(form, "numTmaGain").Value = 7;
+                NumericUpDown gain = PlanTests.find<NumericUpDown>(form, "numTmaGain");
+                gain.Text = "7";
                 Assert.Contains("GainFigure = 7", click(form, "btnTmaSetGain"));
-                PlanTests.find<NumericUpDown>(form, "numTmaGain").Value = 30;
+                gain.Text = "x";
+                Assert.StartsWith("Gain must be a number from 0 to 255", click(form, "btnTmaSetGain"));
+                gain.Text = "30";
                 string outside = click(form, "btnTmaSetGain");
                 Assert.Contains("Result: Fail", outside);
                 Assert.Contains("set gain 30: Error code returned from Device", outside);
