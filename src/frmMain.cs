@@ -149,19 +149,38 @@ namespace Swap_Configuration
         private static string describe(object item)
         {
             StringBuilder text = new StringBuilder();
-            if (item != null)
-            {
-                foreach (PropertyInfo property in item.GetType().GetProperties())
-                {
-                    if (property.GetIndexParameters().Length > 0)
-                        continue;
-                    object value = property.GetValue(item, null);
-                    if (value is System.Collections.IEnumerable && !(value is string))
-                        value = string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>());
-                    text.AppendLine(property.Name + " = " + value);
-                }
-            }
+            describe(item, string.Empty, text);
             return text.ToString();
+        }
+
+        /// <summary>
+        /// Lists the item's properties, each under the prefix; a value that is one of the tool's
+        /// own records, or a list of them, is listed property by property under its name.
+        /// </summary>
+        private static void describe(object item, string prefix, StringBuilder text)
+        {
+            if (item == null)
+                return;
+            foreach (PropertyInfo property in item.GetType().GetProperties())
+            {
+                if (property.GetIndexParameters().Length > 0)
+                    continue;
+                object value = property.GetValue(item, null);
+                string name = prefix + property.Name;
+                object[] members = value is System.Collections.IEnumerable && !(value is string) ? ((System.Collections.IEnumerable)value).Cast<object>().ToArray() : null;
+                if (isRecord(value))
+                    describe(value, name + ".", text);
+                else if (members != null && members.Any(isRecord))
+                    for (int i = 0; i < members.Length; i++)
+                        describe(members[i], name + "[" + i + "].", text);
+                else
+                    text.AppendLine(name + " = " + (members == null ? value : string.Join(", ", members)));
+            }
+        }
+
+        private static bool isRecord(object value)
+        {
+            return value != null && value.GetType().IsClass && value.GetType().Assembly == typeof(frmMain).Assembly;
         }
 
         #endregion

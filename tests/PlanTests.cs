@@ -82,6 +82,7 @@ namespace Swap_Configuration.Tests
                 select(form, "AB00001234X1");
                 Assert.Contains("Result: Pass", run(form, "SRETScript.setTiltNormal", "1", "37 00"));
                 Assert.Contains("CurrentTilt = 55", run(form, "SRETScript.getTilt", "1", ""));
+                Assert.Contains("Telemetry.Temp = 2350" + Environment.NewLine, run(form, "SharedScript.GetCRETTelemetry", "", ""));
 
                 select(form, "AB00005678M1");
                 Assert.Contains("Result: Pass", run(form, "MRETScript.antennaSetTiltNormal", "2", "28 00"));
