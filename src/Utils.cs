@@ -452,7 +452,7 @@ namespace Swap_Configuration
             // separated by tabs.
             if (TryGetCLSIDFromDisplayName(displayName, out var clsid))
             {
-                var monikerKey = Registry.ClassesRoot.OpenSubKey(@"\CLSID\" + clsid);
+                var monikerKey = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid);
                 if (monikerKey != null)
                 {
                     using (monikerKey)

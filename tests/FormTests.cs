@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -58,12 +59,28 @@ namespace Swap_Configuration.Tests
                 Assert.True(WaitFor(() => output.Text.Contains("end of empty table")));
                 Assert.EndsWith("Connection checking" + Environment.NewLine + "end of empty table" + Environment.NewLine, output.Text);
 
-                Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", "!First.Object|clsid:Second");
-                item.PerformClick();
-                Assert.True(WaitFor(() => output.Text.Contains("clsid:Second")), output.Text);
-                int heading = output.Text.LastIndexOf("Connection checking");
-                Assert.True(heading < output.Text.IndexOf("!First.Object") && output.Text.IndexOf("!First.Object") < output.Text.IndexOf("clsid:Second"));
-                Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", null);
+                // A name with a CLSID is followed by the class name and server paths of its key.
+                string clsid = Guid.NewGuid().ToString("B").ToUpper();
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"CLSID\" + clsid))
+                using (RegistryKey server = key.CreateSubKey("InprocServer32"))
+                {
+                    key.SetValue("", "Bench.Class");
+                    server.SetValue("", "/opt/bench/server.so");
+                }
+                try
+                {
+                    Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", "!First.Object|!" + clsid + "|clsid:Second");
+                    item.PerformClick();
+                    Assert.True(WaitFor(() => output.Text.Contains("clsid:Second")), output.Text);
+                    int heading = output.Text.LastIndexOf("Connection checking");
+                    int withClsid = output.Text.IndexOf("!" + clsid + "\tBench.Class\t/opt/bench/server.so\t" + Environment.NewLine);
+                    Assert.True(heading < output.Text.IndexOf("!First.Object") && output.Text.IndexOf("!First.Object") < withClsid && withClsid < output.Text.IndexOf("clsid:Second"), output.Text);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("ROT_DISPLAY_NAMES", null);
+                    Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + clsid);
+                }
                 form.Close();
             }
         }
