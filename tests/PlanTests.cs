@@ -127,5 +127,20 @@ namespace Swap_Configuration.Tests
                 form.Close();
             }
         }
+
+        [Fact]
+        public void DeviceTypeSubstanceSendsTheValueItChecks()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                select(form, "AB00001234X1");
+                Assert.Contains("Result: Pass", run(form, "SRETScript.deviceTypeSubstance", "", ""));
+                Assert.Contains(" 81 F0 04 04 02 01 00 ", AISGComm.AISGTraceList.Last(l => l.Contains(" TX ") && l.Contains(" 81 F0 04 04 02 ")));
+                select(form, "AB00005678M1");
+                Assert.Contains("Result: Pass", run(form, "MRETScript.deviceTypeSubstance", "", ""));
+                Assert.Contains(" 81 F0 04 04 02 11 00 ", AISGComm.AISGTraceList.Last(l => l.Contains(" TX ") && l.Contains(" 81 F0 04 04 02 ")));
+                form.Close();
+            }
+        }
     }
 }

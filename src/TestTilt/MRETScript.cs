@@ -96,8 +96,8 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
 
-                // The request carries a 2-byte field; the reply must match exactly {0x11, 0x00}.
-                AISGComm.msg_out.parameters.user.device_type_substance = new byte[2];
+                // The request carries the 2-byte field {0x11, 0x00}; the reply must match it exactly.
+                AISGComm.msg_out.parameters.user.device_type_substance = new byte[] { 0x11, 0x00 };
                 AISGComm.SendMsgWithTimeOut(500);
 
                 if (result.status == Global.TestResult.enumTestStatus.Pass)

@@ -35,7 +35,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
-                AISGComm.msg_out.parameters.user.device_type_substance = new byte[2];               
+                AISGComm.msg_out.parameters.user.device_type_substance = new byte[] { 0x01, 0x00 };
                 AISGComm.SendMsgWithTimeOut();
                 if (AISGComm.aisg_no_reply)
                 {
