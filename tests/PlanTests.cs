@@ -124,6 +124,14 @@ namespace Swap_Configuration.Tests
                 string noSubunit = run(form, "MRETScript.antennaGetTilt", "", "");
                 Assert.DoesNotContain("Result: Pass", noSubunit);
                 Assert.Contains("subunit (none)", noSubunit);
+
+                // A movement script on a subunit the device does not have fails, and says why.
+                string fast = run(form, "SharedScript.FastSetTilt", "9", "");
+                Assert.Contains("Result: Fail", fast);
+                Assert.Contains("Subunit 9 not found", fast);
+                string position = run(form, "SharedScript.SetPosition", "9", "");
+                Assert.Contains("Result: Fail", position);
+                Assert.Contains("Can not find subunit with subunit number: 9", position);
                 form.Close();
             }
         }

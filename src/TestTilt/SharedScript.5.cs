@@ -427,9 +427,9 @@ namespace Swap_Configuration.TestTilt
             }
             finally
             {
-                // This runs even after an exception. If mSubunit or dut is still null, the block
-                // throws from inside finally.
-                if (result.status == TestResult.enumTestStatus.Fail)
+                // This runs even after an exception. Without the subunit (or the DUT) nothing is
+                // recorded, and the failed result is returned.
+                if (result.status == TestResult.enumTestStatus.Fail && mSubunit != null)
                 {
                     // In RANDOMOUT mode a failure counts as reaching the end position, so the test
                     // does not keep walking after an error.
@@ -464,7 +464,7 @@ namespace Swap_Configuration.TestTilt
                     dut.ProcessingStatus = enumProcessingStatus.Stop;
                 }
 
-                if (dut.ProcessingStatus == enumProcessingStatus.Stop)
+                if (mSubunit != null && dut.ProcessingStatus == enumProcessingStatus.Stop)
                 {
                     if (!Global.globalSettings.FailureLogOnly)
                     {

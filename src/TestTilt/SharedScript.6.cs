@@ -56,6 +56,7 @@ namespace Swap_Configuration.TestTilt
 				}
 				if (tilt == null) {
 					result.AddResult(LogTest.Error("Subunit " + a.SubunitNr + " not found in system."));
+					return result;
 				}
 				
 				string tempAISGTrace = String.Empty;
@@ -359,7 +360,7 @@ namespace Swap_Configuration.TestTilt
 			} catch (Exception e) {
 				result.UpdateResult(LogTest.Error(e.Message));
 			}finally{
-				if(result.status==TestResult.enumTestStatus.Fail){
+				if(result.status==TestResult.enumTestStatus.Fail && tilt!=null){
 					
 					// A failed random-distance run is marked as having reached its end so it does
 					// not keep stepping.
@@ -390,7 +391,7 @@ namespace Swap_Configuration.TestTilt
 					dut.ProcessingStatus = enumProcessingStatus.Stop;
 				}
 				
-				if(dut.ProcessingStatus == enumProcessingStatus.Stop){
+				if(tilt!=null && dut.ProcessingStatus == enumProcessingStatus.Stop){
 					if(!Global.globalSettings.FailureLogOnly) {
 						AddedTestRecord(a.system, dut, tilt, result);
 						AddTelemRecord(a.system, dut, tilt, result);
