@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -133,6 +134,16 @@ namespace Swap_Configuration.Tests
                 Assert.Contains("Result: Fail", position);
                 Assert.Contains("Can not find subunit with subunit number: 9", position);
                 form.Close();
+            }
+
+            // A device that is not in the given system fails the command instead of throwing.
+            RETSystem mretSystem = Global.TiltTestPlanDoc.RETSystemList.Single(s => s.GroupName == "AB00005678M1");
+            foreach (Func<List<object>, Global.TestResult> script in new Func<List<object>, Global.TestResult>[] { TestTilt.SharedScript.GetCRETTemperature, TestTilt.SRETScript.getTilt })
+            {
+                CSLog.Output.LogTest.Init("DUT not in the system");
+                Global.TestResult result = script(new List<object> { new TestTilt.SharedScript.ShareScriptArgs(mretSystem, "AB00001234X1", "1", new Global.TestResult(Global.TestResult.enumTestStatus.Pass)) });
+                CSLog.Output.LogTest.Done();
+                Assert.Equal(Global.TestResult.enumTestStatus.Fail, result.status);
             }
         }
 

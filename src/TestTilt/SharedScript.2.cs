@@ -440,7 +440,7 @@ namespace Swap_Configuration.TestTilt
                 }
             }
 
-            if (!string.IsNullOrEmpty(scriptArgs.SubunitNr))
+            if (dut != null && !string.IsNullOrEmpty(scriptArgs.SubunitNr))
             {
                 foreach (Subunit tmpSubunit in dut.Subunits)
                 {
@@ -462,7 +462,7 @@ namespace Swap_Configuration.TestTilt
                 }
                 else
                 {
-                    deviceIdentifier = dut.Information.DeviceID + ":";
+                    deviceIdentifier = scriptArgs.DeviceID + ":";
                 }
 
 

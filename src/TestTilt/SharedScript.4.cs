@@ -40,8 +40,8 @@ namespace Swap_Configuration.TestTilt
                     break;
                 }
             }
-            // The subunit is looked up only when one is named; dut must then be found.
-            if (!string.IsNullOrEmpty(scriptArgs.SubunitNr))
+            // The subunit is looked up only when one is named and the DUT was found.
+            if (dut != null && !string.IsNullOrEmpty(scriptArgs.SubunitNr))
             {
                 foreach (Subunit s in dut.Subunits)
                 {
