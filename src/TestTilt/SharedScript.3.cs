@@ -191,8 +191,8 @@ namespace Swap_Configuration.TestTilt
 
                                 string tempString = "";
                                 // Return code 0x00 means success and leads to field parsing. 0x0B
-                                // leads to a list of failure codes. Any other value returns with
-                                // no error recorded.
+                                // leads to a list of failure codes. Any other value is recorded as
+                                // a failure itself.
                                 if (AISG.AISGComm.msg_in.payload[index] == 0x00)
                                 {
                                     byte[] temp = null;
@@ -810,6 +810,10 @@ namespace Swap_Configuration.TestTilt
                                         dut.Information.JamRetriesEnable = false;
                                     }
                                     return result;
+                                }
+                                else
+                                {
+                                    result.UpdateResult(LogTest.Error(AISG.AISGComm.RETCODE.ConvertToString(AISG.AISGComm.msg_in.payload[index], device.ProdNr)));
                                 }
                             }
                         }

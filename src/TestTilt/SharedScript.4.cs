@@ -494,6 +494,8 @@ namespace Swap_Configuration.TestTilt
                                     return result;
                                 }  
                             }
+                            // Any other return code is a failure in itself.
+                            result.UpdateResult(CSLog.Output.LogTest.Error(RETCODE.ConvertToString(msg_in.payload[countFrom], device.ProdNr)));
                         }
                     }
                     if (CheckErrorInDecodeMsgInResult(math_result, 1))
