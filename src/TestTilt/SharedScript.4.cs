@@ -166,7 +166,7 @@ namespace Swap_Configuration.TestTilt
             msg_out.pf = 1;
             msg_out.parameters = new Identifier();
 
-            SendMsgWithTimeOut(500);
+            SendMsgWithTimeOut(GetCommandResponseTimeOut(Command));
 
             // Delivery parameters are cleared after every send, whether or not a reply comes. A
             // command that writes data must set them again before each call.
