@@ -276,6 +276,7 @@ namespace Swap_Configuration.TestTilt
                                                 catch (Exception ex)
                                                 {
                                                     tempString += ex.Message + "\r\n";
+                                                    result.UpdateResult(LogTest.Error(ex.Message));
                                                 }
 
                                                 break;
