@@ -29,8 +29,9 @@ namespace Swap_Configuration.TestTilt
                 return result;
             }
 
-            // Captured before the send because DeliveryParam is cleared once the frame goes out,
-            // and the 0xBB reply handler still needs to know which state was requested.
+            // Taken before the send because DeliveryParam is cleared once the frame goes out,
+            // and the 0xBB reply handler still needs to know which state was requested; a resend
+            // takes it from the stored frame.
             bool Jam_Enable = false;
 
             // Outgoing frames always carry the first vendor code. Replies are accepted with either
@@ -103,6 +104,11 @@ namespace Swap_Configuration.TestTilt
 
                 if (Multi)
                     AISG.AISGComm.msg_out = subunitundertest.Msg_Out;
+
+                // DeliveryParam is gone by now, so the requested state is read back from the
+                // stored frame: vendor code, command, then the parameter byte.
+                if (Command == 0xbb)
+                { Jam_Enable = (AISG.AISGComm.msg_out.payload[3] == 0x01); }
 
                 // A resend switches the frame type to 1. Only the first send goes out with frame
                 // type 0.
