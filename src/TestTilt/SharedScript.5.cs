@@ -440,7 +440,7 @@ namespace Swap_Configuration.TestTilt
                     }
                     mSubunit.TemporaryMovementCouters = string.Empty;
 
-                    if ((dut.Information.ProductType.ToUpper().Contains("DP-1") && (!dut.Information.ProductType.ToUpper().Contains("DP-1Pro"))))
+                    if ((dut.Information.ProductType.ToUpper().Contains("DP-1") && (!dut.Information.ProductType.ToUpper().Contains("DP-1PRO"))))
                     {
                         // Command 0x61 is sent only when the device can still answer.
                         // SaveAISGTrace runs either way.
