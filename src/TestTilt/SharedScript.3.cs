@@ -612,12 +612,12 @@ namespace Swap_Configuration.TestTilt
                                                 dut.Information.SWBuildDate = string.Empty;
                                                 if (EXELength > 0)
                                                 {
-                                                    tempString += "EXEVersion= " + Utils.bytesToString(AISG.AISGComm.msg_in.payload, ++index, EXELength) + "\r\n";
+                                                    tempString += "EXEVersion= " + Utils.bytesToString(AISG.AISGComm.msg_in.payload, index + 1, EXELength) + "\r\n";
                                                 }
                                                 // After this step index points at the build-date
                                                 // length byte. That byte is read without a
                                                 // pre-increment, so the date text starts at ++index.
-                                                index += EXELength;
+                                                index += EXELength + 1;
                                                 EXELength = AISG.AISGComm.msg_in.payload[index];
                                                 if (EXELength > 0)
                                                 {
