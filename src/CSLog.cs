@@ -61,6 +61,8 @@ namespace Swap_Configuration {
 
         public void Dispose() {
             ExitThread();
+            // Wakes the worker if it waits on an empty queue, so it sees the exit flag.
+            _whandle.Set();
             _worker.Join();
             _whandle.Close();
         }
@@ -169,8 +171,8 @@ namespace Swap_Configuration {
                 }
 
                 public static void Init(int testStep, int testErrCount) {
-                    testStep = 0;
-                    testErrCount = 0;
+                    LogTest.testStep = 0;
+                    LogTest.testErrCount = 0;
                     testDidInit = true;
                 }
 

@@ -101,6 +101,26 @@ namespace Swap_Configuration.Tests
             Assert.Equal(Global.TestResult.enumTestStatus.Pass, results[1].status);
         }
 
+        [Fact]
+        public void LogWorkerEndsOnDisposeAndTestCountsStartAnew()
+        {
+            CSLog log = new CSLog();
+            // The worker is left waiting on its empty queue.
+            System.Threading.Thread.Sleep(200);
+            System.Threading.Thread dispose = new System.Threading.Thread(log.Dispose) { IsBackground = true };
+            dispose.Start();
+            Assert.True(dispose.Join(5000));
+
+            CSLog.Output.LogTest.Init();
+            CSLog.Output.LogTest.Step("first");
+            CSLog.Output.LogTest.Error("first failed");
+            CSLog.Output.LogTest.Done();
+            CSLog.Output.LogTest.Init(0, 0);
+            Assert.Equal(0, CSLog.Output.LogTest.GetTestStep());
+            Assert.Equal(0, CSLog.Output.LogTest.GetErrorCount());
+            CSLog.Output.LogTest.Done();
+        }
+
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
         {
             Stopwatch sw = Stopwatch.StartNew();
