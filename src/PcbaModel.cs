@@ -40,9 +40,13 @@ namespace Swap_Configuration
                 // example, "jd2  " becomes "JD2".
                 BuildCode = strparts[1].Trim().ToUpper();
                 // Parsing as an integer drops leading zeros, so "0003" becomes "3". A revision
-                // that is not numeric throws a FormatException instead of returning an empty
-                // result.
-                pcbaVERSION = Convert.ToInt32(strparts[2].Trim()).ToString();
+                // that is not numeric gives an empty result, as other malformed serials do.
+                int revision;
+                if (!int.TryParse(strparts[2].Trim(), out revision))
+                {
+                    return retpn;
+                }
+                pcbaVERSION = revision.ToString();
             }
             else if (pcbaHw.Equals("6", StringComparison.OrdinalIgnoreCase) || pcbaHw.Equals("4", StringComparison.OrdinalIgnoreCase))
             {

@@ -161,5 +161,11 @@ namespace Swap_Configuration.Tests
                 form.Close();
             }
         }
+
+        [Fact]
+        public void PcbaSerialWithRevisionThatIsNoNumberGivesNoPartNumber()
+        {
+            Assert.Equal("", PcbaModel.ConvertPcbaPn2RetPn("5-JD2  -00X3"));
+        }
     }
 }
