@@ -75,15 +75,16 @@ namespace Swap_Configuration
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] stringToBytes(string str, int pad_count, Char pad_char)
         {
-            // The result is str.Length + pad_count bytes, with the padding at the end. For
+            // The result is the UTF-8 bytes of str and pad_count bytes of padding at the end. For
             // example, "AB", 3, ' ' gives 41 42 20 20 20.
-            byte[] bytes = new byte[str.Length + pad_count];
+            byte[] text = Encoding.UTF8.GetBytes(str);
+            byte[] bytes = new byte[text.Length + pad_count];
 
-            Array.Copy(Encoding.UTF8.GetBytes(str), bytes, str.Length);
+            Array.Copy(text, bytes, text.Length);
 
             while (pad_count > 0)
             {
-                // pad_count counts down, so this fills the positions from str.Length up to the
+                // pad_count counts down, so this fills the positions after the text up to the
                 // end.
                 bytes[bytes.Length - pad_count] = (byte)pad_char;
 
@@ -180,11 +181,12 @@ namespace Swap_Configuration
             if (data != null && data != string.Empty)
             {
                 byte[] temp_arry = stringToBytes(data);
-                // Layout is a length byte, then the data, then a trailing zero. "ABC" gives 03 41
-                // 42 43 00. Null or empty input returns an empty array, never null.
-                dst_arry = new byte[data.Length + 2];
+                // Layout is a length byte counting the UTF-8 bytes, then the data, then a trailing
+                // zero. "ABC" gives 03 41 42 43 00. Null or empty input returns an empty array,
+                // never null.
+                dst_arry = new byte[temp_arry.Length + 2];
                 Array.Copy(temp_arry, 0, dst_arry, 1, temp_arry.Length);
-                dst_arry[0] = (byte)data.Length;
+                dst_arry[0] = (byte)temp_arry.Length;
                 dst_arry[dst_arry.Length - 1] = 0;
             }
 
@@ -208,8 +210,9 @@ namespace Swap_Configuration
             lst.Add(Convert.ToByte('M'));
             lst.Add(0xFA);
             lst.Add(0x01);
-            // Convert.ToByte throws OverflowException if the model length is above 255.
-            lst.Add(Convert.ToByte(data.AntModel.Length));
+            // The length counts the model's UTF-8 bytes. Convert.ToByte throws OverflowException
+            // if it is above 255.
+            lst.Add(Convert.ToByte(stringToBytes(data.AntModel).Length));
             // Add Ant Model.
             byte[] temp = stringToBytes(data.AntModel);
             foreach (byte b in temp)

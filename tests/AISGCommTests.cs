@@ -80,6 +80,12 @@ namespace Swap_Configuration.Tests
             Assert.True(AISGComm.CheckErrorInDecodeMsgInResult(AISGComm.decodeMsgIn(device), AISGComm.decodeMsgInRetransmit));
             Assert.False(AISGComm.CheckErrorInDecodeMsgInResult(AISGComm.decodeMsgIn(device), AISGComm.decodeMsgInSuccess));
         }
+
+        [Fact]
+        public void ParameterTextIsSentWithItsUtf8Length()
+        {
+            Assert.Equal(new byte[] { 3, 0xC3, 0x84, 0x31, 0 }, Utils.FormatParameterArry("\u00C41"));
+        }
     }
 
     [Collection("Bus")]
