@@ -430,10 +430,9 @@ namespace Swap_Configuration
                 duts.Clear();
                 foreach (var dut in _dutTable)
                 {
-                    // Uses Contains, not equality, so a model whose name is a substring of another
-                    // also takes that model's DUTs when it is processed first. The removal below
-                    // stops any DUT landing in two systems.
-                    if (dut.Information.ProductType.ToUpper().Contains(ID))
+                    // Equality, so a model whose name is a substring of another does not take
+                    // that model's DUTs. The removal below stops any DUT landing in two systems.
+                    if (dut.Information.ProductType.ToUpper() == ID)
                     {
                         duts.Add(dut);
                     }

@@ -167,5 +167,23 @@ namespace Swap_Configuration.Tests
         {
             Assert.Equal("", PcbaModel.ConvertPcbaPn2RetPn("5-JD2  -00X3"));
         }
+
+        [Fact]
+        public void ModelWhoseNameHoldsAnotherIsGroupedApart()
+        {
+            TiltTestPlanDocument plan = new TiltTestPlanDocument();
+            IList<RETSystem> systems = plan.RETSystemList;
+            typeof(TiltTestPlanDocument).GetField("_dutTable", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plan, new[] { "XR-1", "XR-10" }.Select((model, i) =>
+            {
+                DUT dut = new DUT();
+                dut.Information.DeviceID = "ZZ000012X" + i;
+                dut.Information.Type = "SRET";
+                dut.Information.ProductType = model;
+                dut.Subunits.Add(new Subunit());
+                return dut;
+            }).ToList());
+            typeof(TiltTestPlanDocument).GetMethod("CreateRETSystemList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plan, null);
+            Assert.Equal(new[] { "XR-1", "XR-10" }, systems.Select(sys => string.Join(",", sys.DUTs.Select(d => d.Information.ProductType))));
+        }
     }
 }
