@@ -569,6 +569,8 @@ namespace Swap_Configuration
             if (_dutTable == null)
                 _dutTable = new List<DUT>();
             _dutTable.Clear();
+            // The one-by-one queue holds sub-units of the old plan.
+            AllSubunitIDList.Clear();
             Swap_Configuration.AISG.AISGTask scanDuts = new Swap_Configuration.AISG.AISGTask();
             scanDuts.ClassName = typeof(Swap_Configuration.ScriptLibrary.ShareScript);
             scanDuts.MethodName = "ScanDUTs";
@@ -1044,6 +1046,13 @@ namespace Swap_Configuration
                 // once the previous one has reached its end position.
                 if (!dut.GetSubunitbySubunitID(ActivatedSubunitID).Activated)
                     ActiveOneSubunit();
+                // A queued sub-unit deselected or finished since the queue was filled is dropped;
+                // the next call takes the next one.
+                if (dut.ActivatedSubunitID != ActivatedSubunitID)
+                {
+                    AllSubunitIDList.Remove(ActivatedSubunitID);
+                    return;
+                }
                 // ActivatedDUT is assumed non-null here; a stale ID no longer in any system would
                 // throw.
                 switch (dut.ProcessingStatus)
@@ -1070,7 +1079,8 @@ namespace Swap_Configuration
                                 DUT tmpDUT = ActivatedDUT;
                                 // If ActiveOneSubunit skipped the ID because it is no longer
                                 // selected or is finished, ActivatedDUT still finds the DUT and
-                                // puts it in cool-down without an activated sub-unit.
+                                // puts it in cool-down without an activated sub-unit; the next
+                                // call drops that ID.
                                 tmpDUT.ProcessingStatus = enumProcessingStatus.ColdDown;
                                 tmpDUT.MoveEndTime = DateTime.Now;
                             }

@@ -118,10 +118,34 @@ namespace Swap_Configuration.Tests
         {
             using (frmMain form = openTestTab())
             {
-                set(form, "TotalMovements", 3);
+                // A sub-unit queued by an earlier plan, whose device is gone, is not looked for
+                // after New plan.
+                Global.TiltTestPlanDoc.AllSubunitIDList.Add("ZZ00000000X9");
+                TabControl tabs = PlanTests.find<TabControl>(form, "tabJobs");
+                tabs.SelectedTab = PlanTests.find<TabPage>(form, "tabBus");
+                PlanTests.find<Button>(form, "btnNewPlan").PerformClick();
+                tabs.SelectedTab = PlanTests.find<TabPage>(form, "tabTest");
+                set(form, "TotalMovements", 6);
                 set(form, "MethodName", "MultiMultiTiltTest");
                 set(form, "EndOfPosition", "CUSTOM MIN");
                 PlanTests.find<RadioButton>(form, "rbOneByOne").Checked = true;
+
+                // Stopped after its first movement, the run goes on with the last system alone.
+                PlanTests.find<Button>(form, "btnApply").PerformClick();
+                PlanTests.find<Button>(form, "btnStart").PerformClick();
+                Assert.True(FormTests.WaitFor(() => subunits().Any(s => s.TestedMovements > 0), 60000));
+                PlanTests.find<Button>(form, "btnStop").PerformClick();
+                Assert.True(FormTests.WaitFor(() => PlanTests.find<Label>(form, "lblRunStatus").Text == "Run ended", 60000));
+                RETSystem last = Global.TiltTestPlanDoc.RETSystemList.Last();
+                TreeView tree = PlanTests.find<TreeView>(form, "tvPlan");
+                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Tag == last);
+                CheckBox allSystems = PlanTests.find<CheckBox>(form, "chkAllSystems");
+                allSystems.Checked = false;
+                runToEnd(form, 120000);
+                Assert.All(last.DUTs.SelectMany(d => d.Subunits), s => Assert.True(s.TestedMovements >= s.TestParam.TotalMovements));
+
+                allSystems.Checked = true;
+                set(form, "TotalMovements", 3);
                 int mostActive = 0;
                 runToEnd(form, 240000, () => mostActive = Math.Max(mostActive, subunits().Count(s => s.Activated)));
                 Assert.Equal(1, mostActive);
