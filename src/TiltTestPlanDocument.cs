@@ -844,8 +844,7 @@ namespace Swap_Configuration
 
         /// <summary>
         /// Runs one movement step for each activated sub-unit whose DUT is ready or moving, waiting
-        /// for each in turn. An unknown MethodName returns at once and skips all remaining
-        /// sub-units and systems.
+        /// for each in turn. A sub-unit with an unknown MethodName is skipped.
         /// </summary>
         public void RunTest()
         {
@@ -901,8 +900,8 @@ namespace Swap_Configuration
                                     dut.MoveTiltTask.Args.Add(new Swap_Configuration.TestTilt.SharedScript.ShareScriptArgs(sys, dut.Information.DeviceID, subunit.Information.SubunitNr, testResult));
                                     break;
                                 default:
-                                    // Method not Assigned;
-                                    return;
+                                    // Method not Assigned; the other sub-units go on.
+                                    continue;
                             }
                             dut.taskCompleted = false;
                             dut.MoveTiltTask.OnTaskComplete += dut.ScriptTask_Completed;
@@ -1232,8 +1231,8 @@ namespace Swap_Configuration
                                     dut.MoveTiltTask.Args.Add(new Swap_Configuration.TestTilt.SharedScript.ShareScriptArgs(sys, dut.Information.DeviceID, subunit.Information.SubunitNr, testResult));
                                     break;
                                 default:
-                                    // Method not Assigned;
-                                    return;
+                                    // Method not Assigned; the other sub-units go on.
+                                    continue;
                             }
                             dut.taskCompleted = false;
                             dut.MoveTiltTask.OnTaskComplete += dut.ScriptTask_Completed;
