@@ -14,7 +14,7 @@ namespace Swap_Configuration
     public static class ReadIni
     {
         [DllImport("kernel32")]
-        private static extern Int64 WritePrivateProfileString(string section, string key, string val, string filePath);
+        private static extern Int32 WritePrivateProfileString(string section, string key, string val, string filePath);
 
         [DllImport("kernel32")]
         private static extern Int32 GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, Int32 size, string filePath);
