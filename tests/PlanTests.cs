@@ -51,6 +51,68 @@ namespace Swap_Configuration.Tests
             return find<TextBox>(form, "txtReadout").Text;
         }
 
+        /// <summary>
+        /// Runs a device procedure on the AISG worker and returns its result.
+        /// </summary>
+        private static InvokeProcedure.enumRetVal onWorker(Device device, Device.InvokeProcedureDelegate procedure, object args)
+        {
+            InvokeProcedure.enumRetVal result = InvokeProcedure.enumRetVal.invalid_response;
+            bool done = false;
+            AISGTask task = new AISGTask { ClassName = typeof(frmMain), MethodName = "RunOnWorker", Args = new System.Collections.Generic.List<object> { (Func<Global.TestResult>)(() =>
+            {
+                result = device.invokeProcedure(procedure, 1000, new System.Collections.Generic.List<object> { args });
+                return new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
+            }) } };
+            task.OnTaskComplete += (sender, e) => done = true;
+            AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(task);
+            Assert.True(FormTests.WaitFor(() => done));
+            return result;
+        }
+
+        /// <summary>
+        /// Vendor antenna data for the first motor with the given tilt limits (tenths, little-endian hex).
+        /// </summary>
+        private static string antennaData(string minTilt, string maxTilt)
+        {
+            return "01 01 64 0B 00 05 " + minTilt + " " + maxTilt + " 01 00 00 00 00 00 41 00 41 00 00 00 00 00 AA AF 00 00 52 31 41";
+        }
+
+        [Fact]
+        public void NegativeTiltsAndLimitsReadBelowZero()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                TextBox aisg = find<TextBox>(form, "txtAISG");
+                select(form, "AB00005678M1");
+                Assert.Contains("Result: Pass", run(form, "SharedScript.UnlockFactoryMode", "", ""));
+                Assert.Contains("Result: Pass", run(form, "SharedScript.SetCREAntennaData", "1", antennaData("EC FF", "64 00")));
+                Assert.Contains("Result: Pass", run(form, "MRETScript.antennaSetTiltNormal", "1", "F1 FF"));
+                run(form, "MRETScript.antennaGetTilt", "1", "");
+                Assert.True(FormTests.WaitFor(() => aisg.Text.Contains("Tilt: -1.5")), aisg.Text);
+                MRETDevice mret = (MRETDevice)DeviceTable.getDevice("AB00005678M1");
+                Assert.Equal(InvokeProcedure.enumRetVal.no_error, onWorker(mret, mret.InvokeAntennaGetTilt, new MRETDevice.antennaGetTiltArgs(1)));
+                Assert.Equal(-15, mret.Subunits[0].TiltValue);
+                run(form, "MRETScript.antennaSetTiltNormal", "1", "00 00");
+                run(form, "SharedScript.SetCREAntennaData", "1", antennaData("00 00", "64 00"));
+                run(form, "SharedScript.LockFactoryMode", "", "");
+
+                select(form, "AB00001234X1");
+                run(form, "SharedScript.UnlockFactoryMode", "", "");
+                Assert.Contains("Result: Pass", run(form, "SharedScript.SetCREAntennaData", "1", antennaData("EC FF", "96 00")));
+                find<ComboBox>(form, "cboField").SelectedItem = Fields.enumFieldNo.enumMinSupportedTilt;
+                run(form, "SRETScript.getDeviceData", "1", "");
+                Assert.True(FormTests.WaitFor(() => aisg.Text.Contains("Field number: 0x07-20")), aisg.Text);
+                Assert.Contains("Result: Pass", run(form, "SRETScript.setTiltNormal", "1", "F1 FF"));
+                SRETDevice sret = (SRETDevice)DeviceTable.getDevice("AB00001234X1");
+                Assert.Equal(InvokeProcedure.enumRetVal.no_error, onWorker(sret, sret.InvokeGetTilt, null));
+                Assert.Equal(-15, sret.Subunits[0].TiltValue);
+                run(form, "SRETScript.setTiltNormal", "1", "00 00");
+                run(form, "SharedScript.SetCREAntennaData", "1", antennaData("00 00", "96 00"));
+                run(form, "SharedScript.LockFactoryMode", "", "");
+                form.Close();
+            }
+        }
+
         [Fact]
         public void NewPlanShowsSystemsWithModelAndLimits()
         {

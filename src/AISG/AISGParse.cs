@@ -242,11 +242,11 @@ namespace Swap_Configuration.AISG
         }
 
         // reads two tilt bytes from the specified location in a buffer and returns a scaled value
-        // the read is little-endian
+        // the read is little-endian and signed: bytes F1 FF give -1.5
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static double GetTilt(byte[] ba, int twoBytesIdx)
         {
-            return GetInt16(ba, twoBytesIdx) * 0.1;
+            return (short)GetInt16(ba, twoBytesIdx) * 0.1;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -873,7 +873,7 @@ namespace Swap_Configuration.AISG
                         int index = offset + i * 2;
                         if (additionalDataField._format == DisplayFormat.int16)
                         {
-                            sb.Append(Get_uInt16(buffer, index).ToString());
+                            sb.Append(((short)Get_uInt16(buffer, index)).ToString());
                         }
                         else
                         {

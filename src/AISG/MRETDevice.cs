@@ -641,10 +641,9 @@ namespace Swap_Configuration.AISG
                                 // invalid_response.
                                 if (AISGComm.msg_in.payload.Length == 4)
                                 {
-                                    // The result is not sign-extended, so it ranges over 0 to
-                                    // 65535. For example, bytes 0x2C, 0x01 give 300. Bytes 0xEC,
-                                    // 0xFF give 65516, not -20.
-                                    Subunits[getTiltArgs.subunitNr - 1].TiltValue = AISGComm.msg_in.payload[2] | (AISGComm.msg_in.payload[3] << 8);
+                                    // The tilt is signed. For example, bytes 0x2C, 0x01 give 300
+                                    // and bytes 0xEC, 0xFF give -20.
+                                    Subunits[getTiltArgs.subunitNr - 1].TiltValue = (short)(AISGComm.msg_in.payload[2] | (AISGComm.msg_in.payload[3] << 8));
                                     return InvokeProcedure.enumRetVal.no_error;
                                 }
                             }

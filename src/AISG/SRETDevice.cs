@@ -676,11 +676,11 @@ namespace Swap_Configuration.AISG
                             if (AISGComm.msg_in.payload[0] == (byte)enumCmdRetCode.readSuccessfull)
                             {
                                 // The reply must be exactly three octets: the result code and then
-                                // a 16-bit little-endian tilt. Example: 0x2C, 0x01 gives 0x012C =
-                                // 300.
+                                // a signed 16-bit little-endian tilt. Example: 0x2C, 0x01 gives
+                                // 0x012C = 300, and 0xEC, 0xFF gives -20.
                                 if (AISGComm.msg_in.payload.Length == 3)
                                 {
-                                    Subunits[0].TiltValue = AISGComm.msg_in.payload[1] | (AISGComm.msg_in.payload[2] << 8);
+                                    Subunits[0].TiltValue = (short)(AISGComm.msg_in.payload[1] | (AISGComm.msg_in.payload[2] << 8));
                                     return InvokeProcedure.enumRetVal.no_error;
                                 }
                             }
