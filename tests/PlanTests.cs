@@ -114,6 +114,22 @@ namespace Swap_Configuration.Tests
         }
 
         [Fact]
+        public void TiltReadOfAnUncalibratedUnitIsAFailure()
+        {
+            using (frmMain form = openWithPlan())
+            {
+                select(form, "AB00001234X2");
+                run(form, "SharedScript.UnlockFactoryMode", "", "");
+                Assert.Contains("Result: Pass", run(form, "SharedScript.ResetCRETAllTablesAndData", "1", ""));
+                SRETDevice sret = (SRETDevice)DeviceTable.getDevice("AB00001234X2");
+                Assert.Equal(InvokeProcedure.enumRetVal.fail_retcode, onWorker(sret, sret.InvokeGetTilt, null));
+                Assert.Contains("Result: Pass", run(form, "SRETScript.calibrate", "1", ""));
+                run(form, "SharedScript.LockFactoryMode", "", "");
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void NewPlanShowsSystemsWithModelAndLimits()
         {
             using (frmMain form = new frmMain())

@@ -440,7 +440,7 @@ namespace Swap_Configuration.AISG
                                     }
                                     return InvokeProcedure.enumRetVal.no_error;
                                 }
-                                else if (AISGComm.msg_in.payload[result_index + 1] == (byte)enumCmdRetCode.readFailFunctionNotImplemented)
+                                else if (AISGComm.msg_in.payload[result_index] == (byte)enumCmdRetCode.readFailFunctionNotImplemented)
                                 {
                                     return InvokeProcedure.enumRetVal.fail_retcode;
                                 }
@@ -660,7 +660,6 @@ namespace Swap_Configuration.AISG
             AISGComm.msg_out.pf = (int)msg_pf_c.C_pf_valid;
             AISGComm.msg_out.parameters = new AISGComm.Identifier();
             AISGComm.SendMsgWithTimeOut(500);
-            int result_index = 3;
             if ((AISGComm.aisg_no_reply == false) && (AISGComm.messageGarbled == false))
             {
                 if (AISGComm.msg_in.frameType == (int)msg_frame_type.rep_seq)
@@ -684,7 +683,7 @@ namespace Swap_Configuration.AISG
                                     return InvokeProcedure.enumRetVal.no_error;
                                 }
                             }
-                            else if (AISGComm.msg_in.payload[(int)result_index - 2] == (byte)enumCmdRetCode.readFailFunctionNotImplemented)
+                            else if (AISGComm.msg_in.payload[0] == (byte)enumCmdRetCode.readFailFunctionNotImplemented)
                             {
                                 return InvokeProcedure.enumRetVal.fail_retcode; // eRCT response 
                             }
