@@ -121,6 +121,28 @@ namespace Swap_Configuration.Tests
             CSLog.Output.LogTest.Done();
         }
 
+        [Fact]
+        public void PollPassThatThrowsLeavesTheWorkerAndStopRunning()
+        {
+            AISG.Device broken = new AISG.SRETDevice("ZZ0000098", 0x43);
+            broken.PollStopWatch = null;
+            AISG.DeviceTable.Devices.Add(broken);
+            try
+            {
+                bool done = false;
+                AISG.AISGTask after = new AISG.AISGTask { ClassName = typeof(frmMain), MethodName = "RunOnWorker", Args = new List<object> { (Func<Global.TestResult>)(() => new Global.TestResult(Global.TestResult.enumTestStatus.Pass)) } };
+                after.OnTaskComplete += (sender, e) => done = true;
+                AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(new AISG.AISGTask { ClassName = typeof(AISG.AISGPoller), MethodName = "poll" });
+                AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(after);
+                Assert.True(WaitFor(() => done));
+                Assert.True(System.Threading.Tasks.Task.Run(() => AISG.AISGPoller.getSharedInstance().stop()).Wait(5000));
+            }
+            finally
+            {
+                AISG.DeviceTable.Devices.Remove(broken);
+            }
+        }
+
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
         {
             Stopwatch sw = Stopwatch.StartNew();

@@ -13,7 +13,7 @@ namespace Swap_Configuration.AISG
 
         private static AISGPoller sharedInstance = new AISGPoller(); // Static reference to the instance of the object
         private System.Threading.Timer timer;
-        private bool _isBusy;
+        private volatile bool _isBusy;
 
         /// <summary>
         /// Function to get a reference to the static instance of the AISGPoller
@@ -245,25 +245,31 @@ namespace Swap_Configuration.AISG
         {
             _isBusy = true;
             // Each device is polled at most once every 40000 ms. The pass itself runs about every
-            // 6 s, driven by the timer.
-            foreach (Device device in DeviceTable.Devices)
+            // 6 s, driven by the timer. A pass that throws still clears _isBusy, so stop() returns.
+            try
             {
-                long pollcheck = device.PollStopWatch.ElapsedMilliseconds;
-
-                // Poll the device if required
-                if (pollcheck >= 40000)
+                foreach (Device device in DeviceTable.Devices)
                 {
-                    // Skip the devices which are not responding
-                    if (device.NotResponding == false && device.Busy == false)
+                    long pollcheck = device.PollStopWatch.ElapsedMilliseconds;
+
+                    // Poll the device if required
+                    if (pollcheck >= 40000)
                     {
-                        pollDevice(device);
+                        // Skip the devices which are not responding
+                        if (device.NotResponding == false && device.Busy == false)
+                        {
+                            pollDevice(device);
+                        }
+                        // The stopwatch restarts even for skipped or failed devices, so they are
+                        // not checked again for 40 s.
+                        device.PollStopWatch.Restart();
                     }
-                    // The stopwatch restarts even for skipped or failed devices, so they are not
-                    // checked again for 40 s.
-                    device.PollStopWatch.Restart();
                 }
             }
-            _isBusy = false;
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         /// <summary>
@@ -277,11 +283,14 @@ namespace Swap_Configuration.AISG
             task.MethodName = "poll";
             task.Args = null;
             AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(task);
-            if (timer != null)
+            lock (this)
             {
-                // A one-shot timer re-armed after each tick keeps ticks from overlapping. Once
-                // stop() clears the field, the next tick no longer re-arms the timer.
-                timer.Change(6000, System.Threading.Timeout.Infinite);
+                if (timer != null)
+                {
+                    // A one-shot timer re-armed after each tick keeps ticks from overlapping. Once
+                    // stop() has disposed and cleared the timer, a tick no longer re-arms it.
+                    timer.Change(6000, System.Threading.Timeout.Infinite);
+                }
             }
         }
 
@@ -301,7 +310,7 @@ namespace Swap_Configuration.AISG
         
         /// <summary>
         /// Function to stop the poller
-        /// It sets the timer to null
+        /// It disposes the timer, so no armed tick fires, and sets it to null
         /// </summary>
         public void stop()
         {
@@ -311,7 +320,12 @@ namespace Swap_Configuration.AISG
                 Utils.sleep(10);
             }
 
-            timer = null;
+            lock (this)
+            {
+                if (timer != null)
+                    timer.Dispose();
+                timer = null;
+            }
         }
 
         /// <summary>

@@ -93,10 +93,18 @@ namespace Swap_Configuration.AISG
                 if (task != null)
                 {
                     // Poller tasks are matched by type name and run directly, without the
-                    // reflection call or the completion event.
+                    // reflection call or the completion event. A pass that throws is logged, and
+                    // the worker goes on with the queue.
                     if ((task.ClassName != null) && (task.ClassName.ToString() == "Swap_Configuration.AISG.AISGPoller"))
                     {
-                        AISGPoller.getSharedInstance().poll(null);
+                        try
+                        {
+                            AISGPoller.getSharedInstance().poll(null);
+                        }
+                        catch (Exception ex)
+                        {
+                            CSLog.Output.WriteLine(task.MethodName + ": " + ex.Message);
+                        }
                     }
                     else
                     {
