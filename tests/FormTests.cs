@@ -143,6 +143,14 @@ namespace Swap_Configuration.Tests
             }
         }
 
+        [Fact]
+        public void DisposeEndsAnIdleWorker()
+        {
+            AISG.AISGThreadPool pool = new AISG.AISGThreadPool();
+            System.Threading.Thread.Sleep(200);
+            Assert.True(System.Threading.Tasks.Task.Run(() => pool.Dispose()).Wait(5000));
+        }
+
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
         {
             Stopwatch sw = Stopwatch.StartNew();

@@ -70,6 +70,8 @@ namespace Swap_Configuration.AISG
         public void Dispose()
         {
             ExitThread();
+            // Wakes a worker that waits on an empty queue, so it sees the flag and Join returns.
+            _whandle.Set();
             _worker.Join();
             _whandle.Close();
         }
