@@ -86,6 +86,12 @@ namespace Swap_Configuration.Tests
         {
             Assert.Equal(new byte[] { 3, 0xC3, 0x84, 0x31, 0 }, Utils.FormatParameterArry("\u00C41"));
         }
+
+        [Fact]
+        public void FourByteFieldWithHighTopByteReadsUnsigned()
+        {
+            Assert.Equal(0x80000001u, new Fields { RawValue = new byte[] { 0x01, 0x00, 0x00, 0x80 } }.ConvertRawValueToUInt());
+        }
     }
 
     [Collection("Bus")]

@@ -436,13 +436,12 @@ namespace Swap_Configuration.AISG
 
         public uint ConvertRawValueToUInt()
         {
-            // Same little-endian sum as ConvertRawValueToInt, built in an int. Convert.ToUInt32
-            // throws OverflowException if that int is negative, as it is when the top byte of a
-            // 4-byte value is 0x80 or more.
-            int ret = 0;
+            // Same little-endian sum as ConvertRawValueToInt, built in a uint, so a 4-byte value
+            // whose top byte is 0x80 or more stays positive.
+            uint ret = 0;
             for (int i=0; i<_rawValue.Length; ++i)
             {
-                ret += _rawValue[i] << 8*i;
+                ret += (uint)_rawValue[i] << 8*i;
             }
             return Convert.ToUInt32(ret);
         }
@@ -460,7 +459,7 @@ namespace Swap_Configuration.AISG
                     int val = _rawValue[i] + (_rawValue[i + 1] << 8);
                     retStr += val.ToString();
                     // The separator is left off after the last pair.
-                    if (i < _rawValue.Length - 2)
+                    if (i + 3 < _rawValue.Length)
                         retStr += ", ";
                 }
             }
