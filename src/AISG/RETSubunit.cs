@@ -213,11 +213,9 @@ namespace Swap_Configuration.AISG
                 // Start or Restart is called.
                 if (stopwatch == null)
                     stopwatch = new Stopwatch();
-                // Convert.ToInt32 rounds the fractional milliseconds to the nearest whole number
-                // (midpoint to even), so 2.5 ms reads as 2 and 3.5 ms as 4. It throws
-                // OverflowException once elapsed time passes int.MaxValue ms, about 24.8 days,
-                // even though the property is a long.
-                return Convert.ToInt32(stopwatch.Elapsed.TotalMilliseconds);
+                // Convert.ToInt64 rounds the fractional milliseconds to the nearest whole number
+                // (midpoint to even), so 2.5 ms reads as 2 and 3.5 ms as 4.
+                return Convert.ToInt64(stopwatch.Elapsed.TotalMilliseconds);
             }
         }
 
