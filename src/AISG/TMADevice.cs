@@ -95,7 +95,7 @@ namespace Swap_Configuration.AISG
               // Payload byte 0 is the return code (0 is success, 11 is failure) and byte 1 is the
               // subunit count. A count of 3 gives subunits named "1", "2" and "3", replacing those
               // of an earlier connect.
-              if ((int) AISGComm.msg_in.payload[0] == 0)
+              if ((int) AISGComm.msg_in.payload[0] == 0 && AISGComm.msg_in.payload.Length > 1)
               {
                 this.Subunits.Clear();
                 for (byte index = (byte) 0; (int) index < (int) AISGComm.msg_in.payload[1]; ++index)
