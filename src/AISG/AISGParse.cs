@@ -756,7 +756,7 @@ namespace Swap_Configuration.AISG
                         strings.Add(string.Format("Return code: {0}", returnCode));
                         if (!Enum.IsDefined(typeof(VendorReturnCode), returnCode))
                         {
-                            strings.Add("Unexpected VendorReturnCode: [0]");
+                            strings.Add(string.Format("Unexpected VendorReturnCode: [{0}]", ByteTo_0x_HexString(ba[octetIndex])));
                         }
                         else if (returnCode != VendorReturnCode.VENDOR_OK && returnCode != VendorReturnCode.VENDOR_FAIL)
                         {
