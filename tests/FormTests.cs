@@ -102,14 +102,14 @@ namespace Swap_Configuration.Tests
         }
 
         [Fact]
-        public void LogWorkerEndsOnDisposeAndTestCountsStartAnew()
+        public void IdleWorkersEndOnDisposeAndTestCountsStartAnew()
         {
             CSLog log = new CSLog();
-            // The worker is left waiting on its empty queue.
+            AISG.AISGThreadPool pool = new AISG.AISGThreadPool();
+            // The workers are left waiting on their empty queues.
             System.Threading.Thread.Sleep(200);
-            System.Threading.Thread dispose = new System.Threading.Thread(log.Dispose) { IsBackground = true };
-            dispose.Start();
-            Assert.True(dispose.Join(5000));
+            Assert.True(endsWithin(log.Dispose, 5000));
+            Assert.True(endsWithin(pool.Dispose, 5000));
 
             CSLog.Output.LogTest.Init();
             CSLog.Output.LogTest.Step("first");
@@ -135,7 +135,7 @@ namespace Swap_Configuration.Tests
                 AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(new AISG.AISGTask { ClassName = typeof(AISG.AISGPoller), MethodName = "poll" });
                 AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(after);
                 Assert.True(WaitFor(() => done));
-                Assert.True(System.Threading.Tasks.Task.Run(() => AISG.AISGPoller.getSharedInstance().stop()).Wait(5000));
+                Assert.True(endsWithin(AISG.AISGPoller.getSharedInstance().stop, 5000));
             }
             finally
             {
@@ -143,12 +143,11 @@ namespace Swap_Configuration.Tests
             }
         }
 
-        [Fact]
-        public void DisposeEndsAnIdleWorker()
+        private static bool endsWithin(System.Threading.ThreadStart call, int timeoutMs)
         {
-            AISG.AISGThreadPool pool = new AISG.AISGThreadPool();
-            System.Threading.Thread.Sleep(200);
-            Assert.True(System.Threading.Tasks.Task.Run(() => pool.Dispose()).Wait(5000));
+            System.Threading.Thread thread = new System.Threading.Thread(call) { IsBackground = true };
+            thread.Start();
+            return thread.Join(timeoutMs);
         }
 
         internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)

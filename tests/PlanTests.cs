@@ -58,9 +58,9 @@ namespace Swap_Configuration.Tests
         {
             InvokeProcedure.enumRetVal result = InvokeProcedure.enumRetVal.invalid_response;
             bool done = false;
-            AISGTask task = new AISGTask { ClassName = typeof(frmMain), MethodName = "RunOnWorker", Args = new System.Collections.Generic.List<object> { (Func<Global.TestResult>)(() =>
+            AISGTask task = new AISGTask { ClassName = typeof(frmMain), MethodName = "RunOnWorker", Args = new List<object> { (Func<Global.TestResult>)(() =>
             {
-                result = device.invokeProcedure(procedure, 1000, new System.Collections.Generic.List<object> { args });
+                result = device.invokeProcedure(procedure, 1000, new List<object> { args });
                 return new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
             }) } };
             task.OnTaskComplete += (sender, e) => done = true;
