@@ -74,7 +74,7 @@ namespace Swap_Configuration.TestTilt
                         if ((dev != null) && (dut != null) && (mSubunit != null))
                         {
                             //Set protocol mode to OPT2 to be sure
-                            SendVendorCommand(mArgs, 0xE1);
+                            result.UpdateResult(SendVendorCommand(mArgs, 0xE1));
                             if (result.status == TestResult.enumTestStatus.Pass)
                             {
                                 //Enable polling
