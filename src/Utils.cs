@@ -210,11 +210,11 @@ namespace Swap_Configuration
             lst.Add(Convert.ToByte('M'));
             lst.Add(0xFA);
             lst.Add(0x01);
+            byte[] temp = stringToBytes(data.AntModel);
             // The length counts the model's UTF-8 bytes. Convert.ToByte throws OverflowException
             // if it is above 255.
-            lst.Add(Convert.ToByte(stringToBytes(data.AntModel).Length));
+            lst.Add(Convert.ToByte(temp.Length));
             // Add Ant Model.
-            byte[] temp = stringToBytes(data.AntModel);
             foreach (byte b in temp)
             {
                 lst.Add(b);
