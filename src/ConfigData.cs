@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
-using System.Runtime.CompilerServices;
 
 namespace Swap_Configuration
 {
@@ -90,12 +89,12 @@ namespace Swap_Configuration
         /// <summary>
         /// AntModel has no initial value and stays null until it is set.
         /// </summary>
-        public string AntModel { [MethodImpl(MethodImplOptions.NoInlining)] get { return _antModel; } [MethodImpl(MethodImplOptions.NoInlining)] set { _antModel = value; } }
+        public string AntModel { get { return _antModel; } set { _antModel = value; } }
         /// <summary>
         /// This collection has a getter only. XmlSerializer fills a read-only collection by calling
         /// Add on the existing instance, so it depends on the list the constructor creates.
         /// </summary>
-        public IList<BusMap> AISGBusMap { [MethodImpl(MethodImplOptions.NoInlining)] get { return _aisgBusMap; } }
+        public IList<BusMap> AISGBusMap { get { return _aisgBusMap; } }
         #endregion AISG Unit
 
         #region C'tors
@@ -123,13 +122,13 @@ namespace Swap_Configuration
         /// <summary>
         /// This is a byte, so a port number outside 0 to 255 cannot be stored here.
         /// </summary>
-        public byte AISGPortNum { [MethodImpl(MethodImplOptions.NoInlining)] get { return _aisgPortNum; } [MethodImpl(MethodImplOptions.NoInlining)] set { _aisgPortNum = value; } }
-        public enumProtocolMode ProtocolMode { [MethodImpl(MethodImplOptions.NoInlining)] get { return _protocolMode; } [MethodImpl(MethodImplOptions.NoInlining)] set { _protocolMode = value; } }
+        public byte AISGPortNum { get { return _aisgPortNum; } set { _aisgPortNum = value; } }
+        public enumProtocolMode ProtocolMode { get { return _protocolMode; } set { _protocolMode = value; } }
         /// <summary>
         /// This list has a getter only, like AISGBusMap. The list created in the constructor is the
         /// one that receives deserialized entries.
         /// </summary>
-        public IList<char> DriveRodID { [MethodImpl(MethodImplOptions.NoInlining)] get { return _driveRodID; } }
+        public IList<char> DriveRodID { get { return _driveRodID; } }
         #endregion AISG Unit
 
         #region C'tors
@@ -150,13 +149,13 @@ namespace Swap_Configuration
         private IList<int> _tilt;  // Array recording forward/backward sensor tilt angles
         private IList<int> _position; // Array recording forward/backward sensor positions
 
-        public int MotoNum { [MethodImpl(MethodImplOptions.NoInlining)] get { return _motoNum; } [MethodImpl(MethodImplOptions.NoInlining)] set { _motoNum = value; } }
+        public int MotoNum { get { return _motoNum; } set { _motoNum = value; } }
         /// <summary>
         /// Tilt and Sensor_Position are separate lists. Nothing in this class keeps their lengths
         /// equal, so callers that pair them by index must check the lengths first.
         /// </summary>
-        public IList<int> Tilt { [MethodImpl(MethodImplOptions.NoInlining)] get { return _tilt; } }
-        public IList<int> Sensor_Position { [MethodImpl(MethodImplOptions.NoInlining)] get { return _position; } }
+        public IList<int> Tilt { get { return _tilt; } }
+        public IList<int> Sensor_Position { get { return _position; } }
 
         public SubunitAntennaTableMember()
         {
@@ -176,13 +175,13 @@ namespace Swap_Configuration
         private IList<int> _tilt;  // Array recording forward/backward sensor tilt angles
         private IList<int> _position; // Array recording forward/backward sensor positions
 
-        public int MotoNum { [MethodImpl(MethodImplOptions.NoInlining)] get { return _motoNum; } [MethodImpl(MethodImplOptions.NoInlining)] set { _motoNum = value; } }
+        public int MotoNum { get { return _motoNum; } set { _motoNum = value; } }
         /// <summary>
         /// These are the same lists as in SubunitAntennaTableMember, held as a separate type.
         /// Nothing here requires the two lists to hold the same number of entries.
         /// </summary>
-        public IList<int> Tilt { [MethodImpl(MethodImplOptions.NoInlining)] get { return _tilt; } }
-        public IList<int> Sensor_Position { [MethodImpl(MethodImplOptions.NoInlining)] get { return _position; } }
+        public IList<int> Tilt { get { return _tilt; } }
+        public IList<int> Sensor_Position { get { return _position; } }
 
         public SubunitCalibrationTableMember()
         {
@@ -221,35 +220,35 @@ namespace Swap_Configuration
         private string _statusflag; //drive rod number
         private string _arrayName;
 
-        public int MotoNum { [MethodImpl(MethodImplOptions.NoInlining)] get { return _motoNum; } [MethodImpl(MethodImplOptions.NoInlining)] set { _motoNum = value; } }
-        public int Connector_Num { [MethodImpl(MethodImplOptions.NoInlining)] get { return _connectorNum; } [MethodImpl(MethodImplOptions.NoInlining)] set { _connectorNum = value; } }
-        public int Sensor_Length { [MethodImpl(MethodImplOptions.NoInlining)] get { return _sensorlength; } [MethodImpl(MethodImplOptions.NoInlining)] set { _sensorlength = value; } }
+        public int MotoNum { get { return _motoNum; } set { _motoNum = value; } }
+        public int Connector_Num { get { return _connectorNum; } set { _connectorNum = value; } }
+        public int Sensor_Length { get { return _sensorlength; } set { _sensorlength = value; } }
         /// <summary>
         /// Data_Pairs_Num is stored on its own. It is not linked to the length of any tilt or
         /// position list.
         /// </summary>
-        public int Data_Pairs_Num { [MethodImpl(MethodImplOptions.NoInlining)] get { return _lutpairs; } [MethodImpl(MethodImplOptions.NoInlining)] set { _lutpairs = value; } }
+        public int Data_Pairs_Num { get { return _lutpairs; } set { _lutpairs = value; } }
         /// <summary>
         /// Only the values 0x00, 0x01 and 0x02 are described for this field, but the int accepts
         /// any value.
         /// </summary>
-        public int Overshoot_Direction { [MethodImpl(MethodImplOptions.NoInlining)] get { return _overshootdirection; } [MethodImpl(MethodImplOptions.NoInlining)] set { _overshootdirection = value; } }
-        public int Overshoot_Amount { [MethodImpl(MethodImplOptions.NoInlining)] get { return _overshootamount; } [MethodImpl(MethodImplOptions.NoInlining)] set { _overshootamount = value; } }
-        public int Min_Tilt { [MethodImpl(MethodImplOptions.NoInlining)] get { return _tiltmin; } [MethodImpl(MethodImplOptions.NoInlining)] set { _tiltmin = value; } }
-        public int Max_Tilt { [MethodImpl(MethodImplOptions.NoInlining)] get { return _tiltmax; } [MethodImpl(MethodImplOptions.NoInlining)] set { _tiltmax = value; } }
-        public int Operation_Band1 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _ope1; } [MethodImpl(MethodImplOptions.NoInlining)] set { _ope1 = value; } }
-        public int Operation_Band2 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _ope2; } [MethodImpl(MethodImplOptions.NoInlining)] set { _ope2 = value; } }
-        public int Operation_Band3 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _ope3; } [MethodImpl(MethodImplOptions.NoInlining)] set { _ope3 = value; } }
-        public int Beamwidth_Value1 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _beam1; } [MethodImpl(MethodImplOptions.NoInlining)] set { _beam1 = value; } }
-        public int Beamwidth_Value2 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _beam2; } [MethodImpl(MethodImplOptions.NoInlining)] set { _beam2 = value; } }
-        public int Beamwidth_Value3 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _beam3; } [MethodImpl(MethodImplOptions.NoInlining)] set { _beam3 = value; } }
-        public int Beamwidth_Value4 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _beam4; } [MethodImpl(MethodImplOptions.NoInlining)] set { _beam4 = value; } }
-        public int Gain_Value1 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _gain1; } [MethodImpl(MethodImplOptions.NoInlining)] set { _gain1 = value; } }
-        public int Gain_Value2 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _gain2; } [MethodImpl(MethodImplOptions.NoInlining)] set { _gain2 = value; } }
-        public int Gain_Value3 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _gain3; } [MethodImpl(MethodImplOptions.NoInlining)] set { _gain3 = value; } }
-        public int Gain_Value4 { [MethodImpl(MethodImplOptions.NoInlining)] get { return _gain4; } [MethodImpl(MethodImplOptions.NoInlining)] set { _gain4 = value; } }
-        public string Drive_Rod_ID { [MethodImpl(MethodImplOptions.NoInlining)] get { return _statusflag; } [MethodImpl(MethodImplOptions.NoInlining)] set { _statusflag = value; } }
-        public string Array_ID { [MethodImpl(MethodImplOptions.NoInlining)] get { return _arrayName; } [MethodImpl(MethodImplOptions.NoInlining)] set { _arrayName = value; } }
+        public int Overshoot_Direction { get { return _overshootdirection; } set { _overshootdirection = value; } }
+        public int Overshoot_Amount { get { return _overshootamount; } set { _overshootamount = value; } }
+        public int Min_Tilt { get { return _tiltmin; } set { _tiltmin = value; } }
+        public int Max_Tilt { get { return _tiltmax; } set { _tiltmax = value; } }
+        public int Operation_Band1 { get { return _ope1; } set { _ope1 = value; } }
+        public int Operation_Band2 { get { return _ope2; } set { _ope2 = value; } }
+        public int Operation_Band3 { get { return _ope3; } set { _ope3 = value; } }
+        public int Beamwidth_Value1 { get { return _beam1; } set { _beam1 = value; } }
+        public int Beamwidth_Value2 { get { return _beam2; } set { _beam2 = value; } }
+        public int Beamwidth_Value3 { get { return _beam3; } set { _beam3 = value; } }
+        public int Beamwidth_Value4 { get { return _beam4; } set { _beam4 = value; } }
+        public int Gain_Value1 { get { return _gain1; } set { _gain1 = value; } }
+        public int Gain_Value2 { get { return _gain2; } set { _gain2 = value; } }
+        public int Gain_Value3 { get { return _gain3; } set { _gain3 = value; } }
+        public int Gain_Value4 { get { return _gain4; } set { _gain4 = value; } }
+        public string Drive_Rod_ID { get { return _statusflag; } set { _statusflag = value; } }
+        public string Array_ID { get { return _arrayName; } set { _arrayName = value; } }
     }
 
     // Encoder statistics
@@ -266,14 +265,13 @@ namespace Swap_Configuration
         /// All statistics are uint, so they cannot hold negative readings. A value of 0 is also
         /// what Clear leaves behind.
         /// </summary>
-        public uint AbsolutePosition { [MethodImpl(MethodImplOptions.NoInlining)] get { return _absTiltValue; } [MethodImpl(MethodImplOptions.NoInlining)] set { _absTiltValue = value; } }
-        public uint RelativePosition { [MethodImpl(MethodImplOptions.NoInlining)] get { return _relTiltValue; } [MethodImpl(MethodImplOptions.NoInlining)] set { _relTiltValue = value; } }
-        public uint ZeroPositionReading { [MethodImpl(MethodImplOptions.NoInlining)] get { return _zeroPointValue; } [MethodImpl(MethodImplOptions.NoInlining)] set { _zeroPointValue = value; } }
-        public uint DirectionSetting { [MethodImpl(MethodImplOptions.NoInlining)] get { return _setDirection; } [MethodImpl(MethodImplOptions.NoInlining)] set { _setDirection = value; } }
-        public uint Status { [MethodImpl(MethodImplOptions.NoInlining)] get { return _devStatus; } [MethodImpl(MethodImplOptions.NoInlining)] set { _devStatus = value; } }
+        public uint AbsolutePosition { get { return _absTiltValue; } set { _absTiltValue = value; } }
+        public uint RelativePosition { get { return _relTiltValue; } set { _relTiltValue = value; } }
+        public uint ZeroPositionReading { get { return _zeroPointValue; } set { _zeroPointValue = value; } }
+        public uint DirectionSetting { get { return _setDirection; } set { _setDirection = value; } }
+        public uint Status { get { return _devStatus; } set { _devStatus = value; } }
 
         //Clear the encoder statistics
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear()
         {
             AbsolutePosition = 0;

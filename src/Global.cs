@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Swap_Configuration
@@ -78,7 +77,6 @@ namespace Swap_Configuration
 
         #region modified functions
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ContentValue(string Section, string key, string filename)
         {
             // The buffer holds 1024 characters, so a longer INI value comes back cut off at that
@@ -88,7 +86,6 @@ namespace Swap_Configuration
             return sb.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ReadAllNgcr2sModels(string folder)
         {
             // A new list replaces the old one, so a rescan never keeps models from an earlier
@@ -108,152 +105,152 @@ namespace Swap_Configuration
 
         public static string ProgUpdateFolder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._ProgUpdateFolder; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._ProgUpdateFolder = value; }
+            get { return Global._ProgUpdateFolder; }
+            set { Global._ProgUpdateFolder = value; }
         }
 
         public static int UploadSpanTime
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._UploadSpanTIme; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._UploadSpanTIme = value; }
+            get { return Global._UploadSpanTIme; }
+            set { Global._UploadSpanTIme = value; }
         }
 
         public static List<string> LocalTestPhases
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localTestPhases; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localTestPhases = value; }
+            get { return Global._localTestPhases; }
+            set { Global._localTestPhases = value; }
         }
 
         public static List<string> LocalTestItems
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localTestItems; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localTestItems = value; }
+            get { return Global._localTestItems; }
+            set { Global._localTestItems = value; }
         }
 
         public static List<string> LocalLocations
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localLocations; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localLocations = value; }
+            get { return Global._localLocations; }
+            set { Global._localLocations = value; }
         }
 
         public static List<string> LocalTestGroups
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localTestGroups; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localTestGroups = value; }
+            get { return Global._localTestGroups; }
+            set { Global._localTestGroups = value; }
         }
 
         public static List<string> LocalRetTestLevels
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localRetTestLevels; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localRetTestLevels = value; }
+            get { return Global._localRetTestLevels; }
+            set { Global._localRetTestLevels = value; }
         }
 
         public static List<string> LocalTestTypes
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localTestTypes; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localTestTypes = value; }
+            get { return Global._localTestTypes; }
+            set { Global._localTestTypes = value; }
         }
 
         public static List<string> DBLocations
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._dbLocations; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._dbLocations = value; }
+            get { return Global._dbLocations; }
+            set { Global._dbLocations = value; }
         }
 
         public static List<string> DBTestPhases
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._dbTestPhases; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._dbTestPhases = value; }
+            get { return Global._dbTestPhases; }
+            set { Global._dbTestPhases = value; }
         }
 
         public static List<string> DBTestItems
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._dbTestItems; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._dbTestItems = value; }
+            get { return Global._dbTestItems; }
+            set { Global._dbTestItems = value; }
         }
 
         public static List<string> DBTestGroups
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._DBTestGroups; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._DBTestGroups = value; }
+            get { return Global._DBTestGroups; }
+            set { Global._DBTestGroups = value; }
         }
 
         public static List<string> DBRetTestLevels
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._DBRetTestLevels; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._DBRetTestLevels = value; }
+            get { return Global._DBRetTestLevels; }
+            set { Global._DBRetTestLevels = value; }
         }
 
         public static List<string> DBTestTypes
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._DBTestTypes; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._DBTestTypes = value; }
+            get { return Global._DBTestTypes; }
+            set { Global._DBTestTypes = value; }
         }
 
         public static string LocalDBxml
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._localDBxml; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._localDBxml = value; }
+            get { return Global._localDBxml; }
+            set { Global._localDBxml = value; }
         }
 
         public static bool DataTransferEnable
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return _DataTransferEnable; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { _DataTransferEnable = value; }
+            get { return _DataTransferEnable; }
+            set { _DataTransferEnable = value; }
         }
 
         public static bool DriveRodsOneByone
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._driveRodsOneByOne; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._driveRodsOneByOne = value; }
+            get { return Global._driveRodsOneByOne; }
+            set { Global._driveRodsOneByOne = value; }
         }
 
         public static string FuncDataTransFolder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._funcDataTransFolder; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._funcDataTransFolder = value; }
+            get { return Global._funcDataTransFolder; }
+            set { Global._funcDataTransFolder = value; }
         }
 
         public static string ForceDataTransFolder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._forceDataTransFolder; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._forceDataTransFolder = value; }
+            get { return Global._forceDataTransFolder; }
+            set { Global._forceDataTransFolder = value; }
         }
 
         public static string Servername
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._serverName; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._serverName = value; }
+            get { return Global._serverName; }
+            set { Global._serverName = value; }
         }
 
         public static bool TestAbort
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._testAbort; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._testAbort = value; }
+            get { return Global._testAbort; }
+            set { Global._testAbort = value; }
         }
 
         public static string ChamberTemp
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._chamberTemp; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._chamberTemp = value; }
+            get { return Global._chamberTemp; }
+            set { Global._chamberTemp = value; }
         }
 
         public static bool IsRunning
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._isRunning; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._isRunning = value; }
+            get { return Global._isRunning; }
+            set { Global._isRunning = value; }
         }
 
         public static bool ParametersChanged
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._parametersChanged; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._parametersChanged = value; }
+            get { return Global._parametersChanged; }
+            set { Global._parametersChanged = value; }
         }
 
         public static bool TestPause
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global._testPause; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global._testPause = value; }
+            get { return Global._testPause; }
+            set { Global._testPause = value; }
         }
 
         /// <summary>
@@ -263,7 +260,6 @@ namespace Swap_Configuration
 
         public static string ServerConfigFile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Each of these paths is built on the folder of the running executable, not the
@@ -275,7 +271,6 @@ namespace Swap_Configuration
 
         public static string LocalConfigFile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "LocalSetup.dat");
@@ -284,7 +279,6 @@ namespace Swap_Configuration
 
         public static string RetTestProfile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "RetConfigurationProfile.xml");
@@ -293,7 +287,6 @@ namespace Swap_Configuration
 
         public static string RETConfigurationFolder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "RETConfigurationFolder");
@@ -302,7 +295,6 @@ namespace Swap_Configuration
 
         public static string ExecutablePath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return Path.GetDirectoryName(Application.ExecutablePath);
@@ -320,15 +312,15 @@ namespace Swap_Configuration
             /// </summary>
             public int length
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]get { return data.Length; }
+                get { return data.Length; }
             }
 
             private string _data = null;
 
             public string data
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]get { return this._data; }
-                [MethodImpl(MethodImplOptions.NoInlining)]set { this._data = value; }
+                get { return this._data; }
+                set { this._data = value; }
             }
         }
 
@@ -341,7 +333,6 @@ namespace Swap_Configuration
         /// </summary>
         /// <param name="strings">string List</param>
         /// <param name="newString">the new string</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AddToListWithoutDuplicating(List<string> strings, string newString)
         {
             // The check uses ordinal, case-sensitive comparison, so "Site" and "site" are both
@@ -365,7 +356,6 @@ namespace Swap_Configuration
         /// <param name="strings">string array</param>
         /// <param name="delimiter">The delimiter used to connect all the string items</param>
         /// <returns>The new string</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ArrayToString(string[] strings, Delimiter delimiter)
         {
             string seperator;
@@ -396,18 +386,18 @@ namespace Swap_Configuration
         {
             // LocalUserAppDataPath ends in a version folder, so taking its parent gives a folder
             // that stays the same across versions of the tool.
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Path.GetDirectoryName(Application.LocalUserAppDataPath); }
+            get { return Path.GetDirectoryName(Application.LocalUserAppDataPath); }
         }
 
         public static string ApplicationName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return "Swap Configuration Tool " + AssemblyInfo.Version + " (Beta Version)"; }
+            get { return "Swap Configuration Tool " + AssemblyInfo.Version + " (Beta Version)"; }
         }
 
         public static TiltTestPlanDocument TiltTestPlanDoc
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]get { return Global.tiltTestPlanDoc; }
-            [MethodImpl(MethodImplOptions.NoInlining)]set { Global.tiltTestPlanDoc = value; }
+            get { return Global.tiltTestPlanDoc; }
+            set { Global.tiltTestPlanDoc = value; }
         }
 
         private static TiltTestPlanDocument tiltTestPlanDoc = new TiltTestPlanDocument();
@@ -423,31 +413,28 @@ namespace Swap_Configuration
         {
             public enumTestStatus status
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]get;
-                [MethodImpl(MethodImplOptions.NoInlining)]set;
+                get;
+                set;
             }
 
             public string results
             {
-                [MethodImpl(MethodImplOptions.NoInlining)]get;
-                [MethodImpl(MethodImplOptions.NoInlining)]set;
+                get;
+                set;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public TestResult(enumTestStatus status)
             {
                 this.status = status;
                 this.results = string.Empty;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public TestResult(enumTestStatus status, string result)
             {
                 this.status = status;
                 this.results = result;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public TestResult()
             {
                 this.status = enumTestStatus.Not_Test;
@@ -458,7 +445,6 @@ namespace Swap_Configuration
             /// Merges another result into this one while keeping every line of text. Use AddResult
             /// instead when only the failure detail should remain.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public void UpdateResult(TestResult result)
             {
                 // A failure is sticky: only a Fail status is copied over, so a later Pass, Skip or
@@ -481,7 +467,6 @@ namespace Swap_Configuration
             /// Merges another result, letting the first non-Pass status win and keeping failure
             /// text ahead of earlier passing text.
             /// </summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public void AddResult(TestResult result)
             {
                 // Status is taken from the incoming result only while this one is still Pass. Once
@@ -506,7 +491,6 @@ namespace Swap_Configuration
                 this.results += result.results;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public string ConvertStatusToString()
             {
                 switch (status)
@@ -556,7 +540,6 @@ namespace Swap_Configuration
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static GlobalSettings.TestParameters GetTestParameter(string ProdName) {
             GlobalSettings.TestParameters tp = globalSettings == null ? null : globalSettings.GetParamByProdName(ProdName);
             return tp ?? new GlobalSettings.TestParameters();

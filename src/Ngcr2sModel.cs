@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.Remoting.Messaging;
 using System.Windows.Forms;
 
@@ -20,20 +19,15 @@ namespace Swap_Configuration
 
         public int RetIndex
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
         public string IniFile
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Ngcr2sModel()
         {
             this.RetIndex = 0;
@@ -47,7 +41,6 @@ namespace Swap_Configuration
         /// Builds the model by reading the configuration file straight away; the header is read
         /// first because the band count decides how many band sections are read.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Ngcr2sModel(string filename)
         {
             this.RetIndex = 0;
@@ -62,7 +55,6 @@ namespace Swap_Configuration
             LoadDataFromFile();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadDataFromFile()
         {
             LoadHeaderDataFromFile();
@@ -71,7 +63,6 @@ namespace Swap_Configuration
             if (this.Header.NumberOfBands > 0) LoadBandDataFromFile();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadHeaderDataFromFile()
         {
             // AntennaFullModel is the path from the character after the last backslash before
@@ -144,7 +135,6 @@ namespace Swap_Configuration
             this.OEM.band6_freqs = Convert.ToString(ReadIni.LoadNGCRDataFromFile("[VINP]", "band6_freqs", String.Empty, IniFile));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadBandDataFromFile()
         {
             // Sections are named "[Ngcr2s_Band1]" to "[Ngcr2s_BandN]"; each band takes its number
@@ -184,7 +174,6 @@ namespace Swap_Configuration
         /// program and operate their separately.
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Ngcr2sModel> SplitToSubList()
         {
             try
@@ -310,7 +299,6 @@ namespace Swap_Configuration
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string BuildSubRetMapString(string retmap)
         {
             try
@@ -352,7 +340,6 @@ namespace Swap_Configuration
         /// Deep copy of header, OEM data and every band. IniFile is not copied, so the clone holds
         /// the empty string set by the parameterless constructor.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             var result = new Ngcr2sModel();

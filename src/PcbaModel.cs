@@ -6,7 +6,6 @@ namespace Swap_Configuration
 
     public static class PcbaModel
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static string ConvertPcbaPn2RetPn(string pcbaSn)
         {
             string retpn = "";

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace Swap_Configuration
 {
@@ -103,11 +102,7 @@ namespace Swap_Configuration
 
         public string SubAddress
         {
-            // NoInlining is applied to every accessor in this class, so each property read or
-            // write stays a real method call.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _subAddress; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _subAddress = value;
@@ -116,9 +111,7 @@ namespace Swap_Configuration
 
         public string SubunitID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _subunitID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _subunitID = value;
@@ -127,9 +120,7 @@ namespace Swap_Configuration
 
         public string TiltID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _tiltID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _tiltID = value;
@@ -138,9 +129,7 @@ namespace Swap_Configuration
 
         public string SubunitNr
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _subunitNr; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _subunitNr = value;
@@ -149,9 +138,7 @@ namespace Swap_Configuration
 
         public bool Calibrated
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _calibrated; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _calibrated = value;
@@ -160,9 +147,7 @@ namespace Swap_Configuration
 
         public bool Configured
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _configured; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _configured = value;
@@ -171,9 +156,7 @@ namespace Swap_Configuration
 
         public int MotoNum
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _motoNum; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _motoNum = value;
@@ -182,9 +165,7 @@ namespace Swap_Configuration
 
         public string AntennaModel
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _antennaModel; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _antennaModel = value;
@@ -193,9 +174,7 @@ namespace Swap_Configuration
 
         public string AntennaSerial
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _antennaSerial; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _antennaSerial = value;
@@ -204,9 +183,7 @@ namespace Swap_Configuration
 
         public string AntennaFreqBands3
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _antennaFreqBands3; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _antennaFreqBands3 = value;
@@ -215,9 +192,7 @@ namespace Swap_Configuration
 
         public string AntennaBeamWidth
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _antennaBeamWidth; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _antennaBeamWidth = value;
@@ -226,9 +201,7 @@ namespace Swap_Configuration
 
         public string InstallDate
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _installDate; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _installDate = value;
@@ -237,9 +210,7 @@ namespace Swap_Configuration
 
         public string InstallerID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _installerID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _installerID = value;
@@ -248,9 +219,7 @@ namespace Swap_Configuration
 
         public string BaseStationID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _baseStationID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _baseStationID = value;
@@ -259,9 +228,7 @@ namespace Swap_Configuration
 
         public string SectorID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _sectorID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _sectorID = value;
@@ -270,9 +237,7 @@ namespace Swap_Configuration
 
         public long AntennaBearing
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _antennaBearing; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _antennaBearing = value;
@@ -281,9 +246,7 @@ namespace Swap_Configuration
 
         public uint MaxTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _maxTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _maxTilt = value;
@@ -292,9 +255,7 @@ namespace Swap_Configuration
 
         public uint MinTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _minTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _minTilt = value;
@@ -303,9 +264,7 @@ namespace Swap_Configuration
 
         public long MechTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _mechTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _mechTilt = value;
@@ -314,9 +273,7 @@ namespace Swap_Configuration
 
         public uint CurrentTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _currentTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _currentTilt = value;
@@ -325,9 +282,7 @@ namespace Swap_Configuration
 
         public uint ActualTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _actualTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _actualTilt = value;
@@ -336,9 +291,7 @@ namespace Swap_Configuration
 
         public uint StoredTilt
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _storedTilt; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _storedTilt = value;
@@ -347,9 +300,7 @@ namespace Swap_Configuration
 
         public uint ActualCounts
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _actualCounts; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _actualCounts = value;
@@ -358,9 +309,7 @@ namespace Swap_Configuration
 
         public uint OverallSensorRange
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _overallSensorRange; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _overallSensorRange = value;
@@ -369,9 +318,7 @@ namespace Swap_Configuration
 
         public uint ThreeGPPReleaseID
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _threeGPPReleaseID; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _threeGPPReleaseID = value;
@@ -380,9 +327,7 @@ namespace Swap_Configuration
 
         public uint MaxRetractedSensorPosition
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _maxRetractedSensorPosition; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _maxRetractedSensorPosition = value;
@@ -391,9 +336,7 @@ namespace Swap_Configuration
 
         public uint MaxExtendedSensorPosition
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _maxExtendedSensorPosition; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _maxExtendedSensorPosition = value;
@@ -402,9 +345,7 @@ namespace Swap_Configuration
 
         public uint CurrentSensorPosition
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _currentSensorPosition; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _currentSensorPosition = value;
@@ -413,9 +354,7 @@ namespace Swap_Configuration
 
         public int MotorJamRetriesBefore
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _motorJamRetriesBefore; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _motorJamRetriesBefore = value;
@@ -424,9 +363,7 @@ namespace Swap_Configuration
 
         public int MotorJamRetriesAfter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _motorJamRetriesAfter; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _motorJamRetriesAfter = value;
@@ -435,12 +372,10 @@ namespace Swap_Configuration
 
         public float Temperature
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _temperature;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _temperature = value;
@@ -449,7 +384,6 @@ namespace Swap_Configuration
 
         public SubunitAntennaData AntennaData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Returns the same instance held by this subunit, so changes made through it
@@ -460,7 +394,6 @@ namespace Swap_Configuration
 
         public IList<SubunitAntennaTableMember> AntennaTable
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Returns the live list, not a copy, so anything a caller adds or removes changes
@@ -471,7 +404,6 @@ namespace Swap_Configuration
 
         public IList<SubunitCalibrationTableMember> CalibrationTable
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Returns the live list, not a copy; edits by callers change the stored
@@ -480,7 +412,6 @@ namespace Swap_Configuration
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SubunitInfo()
         {
             // -999 is a sentinel meaning no temperature has been read yet; a real reading replaces

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 
 
@@ -34,7 +33,6 @@ namespace Swap_Configuration
 
         #region Conversions
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getFreqString(byte[] bytes, int start_idx)
         {
             // Reads a 16-bit value with the low byte first; bytes 0x34, 0x12 give 0x1234, which is
@@ -49,17 +47,14 @@ namespace Swap_Configuration
         /// <summary>
         /// Invalid UTF-8 sequences decode to U+FFFD rather than throwing.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string bytesToString(byte[] bytes) => Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string bytesToString(byte[] src, int start_idx, int length) => Encoding.UTF8.GetString(src, start_idx, length);
 
 
         /// <summary>
         /// Passing the text through UTF-8 turns unpaired surrogates into U+FFFD.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string charsToString(Char[] chars)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(chars, 0, chars.Length);
@@ -68,11 +63,9 @@ namespace Swap_Configuration
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] stringToBytes(string str) => Encoding.UTF8.GetBytes(str);
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] stringToBytes(string str, int pad_count, Char pad_char)
         {
             // The result is the UTF-8 bytes of str and pad_count bytes of padding at the end. For
@@ -101,7 +94,6 @@ namespace Swap_Configuration
         /// </summary>
         /// <param name="miliseconds"></param>
         /// 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void sleep(int miliseconds)
         {
             // Any exception that reaches this point is logged and ends the wait early.
@@ -124,7 +116,6 @@ namespace Swap_Configuration
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Sleep(int miliseconds)
         {
             try
@@ -146,7 +137,6 @@ namespace Swap_Configuration
         /// </summary>
         /// <param name="src_buff"></param>
         /// <param name="octet"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void addOctetToArray(ref byte[] src_buff, byte octet)
         {
             // Null or empty input becomes a one-byte array holding the octet. Otherwise a new
@@ -174,7 +164,6 @@ namespace Swap_Configuration
             src_buff[src_buff.Length - 1] = octet;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] FormatParameterArry(string data)
         {
             byte[] dst_arry = new byte[0];
@@ -193,7 +182,6 @@ namespace Swap_Configuration
             return dst_arry;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] FormatAntConfigData(AntConfigData data)
         {
             byte[] f = new byte[0];
@@ -243,7 +231,6 @@ namespace Swap_Configuration
             return f;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void appendToArray(byte[] src_buff, ref byte[] dst_buff)
         {
             // An empty or null source leaves dst_buff exactly as it was, including null.
@@ -273,7 +260,6 @@ namespace Swap_Configuration
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetHexString(byte[] byte_array)
         {
             StringBuilder hex = new StringBuilder(byte_array.Length * 2);
@@ -287,7 +273,6 @@ namespace Swap_Configuration
             return hex.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ByteArrayToString(byte[] ba, int offset, int count)
         {
             StringBuilder hex = new StringBuilder();
@@ -303,14 +288,12 @@ namespace Swap_Configuration
             return hex.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Get0xString(byte byte_data)
         {
             // 10 gives "0x0a".
             return "0x" + GetHexString(byte_data);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetHexString(byte byte_data)
         {
             StringBuilder hex = new StringBuilder(2);
@@ -325,7 +308,6 @@ namespace Swap_Configuration
         /// <param name="value"></param>
         /// <param name="type"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string CheckStringValueType(string value, Type type)
         {
             // Returns the input text unchanged, not the parsed form. Types not listed here always
@@ -367,20 +349,17 @@ namespace Swap_Configuration
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IEnumerable<T> GetEnumValues<T>()
         {
             return Enum.GetValues(typeof(T)).Cast<T>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OleCheck(string message, int result)
         {
             // Any nonzero HRESULT throws, including success codes such as 1.
             if (result != 0) throw new COMException(message, result);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<IMoniker> EnumRunningObjects()
         {
             // The iterator is lazy, so the table is only fetched when enumeration starts.
@@ -408,7 +387,6 @@ namespace Swap_Configuration
             int Next(int celt, [Out] IntPtr[] rgelt, IntPtr pceltFetched);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TryGetCLSIDFromDisplayName(string displayName, out string clsid)
         {
             var openBrace = displayName.IndexOf('{');
@@ -424,7 +402,6 @@ namespace Swap_Configuration
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ReadSubKeyValue(string keyName, RegistryKey key)
         {
             var subKey = key.OpenSubKey(keyName);
@@ -442,7 +419,6 @@ namespace Swap_Configuration
             return string.Empty;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetMonikerString(IMoniker moniker)
         {
             OleCheck("", CreateBindCtx(0, out var context));
@@ -472,7 +448,6 @@ namespace Swap_Configuration
             return sb.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CheckRegisteredCOMObjects()
         {
             CSLog.Output.WriteLine("Connection checking");
@@ -487,7 +462,6 @@ namespace Swap_Configuration
             NOT_BUSY,
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getErrorMessage(MessageType type)
         {
             switch (type)
@@ -505,7 +479,6 @@ namespace Swap_Configuration
         /// <param name="arg">argument to take modulo/difference of</param>
         /// <param name="moduloValue">number to take the difference from</param>
         /// <returns>positive difference of numbers within 0 to moduloValue</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int PositiveModuloDifference(int arg, int moduloValue)
         {
             // The result is in 0..moduloValue-1 only when arg >= -moduloValue. -3 and 10 give 7,

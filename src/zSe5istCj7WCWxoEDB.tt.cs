@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace Swap_Configuration
@@ -24,7 +23,6 @@ namespace Swap_Configuration
 
 		private Category _category;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TextboxTraceListener(Category category, TextBox textBox)
 		{
 			_category = category;
@@ -41,14 +39,12 @@ namespace Swap_Configuration
 		/// This instance is not registered with Trace.Listeners and has no target until AddListener
 		/// is called.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TextboxTraceListener()
 		{
 			_target = null;
 			_invokeWrite = SendString;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddListener(Category category, TextBox textBox)
 		{
 			_category = category;
@@ -60,7 +56,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveListener()
 		{
 			TraceListenerCollection listeners = Trace.Listeners;
@@ -72,7 +67,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TextboxTraceListener(Category category, Label label)
 		{
 			_category = category;
@@ -86,7 +80,6 @@ namespace Swap_Configuration
 			_invokeWrite = SendStringToLabel;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Write(string message)
 		{
 			try
@@ -108,7 +101,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void WriteLine(string message)
 		{
 			try
@@ -129,7 +121,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Write(string message, string category)
 		{
 			try
@@ -154,7 +145,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendString(string message)
 		{
 			try
@@ -172,7 +162,6 @@ namespace Swap_Configuration
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendStringToLabel(string message)
 		{
 			_targetLabel.Text = message;

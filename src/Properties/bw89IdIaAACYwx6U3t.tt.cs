@@ -12,19 +12,16 @@ namespace Swap_Configuration.Properties
 
 		public static Settings Default
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return defaultInstance;
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Settings()
 		{
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static Settings()
 		{
 			defaultInstance = (Settings)Synchronized(new Settings());

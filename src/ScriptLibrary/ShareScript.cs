@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Swap_Configuration.TestTilt;
 
 namespace Swap_Configuration.ScriptLibrary
@@ -12,49 +11,41 @@ namespace Swap_Configuration.ScriptLibrary
     /// </summary>
     public static class ShareScript
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult ScanDUTs(List<object> args)
         {
             return SharedScript.aisg20Reset(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult UnlockFactoryMode(List<object> args)
         {
             return SharedScript.UnlockFactoryMode(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult LockFactoryMode(List<object> args)
         {
             return SharedScript.LockFactoryMode(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult ReadRetBasicInformation(List<object> args)
         {
             return SharedScript.getInfo(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult ReadRetTargetFieldData(List<object> args)
         {
             return SRETScript.getDeviceData(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult ReadMretTargetFieldData(List<object> args)
         {
             return MRETScript.antennaGetDeviceData(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult MultiMultiTiltLoopTest(List<object> args)
         {
             return MRETScript.antennaSetTilt(args);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SingleMultiTiltLoopTest(List<object> args)
         {
             return SRETScript.setTilt(args);
@@ -70,7 +61,6 @@ namespace Swap_Configuration.ScriptLibrary
         /// TILTTEST: one step of the movement test that the sub-unit supports, tried in the order
         /// fast set tilt, set position, find range.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult TiltTest(List<object> args)
         {
             DUT dut;
@@ -89,7 +79,6 @@ namespace Swap_Configuration.ScriptLibrary
         /// WAIVE: nothing moves; the sub-unit is counted as done and at its end position, so that
         /// the run can end.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult Waive(List<object> args)
         {
             DUT dut;
