@@ -715,10 +715,10 @@ namespace Swap_Configuration
                             Utils.sleep(20);
                             // The task reports its outcome through the same args object passed in,
                             // so the result is read back from Args[0].
-                            ShareScriptArgs o = (ShareScriptArgs)MoveTiltTask.Args[0];
-                            if (o.Result.status != TestResult.enumTestStatus.Pass)
+                            ShareScriptArgs taskArg = (ShareScriptArgs)MoveTiltTask.Args[0];
+                            if (taskArg.Result.status != TestResult.enumTestStatus.Pass)
                             {
-                                CSLog.Output.WriteLine("Motor Moving Failure: " + o.Result.results);
+                                CSLog.Output.WriteLine("Motor Moving Failure: " + taskArg.Result.results);
                             }
                         }
                     }

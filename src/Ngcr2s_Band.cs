@@ -49,26 +49,26 @@ namespace Swap_Configuration
         /// </summary>
         public object Clone()
         {
-            Ngcr2s_Band new_lms_port = new Ngcr2s_Band();
-            new_lms_port.AntennaModel = this.AntennaModel;
-            new_lms_port.ArrayId = this.ArrayId;
-            new_lms_port.BandNumber = this.BandNumber;
-            new_lms_port.BeamWidth = this.BeamWidth;
-            new_lms_port.ConnectorNumber = this.ConnectorNumber;
-            new_lms_port.DriveRodId = this.DriveRodId;
-            new_lms_port.Gain = this.Gain;
-            new_lms_port.HighFreq = this.HighFreq;
-            new_lms_port.LowFreq = this.LowFreq;
-            new_lms_port.MaxTilt = this.MaxTilt;
-            new_lms_port.MinTilt = this.MinTilt;
-            new_lms_port.NumberOfPoints = this.NumberOfPoints;
-            new_lms_port.OverShootAmount = this.OverShootAmount;
-            new_lms_port.OverShootDirection = this.OverShootDirection;
-            new_lms_port.SensorLength = this.SensorLength;
-            new_lms_port.SensorValues = this.SensorValues;
-            new_lms_port.TiltValues = this.TiltValues;
-            new_lms_port.TravelRange = this.TravelRange;
-            return new_lms_port;
+            Ngcr2s_Band clone = new Ngcr2s_Band();
+            clone.AntennaModel = this.AntennaModel;
+            clone.ArrayId = this.ArrayId;
+            clone.BandNumber = this.BandNumber;
+            clone.BeamWidth = this.BeamWidth;
+            clone.ConnectorNumber = this.ConnectorNumber;
+            clone.DriveRodId = this.DriveRodId;
+            clone.Gain = this.Gain;
+            clone.HighFreq = this.HighFreq;
+            clone.LowFreq = this.LowFreq;
+            clone.MaxTilt = this.MaxTilt;
+            clone.MinTilt = this.MinTilt;
+            clone.NumberOfPoints = this.NumberOfPoints;
+            clone.OverShootAmount = this.OverShootAmount;
+            clone.OverShootDirection = this.OverShootDirection;
+            clone.SensorLength = this.SensorLength;
+            clone.SensorValues = this.SensorValues;
+            clone.TiltValues = this.TiltValues;
+            clone.TravelRange = this.TravelRange;
+            return clone;
         }
 
         /// <summary>

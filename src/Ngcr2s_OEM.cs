@@ -373,38 +373,38 @@ namespace Swap_Configuration
         /// </summary>
         public object Clone()
         {
-            Ngcr2s_OEM returnModem = new Ngcr2s_OEM();
+            Ngcr2s_OEM clone = new Ngcr2s_OEM();
 
-            returnModem.ant_serial_num_uses_array_id = this.ant_serial_num_uses_array_id;
-            returnModem.ant_serial_num_uses_prefix = this.ant_serial_num_uses_prefix;
-            returnModem.ant_serial_num_uses_suffix = this.ant_serial_num_uses_suffix;
-            returnModem.band1_freqs = this.band1_freqs;
-            returnModem.band1_model = this.band1_model;
-            returnModem.band2_freqs = this.band2_freqs;
-            returnModem.band2_model = this.band2_model;
-            returnModem.band3_freqs = this.band3_freqs;
-            returnModem.band3_model = this.band3_model;
-            returnModem.band4_freqs = this.band4_freqs;
-            returnModem.band4_model = this.band4_model;
-            returnModem.band5_freqs = this.band5_freqs;
-            returnModem.band5_model = this.band5_model;
-            returnModem.band6_freqs = this.band6_freqs;
-            returnModem.band6_model = this.band6_model;
-            returnModem.beamwidth_is_write_enabled = this.beamwidth_is_write_enabled;
-            returnModem.gain_is_write_enabled = this.gain_is_write_enabled;
+            clone.ant_serial_num_uses_array_id = this.ant_serial_num_uses_array_id;
+            clone.ant_serial_num_uses_prefix = this.ant_serial_num_uses_prefix;
+            clone.ant_serial_num_uses_suffix = this.ant_serial_num_uses_suffix;
+            clone.band1_freqs = this.band1_freqs;
+            clone.band1_model = this.band1_model;
+            clone.band2_freqs = this.band2_freqs;
+            clone.band2_model = this.band2_model;
+            clone.band3_freqs = this.band3_freqs;
+            clone.band3_model = this.band3_model;
+            clone.band4_freqs = this.band4_freqs;
+            clone.band4_model = this.band4_model;
+            clone.band5_freqs = this.band5_freqs;
+            clone.band5_model = this.band5_model;
+            clone.band6_freqs = this.band6_freqs;
+            clone.band6_model = this.band6_model;
+            clone.beamwidth_is_write_enabled = this.beamwidth_is_write_enabled;
+            clone.gain_is_write_enabled = this.gain_is_write_enabled;
             // Copied through the field because Is_Active is read-only.
-            returnModem._is_Active = this._is_Active;
-            returnModem.OEM_FactoryCode = this.OEM_FactoryCode;
-            returnModem.OEM_MfgWeek = this.OEM_MfgWeek;
-            returnModem.OEM_MfgYear = this.OEM_MfgYear;
-            returnModem.OEM_ProductNum = this.OEM_ProductNum;
-            returnModem.OEM_SequenceNo = this.OEM_SequenceNo;
-            returnModem.OEM_UIDSuffix = this.OEM_UIDSuffix;
-            returnModem.OEM_UIDPrefix = this.OEM_UIDPrefix;
-            returnModem.OEM_VendorCode = this.OEM_VendorCode;
-            returnModem.op_bands_is_write_enabled = this.op_bands_is_write_enabled;
+            clone._is_Active = this._is_Active;
+            clone.OEM_FactoryCode = this.OEM_FactoryCode;
+            clone.OEM_MfgWeek = this.OEM_MfgWeek;
+            clone.OEM_MfgYear = this.OEM_MfgYear;
+            clone.OEM_ProductNum = this.OEM_ProductNum;
+            clone.OEM_SequenceNo = this.OEM_SequenceNo;
+            clone.OEM_UIDSuffix = this.OEM_UIDSuffix;
+            clone.OEM_UIDPrefix = this.OEM_UIDPrefix;
+            clone.OEM_VendorCode = this.OEM_VendorCode;
+            clone.op_bands_is_write_enabled = this.op_bands_is_write_enabled;
   
-            return returnModem;
+            return clone;
         }
 
         /// <summary>

@@ -440,22 +440,22 @@ namespace Swap_Configuration
                 RemoveDUTsFormDUTTable(duts);
                 if (duts.Count > 0)
                 {
-                    IList<DUT> multiSingle_PXX = new List<DUT>();
-                    IList<DUT> multiMulti_DBX = new List<DUT>();
+                    IList<DUT> singleSRETs = new List<DUT>();
+                    IList<DUT> multiSingleSRETs = new List<DUT>();
                     IList<DUT> multiMulti_other = new List<DUT>();
                     foreach (var dut in duts)
                     {
-                        // The list names do not follow the grouping: multi-single SRETs go to the
-                        // grouped branch, and the other SRETs each become their own system.
+                        // Multi-single SRETs go to the grouped branch, and the other SRETs each
+                        // become their own system.
                         if (dut.Information.Type == "SRET")
                         {
                             if (parameter.IsMultiSingle)
                             {
-                                multiMulti_DBX.Add(dut);
+                                multiSingleSRETs.Add(dut);
                             }
                             else
                             {
-                                multiSingle_PXX.Add(dut);
+                                singleSRETs.Add(dut);
                             }
                         }
                         else if (dut.Information.Type == "MRET")
@@ -463,9 +463,9 @@ namespace Swap_Configuration
                             multiMulti_other.Add(dut);
                         }
                     }
-                    if (multiSingle_PXX.Count > 0)
+                    if (singleSRETs.Count > 0)
                     {
-                        foreach (var item in multiSingle_PXX)
+                        foreach (var item in singleSRETs)
                         {
                             try
                             {
@@ -483,11 +483,11 @@ namespace Swap_Configuration
 
                         }
                     }
-                    if (multiMulti_DBX.Count > 0)
+                    if (multiSingleSRETs.Count > 0)
                     {
                         List<String> tempSystemIDs = new List<string>();
                         tempSystemIDs.Clear();
-                        foreach (var item in multiMulti_DBX)
+                        foreach (var item in multiSingleSRETs)
                         {
                             // The group key is the device ID minus its last SuffixDigits
                             // characters. For example, "AB12345X1" with SuffixDigits 2 gives
@@ -504,7 +504,7 @@ namespace Swap_Configuration
                             {
                                 RETSystem sys = new RETSystem();
                                 sys.GroupName = tempID;
-                                foreach (var item in multiMulti_DBX)
+                                foreach (var item in multiSingleSRETs)
                                 {
                                     // Membership uses Contains on the full ID, so a device whose
                                     // ID merely contains another group key can join more than one
@@ -810,22 +810,22 @@ namespace Swap_Configuration
                                 // set before this field's task is enqueued. After the loop it is
                                 // left at MaxSupportedTilt.
                                 subunit.TargetFieldNo = item;
-                                Swap_Configuration.AISG.AISGTask moveTiltTask = new Swap_Configuration.AISG.AISGTask();
+                                Swap_Configuration.AISG.AISGTask readFieldTask = new Swap_Configuration.AISG.AISGTask();
                                 if (dut.Information.Type == "SRET")
                                 {
-                                    moveTiltTask.ClassName = typeof(Swap_Configuration.ScriptLibrary.ShareScript);
-                                    moveTiltTask.MethodName = "ReadRetTargetFieldData";
+                                    readFieldTask.ClassName = typeof(Swap_Configuration.ScriptLibrary.ShareScript);
+                                    readFieldTask.MethodName = "ReadRetTargetFieldData";
                                 }
                                 else
                                 {
-                                    moveTiltTask.ClassName = typeof(Swap_Configuration.ScriptLibrary.ShareScript);
-                                    moveTiltTask.MethodName = "ReadMretTargetFieldData";
+                                    readFieldTask.ClassName = typeof(Swap_Configuration.ScriptLibrary.ShareScript);
+                                    readFieldTask.MethodName = "ReadMretTargetFieldData";
                                 }
-                                moveTiltTask.Args = new List<object>();
-                                moveTiltTask.Args.Add(new Swap_Configuration.TestTilt.SharedScript.ShareScriptArgs(sys, dut.Information.DeviceID, subunit.Information.SubunitNr, testResult));
+                                readFieldTask.Args = new List<object>();
+                                readFieldTask.Args.Add(new Swap_Configuration.TestTilt.SharedScript.ShareScriptArgs(sys, dut.Information.DeviceID, subunit.Information.SubunitNr, testResult));
                                 taskCompleted = false;
-                                moveTiltTask.OnTaskComplete += ScriptTask_Completed;
-                                Swap_Configuration.AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(moveTiltTask);
+                                readFieldTask.OnTaskComplete += ScriptTask_Completed;
+                                Swap_Configuration.AISG.AISGThreadPool.getSharedAISGThreadPool().EnqueueTask(readFieldTask);
                                 while (!taskCompleted)
                                 {
                                     System.Windows.Forms.Application.DoEvents();
@@ -969,7 +969,7 @@ namespace Swap_Configuration
         {
             if (String.IsNullOrEmpty(ActivatedSubunitID))
                 return;
-            Boolean temp = false;
+            Boolean found = false;
             foreach (var sys in RETSystemList)
             {
                 foreach (var dut in sys.DUTs)
@@ -982,16 +982,16 @@ namespace Swap_Configuration
                             dut.Activated = true;
                             dut.ProcessingStatus = enumProcessingStatus.ColdDown;
                             dut.MoveStartTime = DateTime.Now;
-                            temp = true;
+                            found = true;
                             break;
                         }
                     }
-                    if (temp)
+                    if (found)
                     {
                         break;
                     }
                 }
-                if (temp)
+                if (found)
                 {
                     break;
                 }
