@@ -214,10 +214,7 @@ namespace Swap_Configuration
         private int _gain2;
         private int _gain3;
         private int _gain4;
-        /// <summary>
-        /// Drive_Rod_ID reads and writes this field, whatever the field's name suggests.
-        /// </summary>
-        private string _statusflag; //drive rod number
+        private string _driveRodID; //drive rod number
         private string _arrayName;
 
         public int MotoNum { get { return _motoNum; } set { _motoNum = value; } }
@@ -247,7 +244,7 @@ namespace Swap_Configuration
         public int Gain_Value2 { get { return _gain2; } set { _gain2 = value; } }
         public int Gain_Value3 { get { return _gain3; } set { _gain3 = value; } }
         public int Gain_Value4 { get { return _gain4; } set { _gain4 = value; } }
-        public string Drive_Rod_ID { get { return _statusflag; } set { _statusflag = value; } }
+        public string Drive_Rod_ID { get { return _driveRodID; } set { _driveRodID = value; } }
         public string Array_ID { get { return _arrayName; } set { _arrayName = value; } }
     }
 
