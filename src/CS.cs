@@ -8,7 +8,7 @@ namespace Swap_Configuration {
             foreach(var p in pro) {
                 // Every Settings field must be const for GetRawConstantValue; enum constants print
                 // as their underlying number.
-                txt += p.Name.ToString() + "=" + p.GetRawConstantValue().ToString() + Environment.NewLine;
+                txt += p.Name + "=" + p.GetRawConstantValue().ToString() + Environment.NewLine;
             }
             return txt;
         }

@@ -82,7 +82,7 @@ namespace Swap_Configuration
             // The buffer holds 1024 characters, so a longer INI value comes back cut off at that
             // size. A missing section or key gives the empty default.
             var sb = new StringBuilder(1024);
-            int i = GetPrivateProfileString(Section, key, "", sb, 1024, filename);
+            GetPrivateProfileString(Section, key, "", sb, 1024, filename);
             return sb.ToString();
         }
 
@@ -97,10 +97,8 @@ namespace Swap_Configuration
             foreach (string file in Directory.GetFiles(folder, "*.NGCR2"))
             {
                 FileInfo fi = new FileInfo(file);
-                Ngcr2sModel tmpNgcr2 = new Ngcr2sModel(fi.FullName);
-                Ngcr2sFiles.Add(tmpNgcr2);
+                Ngcr2sFiles.Add(new Ngcr2sModel(fi.FullName));
             }
-            List<string> tmpString = Ngcr2sFiles.Select(x => x.Header.AntennaModel).ToList();
         }
 
         public static string ProgUpdateFolder

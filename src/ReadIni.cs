@@ -75,14 +75,13 @@ namespace Swap_Configuration
         {
             object returnVal = null;
             StringBuilder temp = new StringBuilder(128);
-            string temp1 = defaultVal.ToString();
 
             // Callers pass the section with its brackets, as it stands in the file.
-            short length = (short)ReadIni.GetPrivateProfileString(sectionStr.Trim('[', ']'), keyStr, temp1, temp, 128, FileName);
+            short length = (short)ReadIni.GetPrivateProfileString(sectionStr.Trim('[', ']'), keyStr, defaultVal.ToString(), temp, 128, FileName);
 
             if (defaultVal is string) { returnVal = temp.ToString().Substring(0, length); }
             else if (defaultVal is float) { float vtmpResult; returnVal = float.TryParse(temp.ToString().Substring(0, length), out vtmpResult) ? vtmpResult : (float)0; }
-            else if (defaultVal is int) { int vtmpResult; returnVal = int.TryParse(temp.ToString().Substring(0, length), out vtmpResult) ? vtmpResult : (int)0; }
+            else if (defaultVal is int) { int vtmpResult; returnVal = int.TryParse(temp.ToString().Substring(0, length), out vtmpResult) ? vtmpResult : 0; }
             else { returnVal = temp.ToString().Substring(0, length); }
 
             return returnVal;

@@ -1255,7 +1255,7 @@ namespace Swap_Configuration
         /// </summary>
         public TiltTestPlanDocument()
         {
-            _TSWVer = AssemblyInfo.Version.ToString();
+            _TSWVer = AssemblyInfo.Version;
             _location = String.Empty;
             _test_Phase = String.Empty;
             _test_Item = String.Empty;
