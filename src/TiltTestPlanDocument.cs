@@ -252,7 +252,7 @@ namespace Swap_Configuration
                         // Reads the antenna model from the device before building the ini path,
                         // blocking for up to 1000 on the bus call. The model is always read from
                         // sub-unit 0.
-                        dev.invokeProcedure(dev.InvokeGetDeviceData, 1000, new List<object>() { new Swap_Configuration.AISG.SRETDevice.GetDeviceDataArgs(AISG.Fields.enumFieldNo.enumAntennaModel) });
+                        dev.invokeProcedure(dev.InvokeGetDeviceData, Swap_Configuration.AISG.Device.TIMEOUT_MSEC, new List<object>() { new Swap_Configuration.AISG.SRETDevice.GetDeviceDataArgs(AISG.Fields.enumFieldNo.enumAntennaModel) });
                         String dbxConfigPath = System.IO.Path.Combine(Global.ExecutablePath, dev.Subunits[0].getField(AISG.Fields.enumFieldNo.enumAntennaModel).ConvertRawValueTostring() + ".ini");
                         // Default MotoNum is the last digit of the device ID. Convert.ToInt32
                         // throws if that character is not a digit. The ini lookup below may
