@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Text;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Swap_Configuration
