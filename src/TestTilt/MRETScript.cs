@@ -64,7 +64,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult deviceTypeSubstance(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -141,7 +140,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult addressAssignWithDeviceTypeEricssonMode(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -256,7 +254,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult scanWithDeviceIDEricssonMode(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -333,7 +330,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult addressAssign(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -396,7 +392,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SNRM(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -455,7 +450,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult resetSoftware(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -474,7 +468,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -494,7 +487,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert_Broadcast(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -511,7 +503,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset(List<object> args)
         {
 
@@ -525,7 +516,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset_Broadcast(List<object> args)
         {
 
@@ -543,7 +533,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult getInfo(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -560,7 +549,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult alarmSubscribe(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -577,7 +565,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult selfTest(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -594,7 +581,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetNumberAntennas(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -611,7 +597,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetAlarmStatus(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -628,7 +613,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaClearActiveAlarms(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -645,7 +629,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetDeviceData(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -662,7 +645,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetDeviceData(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -679,7 +661,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaCalibrate(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -696,7 +677,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetTilt(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -713,7 +693,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetTilt(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -1113,7 +1092,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static Global.TestResult antennaSetTiltStartScript(Device device, ref Subunit subunitundertest)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -1274,7 +1252,6 @@ namespace Swap_Configuration.TestTilt
             }
             return result;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static Global.TestResult antennaSetTiltCompleteScript(Device device, ref Subunit subunitundertest)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -1415,7 +1392,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetTiltNormal(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];

@@ -13,7 +13,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETAntennaConfigData(List<object> args)
         {
             // args[0] must be a ShareScriptArgs. An empty list or another type throws here, before
@@ -29,7 +28,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetCRETAntennaConfigData(List<object> args)
         {
 
@@ -44,7 +42,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETMotorBoost(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -56,7 +53,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetCRETMotorBoost(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -68,7 +64,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETProtocolMode(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -80,7 +75,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetCRETProtocolMode(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -92,7 +86,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult CalCRETEncoder(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -106,7 +99,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult CRETRunMotor(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -119,7 +111,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETDriveIndex(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -130,7 +121,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetCRETDriveIndex(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -142,7 +132,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetCRETJamRetires(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -153,7 +142,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult AccelerometerCalibrateMount(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -166,7 +154,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult CRETPingAcceleromter(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -182,7 +169,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="byteArr">The byte arr.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static int ConvertBytesToInt(byte[] byteArr)
         {
             int signedInt = 0;
@@ -218,7 +204,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="byteArr">The byte arr.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static uint ConvertBytesToUInt(byte[] byteArr)
         {
             uint unsignedInt = 0;
@@ -240,7 +225,6 @@ namespace Swap_Configuration.TestTilt
             return unsignedInt;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string ConvertBytesToString(byte[] byteArr)
         {
             string retVal = string.Empty;
@@ -268,7 +252,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SetPositionNormal(List<object> args)
         {
             TestResult result;
@@ -281,7 +264,6 @@ namespace Swap_Configuration.TestTilt
 
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult FastSetTiltNormal(List<object> args)
         {
             TestResult result;
@@ -298,7 +280,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETPhysicalPosition(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -310,7 +291,6 @@ namespace Swap_Configuration.TestTilt
         /// </summary>
         /// <param name="args">The arguments.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult GetCRETLifeCounters(List<object> args)
         {
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
@@ -329,7 +309,6 @@ namespace Swap_Configuration.TestTilt
         /// <param name="subunitundertest">The subunitundertest.</param>
         /// <param name="ep">The ep.</param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult InsertVendorCommandInProcessing(AISG.Device device, DUT dut, Subunit subunitundertest, byte ep)
         {
             // Starts as Pass, and only a failure or an exception downgrades it.
@@ -412,7 +391,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static TestResult SendVendorCommand(ShareScriptArgs scriptArgs, byte ep)
         {
             TestResult result = new TestResult(TestResult.enumTestStatus.Pass);

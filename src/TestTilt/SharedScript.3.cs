@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using static Swap_Configuration.CSLog.Output;
 using Swap_Configuration.AISG;
@@ -15,7 +14,6 @@ namespace Swap_Configuration.TestTilt
         /// Pass and each error found is added to it; rx receives the raw reply payload as
         /// upper-case hex bytes separated by spaces.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SendVendorCommandScript(AISG.Device device, DUT dut, Subunit subunitundertest, byte Command, ref string rx, bool Multi = false)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);

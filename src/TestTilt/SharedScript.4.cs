@@ -18,7 +18,6 @@ namespace Swap_Configuration.TestTilt
         ///
         /// Special case: if command failed, polling stops immediately.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SendAISGCommand(ShareScriptArgs scriptArgs, byte ep)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -93,7 +92,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SendAISGCommandScript(Device device, DUT dut, Subunit subunitundertest, byte Command, ref string rx, bool Multi = false)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -538,7 +536,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static long ActionCompleteTimeOut(byte ep)
         {
             switch (ep)
@@ -564,7 +561,6 @@ namespace Swap_Configuration.TestTilt
 
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int GetCommandResponseTimeOut(byte ep)
         {
             switch (ep)
@@ -576,7 +572,6 @@ namespace Swap_Configuration.TestTilt
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsSetAndGetDeviceDataCommand(byte ep)
         {
             switch (ep)
@@ -593,7 +588,6 @@ namespace Swap_Configuration.TestTilt
 
 
         //command that require a subunit number(MRET)
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool CommandNeedSubunitNr(byte ep)
         {
             bool bNeed = false;
@@ -628,7 +622,6 @@ namespace Swap_Configuration.TestTilt
             return bNeed;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult getInfo(List<Object> args)
         {
             ShareScriptArgs para = (ShareScriptArgs)args[0];

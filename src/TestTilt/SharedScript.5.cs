@@ -3,7 +3,6 @@ using static Swap_Configuration.Global;
 using Swap_Configuration.AISG;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using static Swap_Configuration.AISG.AISGPoller;
 
 namespace Swap_Configuration.TestTilt
@@ -16,7 +15,6 @@ namespace Swap_Configuration.TestTilt
         /// timed out, and Stop reads the final state and writes the records. The caller is expected
         /// to call again while the status stays Moving.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TestResult SetPosition(List<object> args)
         {
             ShareScriptArgs mArgs = (ShareScriptArgs)args[0];

@@ -2,7 +2,6 @@ namespace Swap_Configuration.TestTilt
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Runtime.CompilerServices;
 	using static CSLog.Output;
 	using static Global;
 	using Swap_Configuration.AntennaFactorySoftware;
@@ -22,7 +21,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00184
 		//IST_SCRPT_00185
 		//IST_SCRPT_00186
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult FastSetTilt(List<object> args)
 		{
 			// FastSetTilt is called repeatedly: in ReadyForTesting it computes a target and starts
@@ -417,7 +415,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00204
 		//IST_SCRPT_00205
 		//IST_SCRPT_00206
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult FindRange(List<object> args)
 		{
 			ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -463,7 +460,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00213
 		//IST_SCRPT_00214
 		//IST_SCRPT_00215
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult SetEndPositionAfterFindRange(List<object> args)
 		{
 			ShareScriptArgs a = (ShareScriptArgs)args[0];

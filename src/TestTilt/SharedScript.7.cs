@@ -3,7 +3,6 @@ using Swap_Configuration.AISG;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -71,7 +70,6 @@ namespace Swap_Configuration.TestTilt
             _115200 = 2,
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult FindRange1(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -391,7 +389,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult FindRangeNormal(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -401,7 +398,6 @@ namespace Swap_Configuration.TestTilt
 
             return retVal;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult DoFactoryCalibration(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -413,7 +409,6 @@ namespace Swap_Configuration.TestTilt
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult vendorScan(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -425,7 +420,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -433,7 +427,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -443,7 +436,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Revert(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -453,7 +445,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Global.TestResult CheckEncoderStatisticsStatus(EncoderStatisticsItems encStati)
         {
             switch (encStati.Status)

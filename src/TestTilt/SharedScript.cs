@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Swap_Configuration.AISG;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace Swap_Configuration.TestTilt
 {
@@ -11,7 +10,6 @@ namespace Swap_Configuration.TestTilt
     {
         static PollStopwatchTimer stopwatch = new PollStopwatchTimer();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SaveAISGTrace()
         {
             // No file is written when the trace list is empty.
@@ -38,13 +36,11 @@ namespace Swap_Configuration.TestTilt
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ScanDevices() // scan devices
         {
             AISGComm.aisg20Reset_task();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult testPrerequisites(ref Device device, string DeviceID)
         {
             var testResult = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -107,7 +103,6 @@ namespace Swap_Configuration.TestTilt
             return testResult;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult testPrerequisitesNoPolling(ref Device device, string DeviceID)
         {
             var testResult = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -141,7 +136,6 @@ namespace Swap_Configuration.TestTilt
             return testResult;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void aisg20DownloadStartScript(Global.TestResult testResult, Device device)
         {
             // Command byte is class 0x40 plus an offset: 0 start, 1 segment, 2 end.
@@ -150,7 +144,6 @@ namespace Swap_Configuration.TestTilt
             aisg20GenericScriptWithRetries(testResult, device, null, aisg20command, scriptDescription);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void aisg20DataBlockSegmentScript(Global.TestResult testResult, Device device, byte[] payload)
         {
             byte aisg20command = 0x40 + 0x01;  // class 64 data block segment
@@ -163,7 +156,6 @@ namespace Swap_Configuration.TestTilt
         /// 
         /// If device is busy retry for a second
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void aisg20GenericScriptWithRetries(Global.TestResult testResult, Device device, byte[] payload, byte aisg20command, string scriptDescription)
         {
             // results is cleared so AddResult can append this run's messages only.
@@ -200,7 +192,6 @@ namespace Swap_Configuration.TestTilt
         /// <summary>
         /// Generic aisg2.0 script
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static Global.TestResult aisg20GenericScript(Device device, byte[] payload, byte aisg20command, string scriptDescription)
         {
             Global.TestResult testResult = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -342,7 +333,6 @@ namespace Swap_Configuration.TestTilt
             return testResult;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static void aisg20DownloadEndScript(Global.TestResult testResult, Device device)
         {
             byte aisg20command = 0x40 + 0x02;  // class 64 download end
@@ -354,7 +344,6 @@ namespace Swap_Configuration.TestTilt
         /// Factory mode commands: UnlockFactoryMode, LockFactoryMode & CRETSetBaudRate
         /// </summary>
         /// <param name="args">Holds a ShareScriptArgs.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult UnlockFactoryMode(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
@@ -363,21 +352,18 @@ namespace Swap_Configuration.TestTilt
             return SendVendorCommand(param, 0x40); // 0x40 == 64 unlock factory mode
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult LockFactoryMode(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0x41); // 0x41 == 65 lock factory mode
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult CRETSetBaudRate(List<object> args) // changes the baud rate
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0x90); //0x90 == 144 change baudrate
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Download(List<object> args)
         {
             Device device = null;
@@ -473,7 +459,6 @@ namespace Swap_Configuration.TestTilt
             return testResult;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AddTelemRecord(RETSystem sys, DUT dut, Subunit subunit, Global.TestResult result)
         {
             TelemetryData aData = new TelemetryData();
@@ -511,7 +496,6 @@ namespace Swap_Configuration.TestTilt
             sys.TempTelemetryRecords.Add(aData);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void AddedTestRecord(RETSystem sys, DUT dut, Subunit subunit, Global.TestResult result)
         {
             TestData aData = new TestData();
@@ -559,168 +543,144 @@ namespace Swap_Configuration.TestTilt
         }
 
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETTelemetry(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xE0); //0xE0 == 224; get telemetry info
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETTemperature(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xE1); //0xE1 == 225; get only tempertuare info
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETAntDriveConfig(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA9);                                         // get full or lite configuration
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetEncoderStatistics(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xE4); //0xE4 == 228; read encoder statistics
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETSubunitAntennaTable(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA4);                    // Antenna Data with data version control
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETSubunitCalibrationTable(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xD1);                       // Get calibration table
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETProductionDate(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB7);                        // Get Production Date
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCRETProductionDate(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB6);                        // Set Production Date
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETPCBSN(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB4);                          // Get PCB Serial Number
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETPositionSensing(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xE8);                       // Get Position Sensing
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETTempCounters(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0x61);                         // Temperature Counters
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult ResetCRETAllTablesAndData(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA6);                             // reset all counters
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult InitCRETOperationDate(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB0);                             // Initialize Operational Date
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult InitCRETLifeCounters(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0x63);                     // Service Timer Init
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult RunCRETV2Motor(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xD6);                           // Drive Seek
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult InitCRETTempCounters(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0x64);                      // Temperature Counters init
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCRETAntennaHeader(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA1);                         // Writing antenna table header parameters
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCRETAisgSN(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB1);                             // Set the AISG serial number
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCREAntennaData(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA3);                       // Writing antenna table parameters
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCREAntennaTable(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA5);                     // Store Antenna Table
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SetCRETPCBSN(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xB5);                      // PCB Serial Number Set
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETMotorStatistics(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xE3); // 0xE3 == 227; read motor statistics
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETSubunitAntennaData(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             return SendVendorCommand(param, 0xA2);                     // Get Antenna table parameters
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult GetCRETAntennaHeader(List<object> args)
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
