@@ -48,7 +48,7 @@ namespace Swap_Configuration.TestTilt
                 // Sequence numbers wrap modulo 8, so the value after 7 is 0.
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x07);
                 
-                AISG.AISGComm.msg_out.frameType = 0; //I-ʽ
+                AISG.AISGComm.msg_out.frameType = 0; //I-frame format
                 AISG.AISGComm.aisgMsgOutAddEp(0x90, device.AISGVersion);
    
 
@@ -110,7 +110,7 @@ namespace Swap_Configuration.TestTilt
 
                 // A resend switches the frame type to 1. Only the first send goes out with frame
                 // type 0.
-                AISG.AISGComm.msg_out.frameType = 1;//S-ʽ
+                AISG.AISGComm.msg_out.frameType = 1;//S-frame format
             }
 
             // Address, sequence, ack and poll bit are refreshed on both paths, so a resent frame
