@@ -454,9 +454,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.ResetDevice);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.ResetDevice);
         }
 
 
@@ -537,9 +535,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.GetInfo);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.GetInfo);
         }
 
         /// <summary>
@@ -553,9 +549,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AlarmSubscribe);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AlarmSubscribe);
         }
 
         /// <summary>
@@ -569,9 +563,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.SelfTest);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.SelfTest);
         }
 
         /// <summary>
@@ -585,9 +577,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaNbrAntennas);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaNbrAntennas);
         }
 
         /// <summary>
@@ -601,9 +591,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetAlarmStatus);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetAlarmStatus);
         }
 
         /// <summary>
@@ -617,9 +605,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaClearAlarms);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaClearAlarms);
         }
 
         /// <summary>
@@ -633,9 +619,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetDeviceData);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetDeviceData);
         }
 
         /// <summary>
@@ -649,9 +633,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaSetDeviceData);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaSetDeviceData);
         }
 
         /// <summary>
@@ -665,9 +647,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaCalibrate);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaCalibrate);
         }
 
         /// <summary>
@@ -681,9 +661,7 @@ namespace Swap_Configuration.TestTilt
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetTilt);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetTilt);
         }
 
         /// <summary>

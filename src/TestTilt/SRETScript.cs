@@ -347,8 +347,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult resetSoftware(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeReset);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeReset);
         }
 
         #endregion
@@ -358,30 +357,25 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult alarmSubscribe(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmSubscribe);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmSubscribe);
         }
 
         public static Global.TestResult selfTest(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeTestControl);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeTestControl);
         }
 
         public static Global.TestResult getAlarmStatus(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmStatus);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmStatus);
         }
 
         public static Global.TestResult clearActiveAlarms(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeClearActiveAlarms);
-
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeClearActiveAlarms);
         }
 
         #endregion
@@ -390,15 +384,13 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getDeviceData(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetData);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetData);
         }
 
         public static Global.TestResult setDeviceData(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeSetData);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeSetData);
         }
         #endregion
 
@@ -406,8 +398,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult calibrate(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.procedureCodes.calibrate);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.procedureCodes.calibrate);
         }
 
         private static bool PreSerialPortCondition(ExecutionMode executionMode)
@@ -468,9 +459,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getTilt(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetTilt);
-
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetTilt);
         }
 
         public static Global.TestResult setTilt(List<object> args)

@@ -296,8 +296,7 @@ namespace Swap_Configuration.TestTilt
             ShareScriptArgs scriptArgs = (ShareScriptArgs)args[0];
             // 96 is the decimal form of 0x60. It is passed as a plain vendor command byte like the
             // hex codes used elsewhere.
-            TestResult result = SendVendorCommand(scriptArgs, 96);
-            return result;
+            return SendVendorCommand(scriptArgs, 96);
         }
 
 

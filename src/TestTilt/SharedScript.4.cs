@@ -625,8 +625,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getInfo(List<Object> args)
         {
             ShareScriptArgs para = (ShareScriptArgs)args[0];
-            Global.TestResult result = SendAISGCommand(para, 0x05);
-            return result;
+            return SendAISGCommand(para, 0x05);
         }
     }
 }
