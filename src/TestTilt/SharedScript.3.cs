@@ -249,17 +249,17 @@ namespace Swap_Configuration.TestTilt
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
                                                     // Angles are sent in tenths of a degree. For
                                                     // example, a raw value of 125 gives 12.5.
-                                                    dut.Information.Position_Sensing.Tilt = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Tilt = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Tilt = " + dut.Information.Position_Sensing.Tilt.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                    dut.Information.Position_Sensing.Roll = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Roll = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Roll = " + dut.Information.Position_Sensing.Roll.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                    dut.Information.Position_Sensing.Azimuth = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Azimuth = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Azimuth = " + dut.Information.Position_Sensing.Azimuth.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
@@ -323,7 +323,7 @@ namespace Swap_Configuration.TestTilt
                                                         temp = new byte[2];
                                                         temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                         temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                        dut.Information.Device_Header.Boost_Temperature = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                        dut.Information.Device_Header.Boost_Temperature = (float)ConvertBytesToInt(temp) / 10;
                                                         tempString += "Device_Header.Boost_Temperature  = " + dut.Information.Device_Header.Boost_Temperature.ToString() + " ℃" + "\r\n";
                                                         dut.Information.Device_Header.Drive_Moto_Boost_Power_Level = AISG.AISGComm.msg_in.payload[++index] | AISG.AISGComm.msg_in.payload[++index] * 256;
                                                         tempString += "Device_Header.Drive_Moto_Boost_Power_Level = " + dut.Information.Device_Header.Drive_Moto_Boost_Power_Level.ToString() + "\r\n";
@@ -386,7 +386,7 @@ namespace Swap_Configuration.TestTilt
                                                 temp[1] = AISG.AISGComm.msg_in.payload[++index];
                                                 // Temperature is sent in hundredths of a degree. For
                                                 // example, a raw value of 2350 gives 23.5.
-                                                subunitundertest.Information.Temperature = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 100;
+                                                subunitundertest.Information.Temperature = (float)ConvertBytesToInt(temp) / 100;
                                                 tempString += "Temperature = " + subunitundertest.Information.Temperature.ToString() + " ℃\r\n";
                                                 break;
                                             case 0x61:  //Performance Monitoring Counters

@@ -512,7 +512,7 @@ namespace Swap_Configuration.TestTilt
                 }
                 // An RR frame whose ack equals our next sequence number means the command was
                 // accepted but is still running, so the caller keeps polling.
-                if (msg_in.frameType == 1 && (int)((device.SeqNo + 1) & 0x7) == (int)msg_in.ackNo) //if we have new ACK frame
+                if (msg_in.frameType == 1 && ((device.SeqNo + 1) & 0x7) == msg_in.ackNo) //if we have new ACK frame
                 {
                     device.Busy = true;
                     return result;

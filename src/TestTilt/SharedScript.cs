@@ -210,7 +210,7 @@ namespace Swap_Configuration.TestTilt
                 // current SeqNo.
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x07);
                 AISGComm.msg_out.frameType = 0x00;        // I-Frame
-                AISGComm.aisgMsgOutAddEp((byte)aisg20command, device.AISGVersion);
+                AISGComm.aisgMsgOutAddEp(aisg20command, device.AISGVersion);
                 if (payload != null)
                 {
                     for (int i = 0; i < payload.Length; i++)
