@@ -124,7 +124,7 @@ namespace Swap_Configuration.TestTilt
                 // Address 255 is the broadcast address, so the assignment reaches the device after
                 // the reset has cleared its address. The 3 s sleep above gives the reset time to
                 // complete.
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;
@@ -188,7 +188,7 @@ namespace Swap_Configuration.TestTilt
             {
                 CSLog.Output.LogTest.Step("Send Disconnect command to Device before scan");
                 device.disconnectFromBus();
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;
@@ -253,7 +253,7 @@ namespace Swap_Configuration.TestTilt
             if (retVal.status == Global.TestResult.enumTestStatus.Pass)
             {
                 CSLog.Output.LogTest.Step("Use unique ID to set SRET as device 1");
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;

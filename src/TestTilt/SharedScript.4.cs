@@ -187,14 +187,14 @@ namespace Swap_Configuration.TestTilt
                     int math_result = decodeMsgIn(device); //process the new msg to device object. Math result is to check for any sequence error.
                     // On a sequence error the ack number is still advanced and Busy is forced on,
                     // so the next call sends a supervisory frame instead of a new command.
-                    if (CheckErrorInDecodeMsgInResult(math_result, 16))//no need to update ack since its already update during error checking
+                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInBusy))//no need to update ack since its already update during error checking
                     {
                         CSLog.Output.LogTest.Warning("Wrong frame Received, request frame again.");
                         device.AckNo = (byte)((device.AckNo + 1) & 0x7);
                         device.Busy = true;
                         return result;
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 32))
+                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInSuccess))
                     {
                         // A valid reply closes the exchange. Busy is cleared so the caller's poll
                         // loop ends, and the ack number moves on modulo 8 to acknowledge this
@@ -496,11 +496,11 @@ namespace Swap_Configuration.TestTilt
                             result.UpdateResult(CSLog.Output.LogTest.Error(RETCODE.ConvertToString(msg_in.payload[countFrom], device.ProdNr)));
                         }
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 1))
+                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInRetransmit))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Malformed Message"));
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 2))
+                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInFrameReject))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Incorrect FrameType"));
                     }
@@ -625,7 +625,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getInfo(List<Object> args)
         {
             ShareScriptArgs para = (ShareScriptArgs)args[0];
-            return SendAISGCommand(para, 0x05);
+            return SendAISGCommand(para, EP_GET_INFO);
         }
     }
 }

@@ -240,7 +240,7 @@ namespace Swap_Configuration.TestTilt
                     // With flag 32 set, the reply is the final answer to the command. Its first
                     // payload byte is the return code: 0 with no further bytes passes, 0x0b or any
                     // other value fails.
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
                     {
                         // AckNo is also 3 bits and advances once per accepted I-frame, so the next
                         // outgoing frame acknowledges this reply.
@@ -278,7 +278,7 @@ namespace Swap_Configuration.TestTilt
                     // Flag 16 is a not-ready answer. It is logged as a warning only and the result
                     // stays Pass. Busy is set so that the retry loop sends RR frames instead of
                     // repeating the command.
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
                     {
                         CSLog.Output.LogTest.Warning("AISGDownload: Not ready response"); // warning only
                         device.AckNo = (byte)((device.AckNo + 1) & 0x07);
@@ -289,12 +289,12 @@ namespace Swap_Configuration.TestTilt
                     // Flags 1, 2 and 8 are checked one after another, so several errors can add up
                     // in one result. Execution then still reaches the generic decode error at the
                     // end.
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, 1))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInRetransmit))
                     {
                         testResult.UpdateResult(CSLog.Output.LogTest.Error("AISGDownload: Wrong sequence number received"));
                     }
 
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, 2))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInFrameReject))
                     {
                         testResult.UpdateResult(CSLog.Output.LogTest.Error("AISGDownload: Wrong acknowledge number received"));
                     }
@@ -349,7 +349,7 @@ namespace Swap_Configuration.TestTilt
             ShareScriptArgs param = (ShareScriptArgs)args[0];
             // Every vendor command wrapper casts args[0] to ShareScriptArgs, so any other object
             // there throws InvalidCastException.
-            return SendVendorCommand(param, 0x40); // 0x40 == 64 unlock factory mode
+            return SendVendorCommand(param, VENDOR_SPECIFIC_AN.UNLOCK_MANUFACTURING_MODE); // 0x40 == 64 unlock factory mode
         }
 
         public static Global.TestResult LockFactoryMode(List<object> args)
@@ -361,7 +361,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult CRETSetBaudRate(List<object> args) // changes the baud rate
         {
             ShareScriptArgs param = (ShareScriptArgs)args[0];
-            return SendVendorCommand(param, 0x90); //0x90 == 144 change baudrate
+            return SendVendorCommand(param, VENDOR_SPECIFIC_AN.SET_BAUD_RATE); //0x90 == 144 change baudrate
         }
 
         public static Global.TestResult aisg20Download(List<object> args)
