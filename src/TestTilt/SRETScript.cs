@@ -82,11 +82,11 @@ namespace Swap_Configuration.TestTilt
             Device device = null;
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
             int count = 0;
-            foreach(Device device2 in DeviceTable.Devices)
+            foreach(Device busDevice in DeviceTable.Devices)
             {
                 // The check compares against the exact type, so subclasses of SRET are not
                 // counted. Assigning by broadcast needs exactly one SRET on the bus.
-                if(device2.GetType() == typeof(SRETDevice))
+                if(busDevice.GetType() == typeof(SRETDevice))
                 {
                     count += 1;
                 }

@@ -184,17 +184,17 @@ namespace Swap_Configuration.TestTilt
                     // The returned value is a bit set of decode errors: 1 malformed, 2 wrong frame
                     // type, 8 wrong EP, 16 sequence error, 32 a valid new reply. Several bits can
                     // be set at once, so each is tested on its own.
-                    int math_result = decodeMsgIn(device); //process the new msg to device object. Math result is to check for any sequence error.
+                    int decodeResult = decodeMsgIn(device); //process the new msg to device object. decodeResult is to check for any sequence error.
                     // On a sequence error the ack number is still advanced and Busy is forced on,
                     // so the next call sends a supervisory frame instead of a new command.
-                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInBusy))//no need to update ack since its already update during error checking
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInBusy))//no need to update ack since its already update during error checking
                     {
                         CSLog.Output.LogTest.Warning("Wrong frame Received, request frame again.");
                         device.AckNo = (byte)((device.AckNo + 1) & 0x7);
                         device.Busy = true;
                         return result;
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInSuccess))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInSuccess))
                     {
                         // A valid reply closes the exchange. Busy is cleared so the caller's poll
                         // loop ends, and the ack number moves on modulo 8 to acknowledge this
@@ -496,15 +496,15 @@ namespace Swap_Configuration.TestTilt
                             result.UpdateResult(CSLog.Output.LogTest.Error(RETCODE.ConvertToString(msg_in.payload[countFrom], device.ProdNr)));
                         }
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInRetransmit))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInRetransmit))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Malformed Message"));
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, decodeMsgInFrameReject))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInFrameReject))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Incorrect FrameType"));
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 8))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, 8))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Incorrect EP Received"));
                     }

@@ -58,7 +58,7 @@ namespace Swap_Configuration.TestTilt
                     result.AddResult(LogTest.Error("Can not find subunit with subunit number: " + mArgs.SubunitNr + " please fix your test plan"));
                 }
 
-                string stra = string.Empty;
+                string aisgTrace = string.Empty;
 
                 if (dut.ProcessingStatus == enumProcessingStatus.ReadyForTesting)
                 {
@@ -245,10 +245,10 @@ namespace Swap_Configuration.TestTilt
                         {
                             if ((dev.ProdNr.ToUpper().Contains("DP-SERIAL") || dev.ProdNr.ToUpper().Contains("DP-EMBEDDED")) && dev.SupportedEncoder())
                             {
-                                TestResult result2 = SendVendorCommand(mArgs, 0xE4);
-                                if (result2.status == TestResult.enumTestStatus.Fail)
+                                TestResult encoderResult = SendVendorCommand(mArgs, 0xE4);
+                                if (encoderResult.status == TestResult.enumTestStatus.Fail)
                                 {
-                                    result.UpdateResult(result2);
+                                    result.UpdateResult(encoderResult);
                                 }
                                 else
                                 {
@@ -261,10 +261,10 @@ namespace Swap_Configuration.TestTilt
                                     // Encoder readings are checked before the move. A failure here
                                     // stops the move command from being sent, because that command
                                     // runs only while the result is Pass.
-                                    TestResult result3 = CheckEncoderStatisticsStatus(dut.EncoderBefore);
-                                    if (result3.status == TestResult.enumTestStatus.Fail)
+                                    TestResult encoderCheck = CheckEncoderStatisticsStatus(dut.EncoderBefore);
+                                    if (encoderCheck.status == TestResult.enumTestStatus.Fail)
                                     {
-                                        result.UpdateResult(result3);
+                                        result.UpdateResult(encoderCheck);
                                     }
                                 }
                             }
@@ -279,15 +279,15 @@ namespace Swap_Configuration.TestTilt
                             // are cut to 16 bits.
                             dut.DeliveryParam = new byte[] { (byte)(mSubunit.TargetPosition & 0xFF),
                                         (byte)(mSubunit.TargetPosition >> 8 & 0xFF) };
-                            result.UpdateResult(SendVendorCommandScript(dev, dut, mSubunit, 0xD4, ref stra, true));
+                            result.UpdateResult(SendVendorCommandScript(dev, dut, mSubunit, 0xD4, ref aisgTrace, true));
                         }
 
                         // A Pass while the device is not busy means the move already finished, so
                         // testing goes straight to Stop.
                         if (result.status == TestResult.enumTestStatus.Fail || !dev.Busy)
                         {
-                            if ((stra != null) && (stra != string.Empty))
-                                mSubunit.FailedAISGTrace += stra;
+                            if ((aisgTrace != null) && (aisgTrace != string.Empty))
+                                mSubunit.FailedAISGTrace += aisgTrace;
                             dut.ProcessingStatus = enumProcessingStatus.Stop;
                         }
                         else
@@ -330,7 +330,7 @@ namespace Swap_Configuration.TestTilt
                         // the result.
                         for (int pos_count = 0; pos_count < 3; pos_count++)
                         {
-                            PositionResult = SendVendorCommandScript(dev, dut, mSubunit, 0xD4, ref stra, true);
+                            PositionResult = SendVendorCommandScript(dev, dut, mSubunit, 0xD4, ref aisgTrace, true);
 
                             if (PositionResult.status == TestResult.enumTestStatus.Fail && PositionResult.results.Contains("BUSY") && pos_count < 2)
                             {
@@ -355,8 +355,8 @@ namespace Swap_Configuration.TestTilt
                     // move adds its trace once.
                     if (result.status == TestResult.enumTestStatus.Fail || !dev.Busy)
                     {
-                        if ((stra != null) && (stra != string.Empty))
-                            mSubunit.FailedAISGTrace += stra;
+                        if ((aisgTrace != null) && (aisgTrace != string.Empty))
+                            mSubunit.FailedAISGTrace += aisgTrace;
                         dut.ProcessingStatus = enumProcessingStatus.Stop;
                     }
                     else
@@ -386,18 +386,18 @@ namespace Swap_Configuration.TestTilt
                             mSubunit.Information.MotorJamRetriesAfter = mSubunit.MotorJamRetries;
                         }
 
-                        TestResult result4 = SendVendorCommand(mArgs, 0xE3);
-                        if (result4.status == TestResult.enumTestStatus.Fail)
+                        TestResult motorStatisticsResult = SendVendorCommand(mArgs, 0xE3);
+                        if (motorStatisticsResult.status == TestResult.enumTestStatus.Fail)
                         {
-                            result.UpdateResult(result4);
+                            result.UpdateResult(motorStatisticsResult);
                         }
 
                         if ((dev.ProdNr.ToUpper().Contains("DP-SERIAL") || dev.ProdNr.ToUpper().Contains("DP-EMBEDDED")) && dev.SupportedEncoder())
                         {
-                            TestResult result2 = SendVendorCommand(mArgs, 0xE4);
-                            if (result2.status == TestResult.enumTestStatus.Fail)
+                            TestResult encoderResult = SendVendorCommand(mArgs, 0xE4);
+                            if (encoderResult.status == TestResult.enumTestStatus.Fail)
                             {
-                                result.UpdateResult(result2);
+                                result.UpdateResult(encoderResult);
                             }
                             else
                             {
@@ -407,10 +407,10 @@ namespace Swap_Configuration.TestTilt
                                 dut.EncoderAfter.Status = dut.Information.Encoder.Status;
                                 dut.EncoderAfter.ZeroPositionReading = dut.Information.Encoder.ZeroPositionReading;
 
-                                TestResult result3 = CheckEncoderStatisticsStatus(dut.EncoderAfter);
-                                if (result3.status == TestResult.enumTestStatus.Fail)
+                                TestResult encoderCheck = CheckEncoderStatisticsStatus(dut.EncoderAfter);
+                                if (encoderCheck.status == TestResult.enumTestStatus.Fail)
                                 {
-                                    result.UpdateResult(result3);
+                                    result.UpdateResult(encoderCheck);
                                 }
                             }
                         }

@@ -37,17 +37,17 @@ namespace Swap_Configuration.TestTilt
 			try {
 			
 				// Parse system object for DUT/Tilt
-				foreach(DUT s0 in a.system.DUTs)
+				foreach(DUT dutEntry in a.system.DUTs)
 				{
-					if (s0.Information.DeviceID == a.DeviceID){
-						dut = s0;
+					if (dutEntry.Information.DeviceID == a.DeviceID){
+						dut = dutEntry;
 						break;
 					}
 				}
-				foreach(Subunit s1 in dut.Subunits)
+				foreach(Subunit subunitEntry in dut.Subunits)
 				{
-					if (s1.Information.SubunitNr == a.SubunitNr) {
-						tilt = s1;
+					if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+						tilt = subunitEntry;
 						tilt.FailedAISGTrace = String.Empty;
 						break;
 					}
@@ -230,9 +230,9 @@ namespace Swap_Configuration.TestTilt
 								dut.EncoderBefore.RelativePosition = dut.Information.Encoder.RelativePosition;
 								dut.EncoderBefore.Status = dut.Information.Encoder.Status;
 								dut.EncoderBefore.ZeroPositionReading = dut.Information.Encoder.ZeroPositionReading;
-								TestResult r0 = CheckEncoderStatisticsStatus(dut.EncoderBefore);
-								if( r0.status == TestResult.enumTestStatus.Fail) {
-									result.UpdateResult(r0);
+								TestResult encoderCheck = CheckEncoderStatisticsStatus(dut.EncoderBefore);
+								if( encoderCheck.status == TestResult.enumTestStatus.Fail) {
+									result.UpdateResult(encoderCheck);
 								}
 							}
 						}
@@ -286,20 +286,20 @@ namespace Swap_Configuration.TestTilt
 					}
 					
 					if(result.status==TestResult.enumTestStatus.Pass){
-						TestResult retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+						TestResult retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 						// A motor jam is retried up to two times; the third attempt's result is
 						// kept even if it is still a jam.
 						for( int i = 0; i < 3; i++) {
-							retTestResult0 = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.Set,ref tempAISGTrace,true);
-							if( retTestResult0.status == TestResult.enumTestStatus.Fail && 
-							   retTestResult0.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
+							retTestResult = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.Set,ref tempAISGTrace,true);
+							if( retTestResult.status == TestResult.enumTestStatus.Fail && 
+							   retTestResult.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
 								// do nothing, continue
-								retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+								retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 							} else {
 								break;
 							}
 						}
-						result.UpdateResult(retTestResult0);
+						result.UpdateResult(retTestResult);
 						
 						// The timeout is measured from MoveStartTime, so it covers the whole move
 						// across all polls, not just one call.
@@ -423,17 +423,17 @@ namespace Swap_Configuration.TestTilt
 			// Parse system object for DUT/Tilt
 			DUT dut = null;
 			Subunit tilt = null;
-			foreach(DUT s0 in a.system.DUTs)
+			foreach(DUT dutEntry in a.system.DUTs)
 			{
-				if (s0.Information.DeviceID == a.DeviceID){
-					dut = s0;
+				if (dutEntry.Information.DeviceID == a.DeviceID){
+					dut = dutEntry;
 					break;
 				}
 			}
-			foreach(Subunit s1 in dut.Subunits)
+			foreach(Subunit subunitEntry in dut.Subunits)
 			{
-				if (s1.Information.SubunitNr == a.SubunitNr) {
-					tilt = s1;
+				if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+					tilt = subunitEntry;
 					tilt.FailedAISGTrace = String.Empty;
 					break;
 				}
@@ -469,17 +469,17 @@ namespace Swap_Configuration.TestTilt
 			Subunit tilt = null;
 			
 			// Parse system object for DUT/Tilt
-			foreach(DUT s0 in a.system.DUTs)
+			foreach(DUT dutEntry in a.system.DUTs)
 			{
-				if (s0.Information.DeviceID == a.DeviceID){
-					dut = s0;
+				if (dutEntry.Information.DeviceID == a.DeviceID){
+					dut = dutEntry;
 					break;
 				}
 			}
-			foreach(Subunit s1 in dut.Subunits)
+			foreach(Subunit subunitEntry in dut.Subunits)
 			{
-				if (s1.Information.SubunitNr == a.SubunitNr) {
-					tilt = s1;
+				if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+					tilt = subunitEntry;
 					tilt.FailedAISGTrace = String.Empty;
 					break;
 				}
@@ -539,22 +539,22 @@ namespace Swap_Configuration.TestTilt
 					
 					if(result.status==TestResult.enumTestStatus.Pass){
 						
-						TestResult retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+						TestResult retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 						for( int i = 0; i < 3; i++) {
-							retTestResult0 = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.MoveSingleDirection,ref tempAISGTrace,true);
-							if( retTestResult0.status == TestResult.enumTestStatus.Fail && 
-							   retTestResult0.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
+							retTestResult = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.MoveSingleDirection,ref tempAISGTrace,true);
+							if( retTestResult.status == TestResult.enumTestStatus.Fail && 
+							   retTestResult.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
 								// do nothing, continue
-								retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+								retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 							} else {
 								break;
 							}
 						}
-						result.UpdateResult(retTestResult0);
+						result.UpdateResult(retTestResult);
 
 						if((System.DateTime.Now - dut.MoveStartTime).TotalSeconds>dut.TimeoutSec){
-							TestResult tempError0 = new TestResult(TestResult.enumTestStatus.Fail,StringTable.AFSMoveTimedOut);
-							result.UpdateResult(tempError0);
+							TestResult tempError = new TestResult(TestResult.enumTestStatus.Fail,StringTable.AFSMoveTimedOut);
+							result.UpdateResult(tempError);
 						}
 					}
 					if(result.status==TestResult.enumTestStatus.Fail|| !d.Busy){

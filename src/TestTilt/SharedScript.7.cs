@@ -167,10 +167,10 @@ namespace Swap_Configuration.TestTilt
                         // NullReferenceException is caught below and logged as a failure.
                         if ((device.ProdNr.ToUpper().Contains("LINX") || device.ProdNr.ToUpper().Contains("X2K")) && device.SupportedEncoder())
                         {
-                            Global.TestResult tmp = SendVendorCommand(a, 228);
-                            if (tmp.status == Global.TestResult.enumTestStatus.Fail)
+                            Global.TestResult encoderResult = SendVendorCommand(a, 228);
+                            if (encoderResult.status == Global.TestResult.enumTestStatus.Fail)
                             {
-                                retVal.AddResult(tmp);
+                                retVal.AddResult(encoderResult);
                             }
                             else
                             {
@@ -299,17 +299,17 @@ namespace Swap_Configuration.TestTilt
  
                     // A failure of command 227 is merged into the result, but the encoder readout
                     // below still runs.
-                    Global.TestResult res1 = SendVendorCommand(a, 227);
-                    if (res1.status == Global.TestResult.enumTestStatus.Fail)
+                    Global.TestResult motorStatisticsResult = SendVendorCommand(a, 227);
+                    if (motorStatisticsResult.status == Global.TestResult.enumTestStatus.Fail)
                     {
-                        retVal.UpdateResult(res1);
+                        retVal.UpdateResult(motorStatisticsResult);
                     }
                     if ((device.ProdNr.ToUpper().Contains("LINX") || device.ProdNr.ToUpper().Contains("X2K")) && device.SupportedEncoder())
                     {
-                        Global.TestResult tmp = SendVendorCommand(a, 228);
-                        if (tmp.status == Global.TestResult.enumTestStatus.Fail)
+                        Global.TestResult encoderResult = SendVendorCommand(a, 228);
+                        if (encoderResult.status == Global.TestResult.enumTestStatus.Fail)
                         {
-                            retVal.UpdateResult(tmp);
+                            retVal.UpdateResult(encoderResult);
                         }
                         else
                         {
