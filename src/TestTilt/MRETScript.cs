@@ -895,7 +895,6 @@ namespace Swap_Configuration.TestTilt
 
                         if (result.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult setTiltResult = new Global.TestResult();
                             dutundertest.MoveStartTime = DateTime.Now;
                             // The target is packed little-endian into two bytes: low byte first,
                             // then high byte. Example: 300 (0x012C) becomes {0x2C, 0x01}. Bits

@@ -689,8 +689,6 @@ namespace Swap_Configuration.TestTilt
 
                         if (retVal.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult busyRetVal = new Global.TestResult();
-
                             CSLog.Output.LogTest.Info("Move subunit " + subunitundertest.Information.SubunitID + " to " + subunitundertest.TargetPosition.ToString());
                             dutFound.MoveStartTime = DateTime.Now;
                             // The 16-bit target is sent low byte first. Example: target 300

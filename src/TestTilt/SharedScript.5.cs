@@ -272,8 +272,6 @@ namespace Swap_Configuration.TestTilt
 
                         if (result.status == TestResult.enumTestStatus.Pass)
                         {
-                            TestResult result1 = new TestResult();
-
                             dut.MoveStartTime = DateTime.Now;
                             // The target is sent as two bytes, low byte first. Values above 0xFFFF
                             // are cut to 16 bits.

@@ -191,7 +191,6 @@ namespace Swap_Configuration.TestTilt
                         }
                         if (retVal.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult tmpRes = new Global.TestResult();
                             // MoveStartTime is the reference for both the 15 second telemetry
                             // delay and the TimeoutSec limit in the Moving state.
                             dut.MoveStartTime = DateTime.Now;
