@@ -90,7 +90,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -179,7 +179,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();                
@@ -196,7 +196,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -276,7 +276,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -347,7 +347,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -408,7 +408,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.U_SNRM;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
 

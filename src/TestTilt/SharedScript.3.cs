@@ -302,7 +302,7 @@ namespace Swap_Configuration.TestTilt
                                                 // Units of this product give a shorter reply with no
                                                 // boost fields. Boost support is cleared and parsing
                                                 // stops here.
-                                                if (device.ProdNr.ToUpper().ToUpper().Contains("AS150"))
+                                                if (device.ProdNr.ToUpper().Contains("AS150"))
                                                 {
                                                     dut.Information.SupportedBoost = false;
                                                     break;
@@ -488,7 +488,7 @@ namespace Swap_Configuration.TestTilt
 
                                                 // Units of this product end the reply before the
                                                 // array and rod IDs.
-                                                if (device.ProdNr.ToUpper().ToUpper().Contains("AS150"))
+                                                if (device.ProdNr.ToUpper().Contains("AS150"))
                                                     break;
                                                 if (device.ProdNr.ToUpper().Contains("AS151") || device.ProdNr.ToUpper().Contains("W151AS250"))
                                                 {

@@ -241,7 +241,7 @@ namespace Swap_Configuration.TestTilt
                         }
                         dut.MeasActiveTelemetry = true;
 
-                        if (!dev.ProdNr.ToUpper().ToUpper().Contains("DP-1"))
+                        if (!dev.ProdNr.ToUpper().Contains("DP-1"))
                         {
                             if ((dev.ProdNr.ToUpper().Contains("DP-SERIAL") || dev.ProdNr.ToUpper().Contains("DP-EMBEDDED")) && dev.SupportedEncoder())
                             {
@@ -367,7 +367,7 @@ namespace Swap_Configuration.TestTilt
                 // same call also gets its final telemetry and encoder reading.
                 if (dut.ProcessingStatus == enumProcessingStatus.Stop)
                 {
-                    if (!dev.ProdNr.ToUpper().ToUpper().Contains("DP-1"))
+                    if (!dev.ProdNr.ToUpper().Contains("DP-1"))
                     {
                         if (dut.Information.ProductType.ToUpper().Contains("DP-SERIAL") || dut.Information.ProductType.ToUpper().Contains("DP-EMBEDDED"))
                         {
