@@ -64,7 +64,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult deviceTypeSubstance(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -91,7 +90,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -141,7 +140,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult addressAssignWithDeviceTypeEricssonMode(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -181,7 +179,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();                
@@ -198,7 +196,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -256,7 +254,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult scanWithDeviceIDEricssonMode(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -279,7 +276,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -333,7 +330,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult addressAssign(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -351,7 +347,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.UI_FRAME;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
                 AISGComm.msg_out.parameters.user = new AISGComm.Identifier.USER_GROUP();
@@ -396,7 +392,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SNRM(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -413,7 +408,7 @@ namespace Swap_Configuration.TestTilt
                 AISGComm.msg_out.address = device.Address;
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.U_SNRM;
                 AISGComm.msg_out.seqNo = 0;
-                AISGComm.msg_out.ackNo = 0; ;
+                AISGComm.msg_out.ackNo = 0;
                 AISGComm.msg_out.pf = 1;
                 AISGComm.msg_out.parameters = new AISGComm.Identifier();
 
@@ -455,14 +450,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult resetSoftware(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.ResetDevice);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.ResetDevice);
         }
 
 
@@ -474,7 +466,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -494,7 +485,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert_Broadcast(List<object> args)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -511,7 +501,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset(List<object> args)
         {
 
@@ -525,7 +514,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset_Broadcast(List<object> args)
         {
 
@@ -543,14 +531,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult getInfo(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.GetInfo);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.GetInfo);
         }
 
         /// <summary>
@@ -560,14 +545,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult alarmSubscribe(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AlarmSubscribe);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AlarmSubscribe);
         }
 
         /// <summary>
@@ -577,14 +559,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult selfTest(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.SelfTest);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.SelfTest);
         }
 
         /// <summary>
@@ -594,14 +573,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetNumberAntennas(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaNbrAntennas);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaNbrAntennas);
         }
 
         /// <summary>
@@ -611,14 +587,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetAlarmStatus(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetAlarmStatus);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetAlarmStatus);
         }
 
         /// <summary>
@@ -628,14 +601,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaClearActiveAlarms(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaClearAlarms);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaClearAlarms);
         }
 
         /// <summary>
@@ -645,14 +615,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetDeviceData(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetDeviceData);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetDeviceData);
         }
 
         /// <summary>
@@ -662,14 +629,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetDeviceData(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaSetDeviceData);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaSetDeviceData);
         }
 
         /// <summary>
@@ -679,14 +643,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaCalibrate(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaCalibrate);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaCalibrate);
         }
 
         /// <summary>
@@ -696,14 +657,11 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaGetTilt(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
 
-            Global.TestResult result = SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetTilt);
-
-            return result;
+            return SendAISGCommand(sharedargs, (byte)AISGComm.enumProcedures.AntennaGetTilt);
         }
 
         /// <summary>
@@ -713,7 +671,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetTilt(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];
@@ -938,7 +895,6 @@ namespace Swap_Configuration.TestTilt
 
                         if (result.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult setTiltResult = new Global.TestResult();
                             dutundertest.MoveStartTime = DateTime.Now;
                             // The target is packed little-endian into two bytes: low byte first,
                             // then high byte. Example: 300 (0x012C) becomes {0x2C, 0x01}. Bits
@@ -1113,7 +1069,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static Global.TestResult antennaSetTiltStartScript(Device device, ref Subunit subunitundertest)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -1274,7 +1229,6 @@ namespace Swap_Configuration.TestTilt
             }
             return result;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static Global.TestResult antennaSetTiltCompleteScript(Device device, ref Subunit subunitundertest)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -1415,7 +1369,6 @@ namespace Swap_Configuration.TestTilt
         /// <returns>
         ///  true if the test passed otherwise false.
         /// </returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult antennaSetTiltNormal(List<object> args)
         {
             ShareScriptArgs sharedargs = (ShareScriptArgs)args[0];

@@ -82,11 +82,11 @@ namespace Swap_Configuration.TestTilt
             Device device = null;
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
             int count = 0;
-            foreach(Device device2 in DeviceTable.Devices)
+            foreach(Device busDevice in DeviceTable.Devices)
             {
                 // The check compares against the exact type, so subclasses of SRET are not
                 // counted. Assigning by broadcast needs exactly one SRET on the bus.
-                if(device2.GetType() == typeof(SRETDevice))
+                if(busDevice.GetType() == typeof(SRETDevice))
                 {
                     count += 1;
                 }
@@ -124,7 +124,7 @@ namespace Swap_Configuration.TestTilt
                 // Address 255 is the broadcast address, so the assignment reaches the device after
                 // the reset has cleared its address. The 3 s sleep above gives the reset time to
                 // complete.
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;
@@ -188,7 +188,7 @@ namespace Swap_Configuration.TestTilt
             {
                 CSLog.Output.LogTest.Step("Send Disconnect command to Device before scan");
                 device.disconnectFromBus();
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;
@@ -253,7 +253,7 @@ namespace Swap_Configuration.TestTilt
             if (retVal.status == Global.TestResult.enumTestStatus.Pass)
             {
                 CSLog.Output.LogTest.Step("Use unique ID to set SRET as device 1");
-                AISGComm.msg_out.address = 255;
+                AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
                 AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
                 AISGComm.msg_out.seqNo = 0;
                 AISGComm.msg_out.ackNo = 0;
@@ -347,8 +347,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult resetSoftware(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeReset);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeReset);
         }
 
         #endregion
@@ -358,30 +357,25 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult alarmSubscribe(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmSubscribe);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmSubscribe);
         }
 
         public static Global.TestResult selfTest(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeTestControl);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeTestControl);
         }
 
         public static Global.TestResult getAlarmStatus(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmStatus);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeAlarmStatus);
         }
 
         public static Global.TestResult clearActiveAlarms(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeClearActiveAlarms);
-
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeClearActiveAlarms);
         }
 
         #endregion
@@ -390,15 +384,13 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getDeviceData(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetData);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetData);
         }
 
         public static Global.TestResult setDeviceData(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeSetData);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeSetData);
         }
         #endregion
 
@@ -406,8 +398,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult calibrate(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.procedureCodes.calibrate);
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.procedureCodes.calibrate);
         }
 
         private static bool PreSerialPortCondition(ExecutionMode executionMode)
@@ -468,9 +459,7 @@ namespace Swap_Configuration.TestTilt
         public static Global.TestResult getTilt(List<object> args)
         {
             ShareScriptArgs shareArgs = (ShareScriptArgs)args[0];
-            Global.TestResult retVal = SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetTilt);
-
-            return retVal;
+            return SendAISGCommand(shareArgs, (byte)AISGComm.frameTypes.frameTypeGetTilt);
         }
 
         public static Global.TestResult setTilt(List<object> args)
@@ -700,8 +689,6 @@ namespace Swap_Configuration.TestTilt
 
                         if (retVal.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult busyRetVal = new Global.TestResult();
-
                             CSLog.Output.LogTest.Info("Move subunit " + subunitundertest.Information.SubunitID + " to " + subunitundertest.TargetPosition.ToString());
                             dutFound.MoveStartTime = DateTime.Now;
                             // The 16-bit target is sent low byte first. Example: target 300

@@ -18,7 +18,6 @@ namespace Swap_Configuration.TestTilt
         ///
         /// Special case: if command failed, polling stops immediately.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SendAISGCommand(ShareScriptArgs scriptArgs, byte ep)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -93,7 +92,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult SendAISGCommandScript(Device device, DUT dut, Subunit subunitundertest, byte Command, ref string rx, bool Multi = false)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -186,17 +184,17 @@ namespace Swap_Configuration.TestTilt
                     // The returned value is a bit set of decode errors: 1 malformed, 2 wrong frame
                     // type, 8 wrong EP, 16 sequence error, 32 a valid new reply. Several bits can
                     // be set at once, so each is tested on its own.
-                    int math_result = decodeMsgIn(device); //process the new msg to device object. Math result is to check for any sequence error.
+                    int decodeResult = decodeMsgIn(device); //process the new msg to device object. decodeResult is to check for any sequence error.
                     // On a sequence error the ack number is still advanced and Busy is forced on,
                     // so the next call sends a supervisory frame instead of a new command.
-                    if (CheckErrorInDecodeMsgInResult(math_result, 16))//no need to update ack since its already update during error checking
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInBusy))//no need to update ack since its already update during error checking
                     {
                         CSLog.Output.LogTest.Warning("Wrong frame Received, request frame again.");
                         device.AckNo = (byte)((device.AckNo + 1) & 0x7);
                         device.Busy = true;
                         return result;
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 32))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInSuccess))
                     {
                         // A valid reply closes the exchange. Busy is cleared so the caller's poll
                         // loop ends, and the ack number moves on modulo 8 to acknowledge this
@@ -498,15 +496,15 @@ namespace Swap_Configuration.TestTilt
                             result.UpdateResult(CSLog.Output.LogTest.Error(RETCODE.ConvertToString(msg_in.payload[countFrom], device.ProdNr)));
                         }
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 1))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInRetransmit))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Malformed Message"));
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 2))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, decodeMsgInFrameReject))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Incorrect FrameType"));
                     }
-                    if (CheckErrorInDecodeMsgInResult(math_result, 8))
+                    if (CheckErrorInDecodeMsgInResult(decodeResult, 8))
                     {
                         result.UpdateResult(CSLog.Output.LogTest.Error("Incorrect EP Received"));
                     }
@@ -514,7 +512,7 @@ namespace Swap_Configuration.TestTilt
                 }
                 // An RR frame whose ack equals our next sequence number means the command was
                 // accepted but is still running, so the caller keeps polling.
-                if (msg_in.frameType == 1 && (int)((device.SeqNo + 1) & 0x7) == (int)msg_in.ackNo) //if we have new ACK frame
+                if (msg_in.frameType == 1 && ((device.SeqNo + 1) & 0x7) == msg_in.ackNo) //if we have new ACK frame
                 {
                     device.Busy = true;
                     return result;
@@ -538,7 +536,6 @@ namespace Swap_Configuration.TestTilt
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static long ActionCompleteTimeOut(byte ep)
         {
             switch (ep)
@@ -564,7 +561,6 @@ namespace Swap_Configuration.TestTilt
 
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int GetCommandResponseTimeOut(byte ep)
         {
             switch (ep)
@@ -576,7 +572,6 @@ namespace Swap_Configuration.TestTilt
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsSetAndGetDeviceDataCommand(byte ep)
         {
             switch (ep)
@@ -593,7 +588,6 @@ namespace Swap_Configuration.TestTilt
 
 
         //command that require a subunit number(MRET)
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool CommandNeedSubunitNr(byte ep)
         {
             bool bNeed = false;
@@ -628,12 +622,10 @@ namespace Swap_Configuration.TestTilt
             return bNeed;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Global.TestResult getInfo(List<Object> args)
         {
             ShareScriptArgs para = (ShareScriptArgs)args[0];
-            Global.TestResult result = SendAISGCommand(para, 0x05);
-            return result;
+            return SendAISGCommand(para, EP_GET_INFO);
         }
     }
 }

@@ -2,7 +2,6 @@ namespace Swap_Configuration.TestTilt
 {
 	using System;
 	using System.Collections.Generic;
-	using System.Runtime.CompilerServices;
 	using static CSLog.Output;
 	using static Global;
 	using Swap_Configuration.AntennaFactorySoftware;
@@ -22,7 +21,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00184
 		//IST_SCRPT_00185
 		//IST_SCRPT_00186
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult FastSetTilt(List<object> args)
 		{
 			// FastSetTilt is called repeatedly: in ReadyForTesting it computes a target and starts
@@ -39,17 +37,17 @@ namespace Swap_Configuration.TestTilt
 			try {
 			
 				// Parse system object for DUT/Tilt
-				foreach(DUT s0 in a.system.DUTs)
+				foreach(DUT dutEntry in a.system.DUTs)
 				{
-					if (s0.Information.DeviceID == a.DeviceID){
-						dut = s0;
+					if (dutEntry.Information.DeviceID == a.DeviceID){
+						dut = dutEntry;
 						break;
 					}
 				}
-				foreach(Subunit s1 in dut.Subunits)
+				foreach(Subunit subunitEntry in dut.Subunits)
 				{
-					if (s1.Information.SubunitNr == a.SubunitNr) {
-						tilt = s1;
+					if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+						tilt = subunitEntry;
 						tilt.FailedAISGTrace = String.Empty;
 						break;
 					}
@@ -232,9 +230,9 @@ namespace Swap_Configuration.TestTilt
 								dut.EncoderBefore.RelativePosition = dut.Information.Encoder.RelativePosition;
 								dut.EncoderBefore.Status = dut.Information.Encoder.Status;
 								dut.EncoderBefore.ZeroPositionReading = dut.Information.Encoder.ZeroPositionReading;
-								TestResult r0 = CheckEncoderStatisticsStatus(dut.EncoderBefore);
-								if( r0.status == TestResult.enumTestStatus.Fail) {
-									result.UpdateResult(r0);
+								TestResult encoderCheck = CheckEncoderStatisticsStatus(dut.EncoderBefore);
+								if( encoderCheck.status == TestResult.enumTestStatus.Fail) {
+									result.UpdateResult(encoderCheck);
 								}
 							}
 						}
@@ -288,20 +286,20 @@ namespace Swap_Configuration.TestTilt
 					}
 					
 					if(result.status==TestResult.enumTestStatus.Pass){
-						TestResult retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+						TestResult retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 						// A motor jam is retried up to two times; the third attempt's result is
 						// kept even if it is still a jam.
 						for( int i = 0; i < 3; i++) {
-							retTestResult0 = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.Set,ref tempAISGTrace,true);
-							if( retTestResult0.status == TestResult.enumTestStatus.Fail && 
-							   retTestResult0.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
+							retTestResult = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.Set,ref tempAISGTrace,true);
+							if( retTestResult.status == TestResult.enumTestStatus.Fail && 
+							   retTestResult.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
 								// do nothing, continue
-								retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+								retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 							} else {
 								break;
 							}
 						}
-						result.UpdateResult(retTestResult0);
+						result.UpdateResult(retTestResult);
 						
 						// The timeout is measured from MoveStartTime, so it covers the whole move
 						// across all polls, not just one call.
@@ -417,7 +415,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00204
 		//IST_SCRPT_00205
 		//IST_SCRPT_00206
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult FindRange(List<object> args)
 		{
 			ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -426,17 +423,17 @@ namespace Swap_Configuration.TestTilt
 			// Parse system object for DUT/Tilt
 			DUT dut = null;
 			Subunit tilt = null;
-			foreach(DUT s0 in a.system.DUTs)
+			foreach(DUT dutEntry in a.system.DUTs)
 			{
-				if (s0.Information.DeviceID == a.DeviceID){
-					dut = s0;
+				if (dutEntry.Information.DeviceID == a.DeviceID){
+					dut = dutEntry;
 					break;
 				}
 			}
-			foreach(Subunit s1 in dut.Subunits)
+			foreach(Subunit subunitEntry in dut.Subunits)
 			{
-				if (s1.Information.SubunitNr == a.SubunitNr) {
-					tilt = s1;
+				if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+					tilt = subunitEntry;
 					tilt.FailedAISGTrace = String.Empty;
 					break;
 				}
@@ -463,7 +460,6 @@ namespace Swap_Configuration.TestTilt
 		//IST_SCRPT_00213
 		//IST_SCRPT_00214
 		//IST_SCRPT_00215
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TestResult SetEndPositionAfterFindRange(List<object> args)
 		{
 			ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -473,17 +469,17 @@ namespace Swap_Configuration.TestTilt
 			Subunit tilt = null;
 			
 			// Parse system object for DUT/Tilt
-			foreach(DUT s0 in a.system.DUTs)
+			foreach(DUT dutEntry in a.system.DUTs)
 			{
-				if (s0.Information.DeviceID == a.DeviceID){
-					dut = s0;
+				if (dutEntry.Information.DeviceID == a.DeviceID){
+					dut = dutEntry;
 					break;
 				}
 			}
-			foreach(Subunit s1 in dut.Subunits)
+			foreach(Subunit subunitEntry in dut.Subunits)
 			{
-				if (s1.Information.SubunitNr == a.SubunitNr) {
-					tilt = s1;
+				if (subunitEntry.Information.SubunitNr == a.SubunitNr) {
+					tilt = subunitEntry;
 					tilt.FailedAISGTrace = String.Empty;
 					break;
 				}
@@ -543,22 +539,22 @@ namespace Swap_Configuration.TestTilt
 					
 					if(result.status==TestResult.enumTestStatus.Pass){
 						
-						TestResult retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+						TestResult retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 						for( int i = 0; i < 3; i++) {
-							retTestResult0 = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.MoveSingleDirection,ref tempAISGTrace,true);
-							if( retTestResult0.status == TestResult.enumTestStatus.Fail && 
-							   retTestResult0.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
+							retTestResult = SendVendorCommandScript(d, dut, tilt, (byte)AISG.Logger.enumProprietary.MoveSingleDirection,ref tempAISGTrace,true);
+							if( retTestResult.status == TestResult.enumTestStatus.Fail && 
+							   retTestResult.results.Contains(StringTable.SCMotorJamDetected) && i < 2) {
 								// do nothing, continue
-								retTestResult0 = new TestResult(TestResult.enumTestStatus.Pass);
+								retTestResult = new TestResult(TestResult.enumTestStatus.Pass);
 							} else {
 								break;
 							}
 						}
-						result.UpdateResult(retTestResult0);
+						result.UpdateResult(retTestResult);
 
 						if((System.DateTime.Now - dut.MoveStartTime).TotalSeconds>dut.TimeoutSec){
-							TestResult tempError0 = new TestResult(TestResult.enumTestStatus.Fail,StringTable.AFSMoveTimedOut);
-							result.UpdateResult(tempError0);
+							TestResult tempError = new TestResult(TestResult.enumTestStatus.Fail,StringTable.AFSMoveTimedOut);
+							result.UpdateResult(tempError);
 						}
 					}
 					if(result.status==TestResult.enumTestStatus.Fail|| !d.Busy){

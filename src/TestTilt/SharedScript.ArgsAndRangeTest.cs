@@ -3,7 +3,6 @@ using Swap_Configuration.AISG;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -71,7 +70,6 @@ namespace Swap_Configuration.TestTilt
             _115200 = 2,
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult FindRange1(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -169,10 +167,10 @@ namespace Swap_Configuration.TestTilt
                         // NullReferenceException is caught below and logged as a failure.
                         if ((device.ProdNr.ToUpper().Contains("LINX") || device.ProdNr.ToUpper().Contains("X2K")) && device.SupportedEncoder())
                         {
-                            Global.TestResult tmp = SendVendorCommand(a, 228);
-                            if (tmp.status == Global.TestResult.enumTestStatus.Fail)
+                            Global.TestResult encoderResult = SendVendorCommand(a, 228);
+                            if (encoderResult.status == Global.TestResult.enumTestStatus.Fail)
                             {
-                                retVal.AddResult(tmp);
+                                retVal.AddResult(encoderResult);
                             }
                             else
                             {
@@ -193,7 +191,6 @@ namespace Swap_Configuration.TestTilt
                         }
                         if (retVal.status == Global.TestResult.enumTestStatus.Pass)
                         {
-                            Global.TestResult tmpRes = new Global.TestResult();
                             // MoveStartTime is the reference for both the 15 second telemetry
                             // delay and the TimeoutSec limit in the Moving state.
                             dut.MoveStartTime = DateTime.Now;
@@ -301,17 +298,17 @@ namespace Swap_Configuration.TestTilt
  
                     // A failure of command 227 is merged into the result, but the encoder readout
                     // below still runs.
-                    Global.TestResult res1 = SendVendorCommand(a, 227);
-                    if (res1.status == Global.TestResult.enumTestStatus.Fail)
+                    Global.TestResult motorStatisticsResult = SendVendorCommand(a, 227);
+                    if (motorStatisticsResult.status == Global.TestResult.enumTestStatus.Fail)
                     {
-                        retVal.UpdateResult(res1);
+                        retVal.UpdateResult(motorStatisticsResult);
                     }
                     if ((device.ProdNr.ToUpper().Contains("LINX") || device.ProdNr.ToUpper().Contains("X2K")) && device.SupportedEncoder())
                     {
-                        Global.TestResult tmp = SendVendorCommand(a, 228);
-                        if (tmp.status == Global.TestResult.enumTestStatus.Fail)
+                        Global.TestResult encoderResult = SendVendorCommand(a, 228);
+                        if (encoderResult.status == Global.TestResult.enumTestStatus.Fail)
                         {
-                            retVal.UpdateResult(tmp);
+                            retVal.UpdateResult(encoderResult);
                         }
                         else
                         {
@@ -391,7 +388,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult FindRangeNormal(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -401,7 +397,6 @@ namespace Swap_Configuration.TestTilt
 
             return retVal;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult DoFactoryCalibration(List<object> args)
         {
             ShareScriptArgs a = (ShareScriptArgs)args[0];
@@ -413,7 +408,6 @@ namespace Swap_Configuration.TestTilt
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult vendorScan(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -425,7 +419,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Reset(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -433,7 +426,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg11Revert(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -443,7 +435,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult aisg20Revert(List<object> args)
         {
             Global.TestResult retVal = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -453,7 +444,6 @@ namespace Swap_Configuration.TestTilt
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Global.TestResult CheckEncoderStatisticsStatus(EncoderStatisticsItems encStati)
         {
             switch (encStati.Status)

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using static Swap_Configuration.CSLog.Output;
 using Swap_Configuration.AISG;
@@ -15,7 +14,6 @@ namespace Swap_Configuration.TestTilt
         /// Pass and each error found is added to it; rx receives the raw reply payload as
         /// upper-case hex bytes separated by spaces.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult SendVendorCommandScript(AISG.Device device, DUT dut, Subunit subunitundertest, byte Command, ref string rx, bool Multi = false)
         {
             Global.TestResult result = new Global.TestResult(Global.TestResult.enumTestStatus.Pass);
@@ -50,7 +48,7 @@ namespace Swap_Configuration.TestTilt
                 // Sequence numbers wrap modulo 8, so the value after 7 is 0.
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x07);
                 
-                AISG.AISGComm.msg_out.frameType = 0; //I-ʽ
+                AISG.AISGComm.msg_out.frameType = 0; //I-frame format
                 AISG.AISGComm.aisgMsgOutAddEp(0x90, device.AISGVersion);
    
 
@@ -112,7 +110,7 @@ namespace Swap_Configuration.TestTilt
 
                 // A resend switches the frame type to 1. Only the first send goes out with frame
                 // type 0.
-                AISG.AISGComm.msg_out.frameType = 1;//S-ʽ
+                AISG.AISGComm.msg_out.frameType = 1;//S-frame format
             }
 
             // Address, sequence, ack and poll bit are refreshed on both paths, so a resent frame
@@ -251,17 +249,17 @@ namespace Swap_Configuration.TestTilt
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
                                                     // Angles are sent in tenths of a degree. For
                                                     // example, a raw value of 125 gives 12.5.
-                                                    dut.Information.Position_Sensing.Tilt = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Tilt = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Tilt = " + dut.Information.Position_Sensing.Tilt.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                    dut.Information.Position_Sensing.Roll = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Roll = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Roll = " + dut.Information.Position_Sensing.Roll.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                     temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                    dut.Information.Position_Sensing.Azimuth = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                    dut.Information.Position_Sensing.Azimuth = (float)ConvertBytesToInt(temp) / 10;
                                                     tempString += "Azimuth = " + dut.Information.Position_Sensing.Azimuth.ToString() + "\r\n";
 
                                                     temp[0] = AISG.AISGComm.msg_in.payload[++index];
@@ -304,7 +302,7 @@ namespace Swap_Configuration.TestTilt
                                                 // Units of this product give a shorter reply with no
                                                 // boost fields. Boost support is cleared and parsing
                                                 // stops here.
-                                                if (device.ProdNr.ToUpper().ToUpper().Contains("AS150"))
+                                                if (device.ProdNr.ToUpper().Contains("AS150"))
                                                 {
                                                     dut.Information.SupportedBoost = false;
                                                     break;
@@ -325,7 +323,7 @@ namespace Swap_Configuration.TestTilt
                                                         temp = new byte[2];
                                                         temp[0] = AISG.AISGComm.msg_in.payload[++index];
                                                         temp[1] = AISG.AISGComm.msg_in.payload[++index];
-                                                        dut.Information.Device_Header.Boost_Temperature = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 10;
+                                                        dut.Information.Device_Header.Boost_Temperature = (float)ConvertBytesToInt(temp) / 10;
                                                         tempString += "Device_Header.Boost_Temperature  = " + dut.Information.Device_Header.Boost_Temperature.ToString() + " ℃" + "\r\n";
                                                         dut.Information.Device_Header.Drive_Moto_Boost_Power_Level = AISG.AISGComm.msg_in.payload[++index] | AISG.AISGComm.msg_in.payload[++index] * 256;
                                                         tempString += "Device_Header.Drive_Moto_Boost_Power_Level = " + dut.Information.Device_Header.Drive_Moto_Boost_Power_Level.ToString() + "\r\n";
@@ -388,7 +386,7 @@ namespace Swap_Configuration.TestTilt
                                                 temp[1] = AISG.AISGComm.msg_in.payload[++index];
                                                 // Temperature is sent in hundredths of a degree. For
                                                 // example, a raw value of 2350 gives 23.5.
-                                                subunitundertest.Information.Temperature = (float)Convert.ToInt32(ConvertBytesToInt(temp)) / 100;
+                                                subunitundertest.Information.Temperature = (float)ConvertBytesToInt(temp) / 100;
                                                 tempString += "Temperature = " + subunitundertest.Information.Temperature.ToString() + " ℃\r\n";
                                                 break;
                                             case 0x61:  //Performance Monitoring Counters
@@ -490,7 +488,7 @@ namespace Swap_Configuration.TestTilt
 
                                                 // Units of this product end the reply before the
                                                 // array and rod IDs.
-                                                if (device.ProdNr.ToUpper().ToUpper().Contains("AS150"))
+                                                if (device.ProdNr.ToUpper().Contains("AS150"))
                                                     break;
                                                 if (device.ProdNr.ToUpper().Contains("AS151") || device.ProdNr.ToUpper().Contains("W151AS250"))
                                                 {
