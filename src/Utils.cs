@@ -266,7 +266,7 @@ namespace Swap_Configuration
 
             foreach (byte data_byte in byte_array)
             {
-                // Lowercase, two digits per byte, with no separators: {0x0A, 0xFF} gives "0a ff".
+                // Lowercase, two digits per byte, with no separators: {0x0A, 0xFF} gives "0aff".
                 hex.AppendFormat("{0:x2}", data_byte);
             }
 
