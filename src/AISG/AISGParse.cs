@@ -2,7 +2,6 @@ namespace Swap_Configuration.AISG
 {
     using System;
     using System.Collections.Generic;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     internal class AISGParse
@@ -62,7 +61,6 @@ namespace Swap_Configuration.AISG
             new ReturnCodeForSecondaryDevices(31, "", "", true, false),
         };
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string DisplayHDLC_Bytes(byte[] byteArray, int lengthByteIndex, DisplayFormat displayFormat, string description)
         {
             string hex;
@@ -84,7 +82,6 @@ namespace Swap_Configuration.AISG
 
         // convert 'count' bytes to text, hex or decimal. For text, if any bytes are outside the range of 32-126,
         // append the total number of such bytes and the hex value of the first one
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToAsciiString(byte[] ba, int offset, int count, DisplayFormat displayFormat)
         {
             string byteString = "";
@@ -146,7 +143,6 @@ namespace Swap_Configuration.AISG
         }
 
         // convert a byte array to a string with line wrap every 16 bytes plus a terminating line wrap
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string[] ByteArrayToStrings(byte[] ba)
         {
             // One line per 16 bytes, rounded up: 17 bytes give 2 lines, and an empty array gives
@@ -186,7 +182,6 @@ namespace Swap_Configuration.AISG
             return lineArray;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToString(byte[] ba, bool singleLine)
         {
             StringBuilder hexString = new StringBuilder();
@@ -210,7 +205,6 @@ namespace Swap_Configuration.AISG
         }
 
         // convert 'count' bytes of a byte array to a hex string
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToString(byte[] ba, int offset, int count)
         {
             StringBuilder hex = new StringBuilder();
@@ -235,7 +229,6 @@ namespace Swap_Configuration.AISG
             return Math.Min(count, ba.Length - offset);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteTo_0x_HexString(byte byteValue)
         {
             return "0x" + byteValue.ToString("X2");
@@ -243,13 +236,11 @@ namespace Swap_Configuration.AISG
 
         // reads two tilt bytes from the specified location in a buffer and returns a scaled value
         // the read is little-endian and signed: bytes F1 FF give -1.5
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static double GetTilt(byte[] ba, int twoBytesIdx)
         {
             return (short)GetInt16(ba, twoBytesIdx) * 0.1;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetInt16(byte[] ba, int firstByteIndex)
         {
             // Little-endian: the low byte comes first. The result is never negative; bytes FF FF
@@ -257,7 +248,6 @@ namespace Swap_Configuration.AISG
             return (int)((ba[firstByteIndex]) | ba[firstByteIndex + 1]<<8);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static uint Get_uInt16(byte[] ba, int firstByteIndex)
         {
             return ((uint)(ba[firstByteIndex]) | (uint)ba[firstByteIndex + 1]<<8);
@@ -266,7 +256,6 @@ namespace Swap_Configuration.AISG
         // returns true when received message was a response to the command
         // returnCodeOffset identifies the location of the AISG return code 
         //      (or < 0 when there is no return code in the response)
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ElementaryProcedureCommand(byte[] ba, List<string> strings, string elementaryProcedureName, 
             string directionString, int returnCodeOffset)
         {
@@ -291,7 +280,6 @@ namespace Swap_Configuration.AISG
             return isResponse;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string InterpretFrame(byte[] ba, Direction direction, string timestamp)
         {
             // While live interpretation is off, no text is produced and callers get null.
@@ -598,7 +586,6 @@ namespace Swap_Configuration.AISG
             return "| " + string.Join("\n| ", strings.ToArray());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SwapListItems(List<string> strings, int index0, int index1)
         {
             string t = strings[index0];
@@ -606,7 +593,6 @@ namespace Swap_Configuration.AISG
             strings[index1] = t;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void HandleXID_Data(byte[] ba, List<string> strings)
         {
             // typical buffer: 7E 02BF81FF 21 0500 07 D00A20008A037E
@@ -716,7 +702,6 @@ namespace Swap_Configuration.AISG
 
         // returns baud rate to set to. 
         // If null, don't switch baud rate until return code is received
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string HandleVendorSpecificProcedure(bool isResponse, byte[] ba, List<string> strings, int numOctets)
         {
             string vendorData = null;
@@ -810,7 +795,6 @@ namespace Swap_Configuration.AISG
             return vendorData;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetBaudRate(int baudRate)
         {
             Global.AsyncSerialBaudRate = baudRate;
@@ -820,7 +804,6 @@ namespace Swap_Configuration.AISG
             AISGComm.serial_port.DiscardInBuffer();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static AdditionalDataField FindAdditionalDataField(byte fieldNumber)
         {
             // Array.Find returns null when no entry matches; callers report such numbers as
@@ -829,7 +812,6 @@ namespace Swap_Configuration.AISG
             return additionalDataField;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string InterpretAdditionalData(byte fieldNumber)
         {
             var additionalDataField = FindAdditionalDataField(fieldNumber);
@@ -843,7 +825,6 @@ namespace Swap_Configuration.AISG
                 return string.Format("{0}: '{1}'", rval, additionalDataField._description);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string DisplayAdditionalData(byte fieldNumber, byte[] buffer, int offset)
         {
             var additionalDataField = FindAdditionalDataField(fieldNumber);
@@ -898,7 +879,6 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static ReturnCodeForSecondaryDevices FindReturnCodeForSecondaryDevices(byte returnCode)
         {
             // Table order does not matter: the lookup matches on the code, and an unknown code
@@ -907,7 +887,6 @@ namespace Swap_Configuration.AISG
             return returnCodeForSecondaryDevices;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string InterpretReturnCodeForSecondaryDevices(byte returnCode)
         {
             var returnCodeForSecondaryDevices = FindReturnCodeForSecondaryDevices(returnCode);
@@ -928,7 +907,6 @@ namespace Swap_Configuration.AISG
             public DisplayFormat _format;
             public string _description;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public AdditionalDataField(byte fieldNumber, int length, DisplayFormat format,
                                               string description) {
                 _fieldNumber = fieldNumber;
@@ -946,7 +924,6 @@ namespace Swap_Configuration.AISG
             public bool _alarm;
             public bool _downloadModeState;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public ReturnCodeForSecondaryDevices(byte code, string name, string comment,
                 bool alarm, bool downloadModeState) {
                 _code = code;

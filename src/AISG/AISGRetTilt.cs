@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Swap_Configuration.TestTilt;
 
 namespace Swap_Configuration.AISG
@@ -10,7 +9,6 @@ namespace Swap_Configuration.AISG
     /// </summary>
     public static class AISGRetTilt
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Global.TestResult AISGStartTiltMotor(List<object> args)
         {
             return SharedScript.SetPositionNormal(args);

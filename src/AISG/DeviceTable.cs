@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization.Formatters;
 using System.IO;
@@ -28,7 +27,6 @@ namespace Swap_Configuration.AISG
         /// Linear search with ordinal string equality; the first match wins if IDs repeat, and null
         /// means not found.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Device getDevice(String deviceID)
         {
             foreach (Device device in Devices)
@@ -45,7 +43,6 @@ namespace Swap_Configuration.AISG
         /// Returns 0 when the ID is already in Devices, so 0 means "keep the current address"
         /// rather than a free slot.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte getNextAvailableAddress(String deviceID)
         {
             byte availablePosition = 1;
@@ -73,7 +70,6 @@ namespace Swap_Configuration.AISG
             return availablePosition;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void getDevicesFromBusModeDeviceTables(enumAISGVersion busMode)
         {
             // A missing or empty table clears the current list in place, and DevicesBusMode is
@@ -98,7 +94,6 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IList<Device> getListFromBusModeDeviceTablesDict(enumAISGVersion busMode)
         {
             if (BusModeDeviceTables == null || BusModeDeviceTables.Count == 0 || !BusModeDeviceTables.ContainsKey(busMode))
@@ -118,7 +113,6 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void BusModeDeviceTablesAdd(enumAISGVersion busMode, IList<Device> deviceTable)
         {
             // Removing first lets Add act as replace, since Dictionary.Add throws on a duplicate

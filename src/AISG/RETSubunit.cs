@@ -19,7 +19,6 @@ namespace Swap_Configuration.AISG
 
         public IList<Fields> fields
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _fields;
@@ -31,7 +30,6 @@ namespace Swap_Configuration.AISG
         /// exist the later ones are never found. Returns null when nothing matches, so callers must
         /// check for null.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Fields getField(Fields.enumFieldNo fieldNo)
         {
             foreach (Fields field in _fields)
@@ -44,14 +42,12 @@ namespace Swap_Configuration.AISG
             return null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Subunit()
         {
             _fields = new List<Fields>();
             _alarms = new List<byte>();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Subunit(string subunitNr)
         {
             _fields = new List<Fields>();
@@ -64,7 +60,6 @@ namespace Swap_Configuration.AISG
         /// field list does not change the source's list. Alarms are not carried over, and the copy
         /// starts with an empty alarm list.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Subunit(Subunit src)
         {
             _fields = new List<Fields>();
@@ -80,12 +75,10 @@ namespace Swap_Configuration.AISG
 
         public string SubunitNr
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _subunitNr;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 _subunitNr = value;
@@ -94,7 +87,6 @@ namespace Swap_Configuration.AISG
 
         public IList<byte> alarms
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _alarms;
@@ -117,7 +109,6 @@ namespace Swap_Configuration.AISG
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private long _currentSensorPosition;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public RETSubunit(string subunitNr)
             : base(subunitNr)
         {
@@ -127,7 +118,6 @@ namespace Swap_Configuration.AISG
         /// Builds from any unit through the base copy, so fields are copied, alarms start empty,
         /// and tilt and sensor values start at zero.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public RETSubunit(Subunit src)
             : base(src)
         {
@@ -135,12 +125,10 @@ namespace Swap_Configuration.AISG
 
         public int TiltValue
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _tiltValue;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 _tiltValue = value;
@@ -149,12 +137,10 @@ namespace Swap_Configuration.AISG
 
         public long MaxRetractedSensorPosition
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _maxRetractedSensorPosition;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 _maxRetractedSensorPosition = value;
@@ -163,12 +149,10 @@ namespace Swap_Configuration.AISG
 
         public long MaxExtendedSensorPosition
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _maxExtendedSensorPosition;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 _maxExtendedSensorPosition = value;
@@ -177,12 +161,10 @@ namespace Swap_Configuration.AISG
 
         public long CurrentSensorPosition
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return _currentSensorPosition;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 _currentSensorPosition = value;
@@ -206,7 +188,6 @@ namespace Swap_Configuration.AISG
 
         public long ElapsedMilliseconds
         {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 // After deserialization the new stopwatch is not running, so this returns 0 until
@@ -219,7 +200,6 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public PollStopwatchTimer()
         {
             if (stopwatch == null)
@@ -228,7 +208,6 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Start()
         {
             if (stopwatch == null)
@@ -238,7 +217,6 @@ namespace Swap_Configuration.AISG
             stopwatch.Start();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Stop()
         {
             if (stopwatch == null)
@@ -248,7 +226,6 @@ namespace Swap_Configuration.AISG
             stopwatch.Stop();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Restart()
         {
             if (stopwatch == null)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace Swap_Configuration.AISG
 {
@@ -939,7 +938,7 @@ namespace Swap_Configuration.AISG
         {
           return this._mode;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._mode = value;
         }
@@ -951,7 +950,7 @@ namespace Swap_Configuration.AISG
         {
           return this._gainFigure;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._gainFigure = value;
         }
@@ -963,7 +962,7 @@ namespace Swap_Configuration.AISG
         {
           return this._minGain;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._minGain = value;
         }
@@ -975,7 +974,7 @@ namespace Swap_Configuration.AISG
         {
           return this._maxGain;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._maxGain = value;
         }
@@ -987,7 +986,7 @@ namespace Swap_Configuration.AISG
         {
           return this._gainRes;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._gainRes = value;
         }
@@ -1020,7 +1019,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1043,7 +1042,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1066,7 +1065,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1089,7 +1088,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1114,7 +1113,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1126,7 +1125,7 @@ namespace Swap_Configuration.AISG
         {
           return this._mode;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._mode = value;
         }
@@ -1150,7 +1149,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1178,7 +1177,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1190,7 +1189,7 @@ namespace Swap_Configuration.AISG
         {
           return this._gainFigure;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._gainFigure = value;
         }
@@ -1219,7 +1218,7 @@ namespace Swap_Configuration.AISG
         {
           return this._subunitNr;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._subunitNr = value;
         }
@@ -1231,7 +1230,7 @@ namespace Swap_Configuration.AISG
         {
           return this._fieldNo;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)] set
+        set
         {
           this._fieldNo = value;
         }
