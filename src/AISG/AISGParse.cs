@@ -265,7 +265,7 @@ namespace Swap_Configuration.AISG
             // is 3, a response.
             int rspCmd = ((octet3 & 0xF0) >> 4) - (octet3 & 0x0F);
             bool isResponse = Utils.PositiveModuloDifference(rspCmd, 16) == 3;
-            string color = elementaryProcedureName + ' ' + directionString;
+            string line = elementaryProcedureName + ' ' + directionString;
 
             if (isResponse && returnCodeOffset >= 0)
             {
@@ -273,10 +273,10 @@ namespace Swap_Configuration.AISG
                 // negative returnCodeOffset skips this read.
                 byte returnCode = ba[6 + returnCodeOffset];
                 string returnCodeString = InterpretReturnCodeForSecondaryDevices(returnCode);
-                color += returnCodeString;
+                line += returnCodeString;
             }
 
-            strings.Add(color);
+            strings.Add(line);
             return isResponse;
         }
 
@@ -288,7 +288,7 @@ namespace Swap_Configuration.AISG
 
             List<string> strings = new List<string>();
             bool responseFrame;
-            string rxData = null;
+            string baudRate = null;
 
             string directionString;
             switch (direction)
@@ -492,9 +492,9 @@ namespace Swap_Configuration.AISG
                             if (responseFrame)
                             {
                                 // if it's a response frame, print the results of the probe
-                                for (int serialNumberIndex = 0; serialNumberIndex < numOctets - 1 && 7 + serialNumberIndex < ba.Length; serialNumberIndex++)
+                                for (int codeIndex = 0; codeIndex < numOctets - 1 && 7 + codeIndex < ba.Length; codeIndex++)
                                 {
-                                    strings.Add(string.Format("Antenna {0}: {1}", serialNumberIndex + 1, InterpretReturnCodeForSecondaryDevices(ba[7 + serialNumberIndex])));
+                                    strings.Add(string.Format("Antenna {0}: {1}", codeIndex + 1, InterpretReturnCodeForSecondaryDevices(ba[7 + codeIndex])));
                                 }
                             }
 
@@ -513,13 +513,13 @@ namespace Swap_Configuration.AISG
                         case 0x90:
                             // VendorSpecificProcedure
                             responseFrame = ElementaryProcedureCommand(ba, strings, "VendorSpecificProcedure", directionString, -1);
-                            // rxData receives the baud rate from a request but is not used further
+                            // baudRate receives the baud rate from a request but is not used further
                             // in this method.
-                            rxData = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
+                            baudRate = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
                             // The rate of a baud-rate request is kept until the device accepts it;
                             // the device has already switched when its OK reply comes back.
-                            if (rxData != null)
-                                _requestedBaudRate = rxData;
+                            if (baudRate != null)
+                                _requestedBaudRate = baudRate;
                             else if (responseFrame && ba[8] == 0x90 && ba[9] == (byte)VendorReturnCode.VENDOR_OK && _requestedBaudRate != null)
                             {
                                 SetBaudRate(Convert.ToInt32(_requestedBaudRate));
