@@ -139,9 +139,9 @@ namespace Swap_Configuration.AISG
             if (_prodNr.ToUpper().Contains("18746") || _prodNr.ToUpper().Contains("18744"))
                 try
                 {
-                    string[] sylsplit = _swVer.Split('.');
-                    if (Convert.ToInt32(sylsplit[0]) > 0) return true;
-                    if (Convert.ToInt32(sylsplit[1]) > 44) return true;
+                    string[] versionParts = _swVer.Split('.');
+                    if (Convert.ToInt32(versionParts[0]) > 0) return true;
+                    if (Convert.ToInt32(versionParts[1]) > 44) return true;
 
 
                 }
@@ -409,8 +409,8 @@ namespace Swap_Configuration.AISG
             {
                 if (AISGComm.msg_in.frameType == 0)
                 {
-                    int tmp = AISGComm.decodeMsgIn(this);
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
+                    int result = AISGComm.decodeMsgIn(this);
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = false;
@@ -456,7 +456,7 @@ namespace Swap_Configuration.AISG
                     // This check is reached both after a NOERROR reply whose payload did not match
                     // a known status and after a failed decode. A reply the device reports as
                     // already in progress still consumes an acknowledgement number.
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = true;
@@ -517,8 +517,8 @@ namespace Swap_Configuration.AISG
             {
                 if (AISGComm.msg_in.frameType == 0)
                 {
-                    int tmp = AISGComm.decodeMsgIn(this);
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
+                    int result = AISGComm.decodeMsgIn(this);
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = false;
@@ -536,7 +536,7 @@ namespace Swap_Configuration.AISG
                             }
                         }
                     }
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = true;
@@ -616,8 +616,8 @@ namespace Swap_Configuration.AISG
             {
                 if (AISGComm.msg_in.frameType == 0)
                 {
-                    int tmp = AISGComm.decodeMsgIn(this);
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
+                    int result = AISGComm.decodeMsgIn(this);
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = false;
@@ -642,7 +642,7 @@ namespace Swap_Configuration.AISG
                             }
                         }
                     }
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = true;
@@ -709,8 +709,8 @@ namespace Swap_Configuration.AISG
             {
                 if (AISGComm.msg_in.frameType == 0)
                 {
-                    int tmp = AISGComm.decodeMsgIn(this);
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
+                    int result = AISGComm.decodeMsgIn(this);
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = false;
@@ -730,7 +730,7 @@ namespace Swap_Configuration.AISG
                             }
                         }
                     }
-                    if (AISGComm.CheckErrorInDecodeMsgInResult(tmp, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
+                    if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.ALREADY_IN_PROGRESS))
                     {
                         this.AckNo = (byte)((this.AckNo + 1) & 7);
                         this.Busy = true;

@@ -79,10 +79,10 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int num = AISGComm.decodeMsgIn(this);
+          int result = AISGComm.decodeMsgIn(this);
           // Result flag 32 marks a complete reply. Only then is the receive counter advanced, Busy
           // cleared and the poll timer restarted, before the payload is even checked.
-          if (AISGComm.CheckErrorInDecodeMsgInResult(num, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -108,7 +108,7 @@ namespace Swap_Configuration.AISG
           // Result flag 16 means the device accepted the frame but has not answered yet. The frame
           // is acknowledged and Busy is set, so the next call polls with frame type 1 instead of
           // sending a new request.
-          if (AISGComm.CheckErrorInDecodeMsgInResult(num, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -167,8 +167,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -203,7 +203,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -261,8 +261,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -283,7 +283,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -339,8 +339,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -374,7 +374,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -430,8 +430,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -461,7 +461,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -522,8 +522,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -541,7 +541,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -597,8 +597,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -625,7 +625,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -683,8 +683,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -702,7 +702,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -761,8 +761,8 @@ namespace Swap_Configuration.AISG
       {
         if ((int) AISGComm.msg_in.frameType == 0)
         {
-          int x = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 32))
+          int result = AISGComm.decodeMsgIn(this);
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -798,7 +798,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(x, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
