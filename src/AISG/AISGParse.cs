@@ -245,7 +245,7 @@ namespace Swap_Configuration.AISG
         {
             // Little-endian: the low byte comes first. The result is never negative; bytes FF FF
             // give 65535.
-            return (int)((ba[firstByteIndex]) | ba[firstByteIndex + 1]<<8);
+            return (ba[firstByteIndex]) | ba[firstByteIndex + 1]<<8;
         }
 
         private static uint Get_uInt16(byte[] ba, int firstByteIndex)

@@ -598,7 +598,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddEp(AISGComm.EP_UNLOCKFM, enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cc.Length; i++)
                 {
-                    AISGComm.aisgMsgOutAddOctet((byte)cc[i], 0);
+                    AISGComm.aisgMsgOutAddOctet(cc[i], 0);
                 }
                 AISGComm.aisgMsgOutAddOctet(0x40, 0);
             }

@@ -88,7 +88,7 @@ namespace Swap_Configuration.AISG
                 // Must run before msg_out.seqNo is filled in below, so that the frame carries the
                 // new number.
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_getcRETDeviceConfig.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_getcRETDeviceConfig[i], 0);
@@ -97,7 +97,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet(0xa9, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -114,7 +114,7 @@ namespace Swap_Configuration.AISG
             // AckNo and Busy stay as they are, so the caller's next call repeats the same step.
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -189,12 +189,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -232,7 +232,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_getcRETDeviceConfig.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_getcRETDeviceConfig[i], 0);
@@ -245,7 +245,7 @@ namespace Swap_Configuration.AISG
                     AISGComm.aisgMsgOutAddOctet(0x00, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -258,7 +258,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -313,12 +313,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -365,11 +365,11 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x88, this.AISGVersion);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -382,7 +382,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -426,9 +426,9 @@ namespace Swap_Configuration.AISG
                         return InvokeProcedure.enumRetVal.busy;
                     }
                 }
-                else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame)
+                else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
@@ -461,7 +461,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x84, AISGVersion);
                 // subunitNr and the field number are each sent as one octet, so only their low
                 // byte reaches the device.
@@ -469,7 +469,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet((byte)getDeviceDataArgs.fieldNo, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -482,7 +482,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -550,12 +550,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -604,12 +604,12 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x82, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)getTiltArgs.subunitNr, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -622,7 +622,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -664,12 +664,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -715,7 +715,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x81, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)setTiltArgs.subunitNr, 0);
                 // NewTilt goes out as 16 bits, low byte first, and higher bits are dropped. For
@@ -724,7 +724,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet((byte)((setTiltArgs.NewTilt >> 8) & 0xff), 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -737,7 +737,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -768,12 +768,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -850,7 +850,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_getphysicalrange.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_getphysicalrange[i], 0);
@@ -861,7 +861,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet((byte)findPhysicalPositionArgs.MotoNum, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -874,7 +874,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -922,12 +922,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -996,7 +996,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_getphysicalrange.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_getphysicalrange[i], 0);
@@ -1005,7 +1005,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet(0x40, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -1018,7 +1018,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -1054,12 +1054,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -1095,7 +1095,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_getphysicalposition.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_getphysicalposition[i], 0);
@@ -1106,7 +1106,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet((byte)getphysicalPositionArgs.MotoNum, 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -1119,7 +1119,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -1162,12 +1162,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -1225,7 +1225,7 @@ namespace Swap_Configuration.AISG
             if (this.Busy == false)
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.I_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
                 for (int i = 0; i < cmd_setphysicalrange.Length; i++)
                     AISGComm.aisgMsgOutAddOctet(cmd_setphysicalrange[i], 0);
@@ -1240,7 +1240,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.aisgMsgOutAddOctet((byte)((setPhysicalPositionArgs.NewPosition >> 8) & 0xff), 0);
             }
             else
-                AISGComm.msg_out.frameType = (byte)AISGComm.enumFrameType.S_Frame;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
 
             AISGComm.msg_out.address = Address;
             AISGComm.msg_out.seqNo = this.SeqNo;
@@ -1253,7 +1253,7 @@ namespace Swap_Configuration.AISG
             int decode_msgin_rslt = (int)AISGComm.enumDecodeMsgInRslt.ERROR_NONE;
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.I_Frame)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     decode_msgin_rslt = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(decode_msgin_rslt, (int)AISGComm.enumDecodeMsgInRslt.ERROR_MBIT1) == true)
@@ -1290,12 +1290,12 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((this.SeqNo + 1) & 7) == AISGComm.msg_in.ackNo)
                     {
                         this.Busy = true;
                         return InvokeProcedure.enumRetVal.busy;
                     }
-                    else if (AISGComm.msg_in.frameType == (byte)AISGComm.enumFrameType.DISC_S_Frame)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
