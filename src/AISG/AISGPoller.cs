@@ -68,11 +68,11 @@ namespace Swap_Configuration.AISG
 
                         // Result bit 32 and bit 16 both advance the receive counter, modulo 8. For
                         // example, 7 becomes 0. Only bit 16 carries alarm data to process.
-                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, 32))
+                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInSuccess))
                         {
                             device.AckNo = (byte)((device.AckNo + 1) % 8);
                         }
-                        else if (AISGComm.CheckErrorInDecodeMsgInResult(res, 16))
+                        else if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInBusy))
                         {
                             device.AckNo = (byte)((device.AckNo + 1) % 8);
 
@@ -175,7 +175,7 @@ namespace Swap_Configuration.AISG
 
                         // After a link reset the device is re-established with SNRM before polling
                         // continues.
-                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, 2))
+                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInFrameReject))
                         {
                             // Log: Device Link Reset
                             CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_LINK_RESET);

@@ -82,7 +82,7 @@ namespace Swap_Configuration.AISG
           int result = AISGComm.decodeMsgIn(this);
           // Result flag 32 marks a complete reply. Only then is the receive counter advanced, Busy
           // cleared and the poll timer restarted, before the payload is even checked.
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -108,7 +108,7 @@ namespace Swap_Configuration.AISG
           // Result flag 16 means the device accepted the frame but has not answered yet. The frame
           // is acknowledged and Busy is set, so the next call polls with frame type 1 instead of
           // sending a new request.
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -168,7 +168,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -203,7 +203,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -262,7 +262,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -283,7 +283,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -340,7 +340,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -374,7 +374,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -431,7 +431,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -461,7 +461,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -523,7 +523,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -541,7 +541,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -598,7 +598,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -625,7 +625,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -684,7 +684,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -702,7 +702,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
@@ -762,7 +762,7 @@ namespace Swap_Configuration.AISG
         if ((int) AISGComm.msg_in.frameType == 0)
         {
           int result = AISGComm.decodeMsgIn(this);
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 32))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = false;
@@ -798,7 +798,7 @@ namespace Swap_Configuration.AISG
               }
             }
           }
-          if (AISGComm.CheckErrorInDecodeMsgInResult(result, 16))
+          if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
             this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
             this.Busy = true;
