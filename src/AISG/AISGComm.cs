@@ -332,7 +332,7 @@ namespace Swap_Configuration.AISG
         private static byte controlByte(aisg_msg_struct msg)
         {
             int pf = (msg.pf & 1) << 4;
-            if (msg.frameType == 0)
+            if (msg.frameType == enumFrameType.I_Frame)
                 return (byte)(((msg.ackNo & 7) << 5) | pf | ((msg.seqNo & 7) << 1));
             if ((msg.frameType & 0x03) == 0x01)
                 return (byte)(((msg.ackNo & 7) << 5) | pf | (msg.frameType & 0x0F));
@@ -352,7 +352,7 @@ namespace Swap_Configuration.AISG
         internal static byte[] encodeFrame(aisg_msg_struct msg)
         {
             List<byte> frame = new List<byte> { msg.address, controlByte(msg) };
-            if (msg.frameType == 0)
+            if (msg.frameType == enumFrameType.I_Frame)
             {
                 byte[] payload = msg.payload ?? new byte[0];
                 frame.Add(msg.ep);
@@ -360,7 +360,7 @@ namespace Swap_Configuration.AISG
                 frame.Add((byte)(payload.Length >> 8));
                 frame.AddRange(payload);
             }
-            else if (msg.frameType == 0xAF && msg.parameters != null && msg.parameters.user != null)
+            else if (msg.frameType == (byte)frameTypes.frameTypeXID && msg.parameters != null && msg.parameters.user != null)
             {
                 Identifier.USER_GROUP user = msg.parameters.user;
                 List<byte> info = new List<byte>();
@@ -432,7 +432,7 @@ namespace Swap_Configuration.AISG
             msg_in.ackNo = (byte)(control >> 5);
             if ((control & 0x01) == 0)
             {
-                msg_in.frameType = 0;
+                msg_in.frameType = enumFrameType.I_Frame;
                 msg_in.seqNo = (byte)((control >> 1) & 7);
                 if (infoLength < 3 || body[3] + (body[4] << 8) != infoLength - 3)
                     return;
@@ -448,7 +448,7 @@ namespace Swap_Configuration.AISG
             {
                 msg_in.frameType = (byte)(control & 0xEF);
                 msg_in.ackNo = 0;
-                if (msg_in.frameType == 0xAF && !decodeXid(body, 2, infoLength))
+                if (msg_in.frameType == (byte)frameTypes.frameTypeXID && !decodeXid(body, 2, infoLength))
                     return;
             }
             messageGarbled = false;
@@ -512,7 +512,7 @@ namespace Swap_Configuration.AISG
         private static void exchange(int timeout_ms, StringBuilder log)
         {
             byte[] frame = encodeFrame(msg_out);
-            if (msg_out.frameType == 0)
+            if (msg_out.frameType == enumFrameType.I_Frame)
                 lastEp[msg_out.address] = msg_out.ep;
             msg_in = newMessage();
             aisg_no_reply = true;
@@ -673,7 +673,7 @@ namespace Swap_Configuration.AISG
         private static void sendXid(byte address, Identifier parameters, int timeout_ms)
         {
             msg_out.address = address;
-            msg_out.frameType = 0xAF;
+            msg_out.frameType = (byte)frameTypes.frameTypeXID;
             msg_out.seqNo = 0;
             msg_out.ackNo = 0;
             msg_out.pf = 1;

@@ -40,7 +40,7 @@ namespace Swap_Configuration.AISG
 
             /// Prepare a poll message and send it to the device
             AISGComm.msg_out.address = device.Address;
-            AISGComm.msg_out.frameType = 0x01; /// S - Frame
+            AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame; /// S - Frame
             AISGComm.msg_out.ackNo = device.AckNo;
             AISGComm.msg_out.seqNo = device.SeqNo;
             AISGComm.msg_out.pf = 1; // Poll/Final Bit
@@ -60,7 +60,7 @@ namespace Swap_Configuration.AISG
                 if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
                 {
                     // Only an S-frame reply carries the alarm report decoded below.
-                    if (AISGComm.msg_in.frameType == 0x00)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                     {
                         /// If we got response to poll S Frame - check if this is the poll response
                         /// 
@@ -184,7 +184,7 @@ namespace Swap_Configuration.AISG
                             CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_RECONNECTED);
                         }
                     }
-                    else if (AISGComm.msg_in.frameType == 0x01)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                     {
                         /// If we got response to poll I Frame - check if this is the poll response
                         if (device.syncSeqNo(AISGComm.msg_in.ackNo) != 0)
@@ -197,7 +197,7 @@ namespace Swap_Configuration.AISG
                         }
 
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0F)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         device.Disconnected = true;
                         CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_DISCONNECTED);

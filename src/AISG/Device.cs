@@ -288,7 +288,7 @@ namespace Swap_Configuration.AISG
             // current address. Step two is addressed to the device itself and requests a reset.
             // After the reset the code waits 3 s before the device is treated as disconnected.
             AISGComm.msg_out.address = 0xff;
-            AISGComm.msg_out.frameType = 0xaf;
+            AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
             AISGComm.msg_out.pf = 1;
@@ -300,7 +300,7 @@ namespace Swap_Configuration.AISG
             Utils.sleep(200);
 
             AISGComm.msg_out.address = this.Address;
-            AISGComm.msg_out.frameType = 0xaf;
+            AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
             AISGComm.msg_out.pf = 1;
@@ -323,7 +323,7 @@ namespace Swap_Configuration.AISG
             // matching device takes the new address. This returns 1 when there was no reply and 0
             // otherwise; a garbled reply is not checked.
             AISGComm.msg_out.address = 0xff;
-            AISGComm.msg_out.frameType = 0xaf;
+            AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
             AISGComm.msg_out.pf = 1;
@@ -341,7 +341,7 @@ namespace Swap_Configuration.AISG
         public int Negotiate3GPPRelease(enum3GPPRelease _3gppRelease = enum3GPPRelease.Release_6)
         {
             AISGComm.msg_out.address = this.Address;
-            AISGComm.msg_out.frameType = 0xaf;
+            AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
             AISGComm.msg_out.pf = 1;
@@ -354,7 +354,7 @@ namespace Swap_Configuration.AISG
             // The release is stored only when the device echoes back the same release that was
             // offered, in a frame of type 0xaf or 0x63. A different answer still returns 0 and
             // leaves the stored release unchanged.
-            if ((AISGComm.msg_in.frameType == 0xaf) || (AISGComm.msg_in.frameType == 0x63))
+            if ((AISGComm.msg_in.frameType == (byte)AISGComm.frameTypes.frameTypeXID) || (AISGComm.msg_in.frameType == AISGComm.enumFrameType.U_UA_R0))
                 if (((int)_3gppRelease) == AISGComm.msg_in.parameters.user.release_id)
                     this._3gppRelease = (enum3GPPRelease)AISGComm.msg_in.parameters.user.release_id;
             return 0;
@@ -363,7 +363,7 @@ namespace Swap_Configuration.AISG
         public int SNRM()
         {
             AISGComm.msg_out.address = this.Address;
-            AISGComm.msg_out.frameType = 0x83;
+            AISGComm.msg_out.frameType = AISGComm.enumFrameType.U_SNRM;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
             AISGComm.msg_out.pf = 1;
@@ -392,12 +392,12 @@ namespace Swap_Configuration.AISG
                 // The sequence number is advanced only when a new request is sent. A busy re-poll
                 // reuses the previous seqNo, so the device sees the same outstanding frame.
                 this._seqNo = (byte)((_seqNo + 1) & 7);
-                AISGComm.msg_out.frameType = 0;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(AISGComm.EP_GET_INFO, this.AISGVersion);
             }
             else
             {
-                AISGComm.msg_out.frameType = 1;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
             }
             AISGComm.msg_out.address = this.Address;
             AISGComm.msg_out.seqNo = this._seqNo;
@@ -407,7 +407,7 @@ namespace Swap_Configuration.AISG
             AISGComm.SendMsgWithTimeOut(500);
             if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
             {
-                if (AISGComm.msg_in.frameType == 0)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     int result = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
@@ -463,7 +463,7 @@ namespace Swap_Configuration.AISG
                         return InvokeProcedure.enumRetVal.busy;
                     }
                 }
-                else if (AISGComm.msg_in.frameType == 1)
+                else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                 {
                     // Frame type 1 is counted as busy only when its ackNo acknowledges the frame
                     // just sent, that is SeqNo+1 modulo 8. Otherwise the reply falls through to
@@ -500,12 +500,12 @@ namespace Swap_Configuration.AISG
             if (!_busy)
             {
                 this._seqNo = (byte)((_seqNo + 1) & 7);
-                AISGComm.msg_out.frameType = 0;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(AISGComm.EP_ALARM_SUBSCRIBE, this.AISGVersion);
             }
             else
             {
-                AISGComm.msg_out.frameType = 1;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
             }
             AISGComm.msg_out.address = this.Address;
             AISGComm.msg_out.seqNo = this._seqNo;
@@ -515,7 +515,7 @@ namespace Swap_Configuration.AISG
             AISGComm.SendMsgWithTimeOut(500);
             if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
             {
-                if (AISGComm.msg_in.frameType == 0)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     int result = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
@@ -545,7 +545,7 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == 1)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                     {
                         if ((this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
                         {
@@ -553,7 +553,7 @@ namespace Swap_Configuration.AISG
                             return InvokeProcedure.enumRetVal.busy;
                         }
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0f)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -592,7 +592,7 @@ namespace Swap_Configuration.AISG
             if (!_busy)
             {
                 this.SeqNo = (byte)((SeqNo + 1) & 7);
-                AISGComm.msg_out.frameType = 0;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 // This request always uses the AISG 2.0 encoding whatever the device's version,
                 // and ends the code bytes with octet 0x40.
                 AISGComm.aisgMsgOutAddEp(AISGComm.EP_UNLOCKFM, enumAISGVersion.enumAISG20);
@@ -604,7 +604,7 @@ namespace Swap_Configuration.AISG
             }
             else
             {
-                AISGComm.msg_out.frameType = 1;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
             }
             AISGComm.msg_out.address = this.Address;
             AISGComm.msg_out.seqNo = this._seqNo;
@@ -614,7 +614,7 @@ namespace Swap_Configuration.AISG
             AISGComm.SendMsgWithTimeOut(500);
             if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
             {
-                if (AISGComm.msg_in.frameType == 0)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     int result = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
@@ -651,7 +651,7 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == 1)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                     {
                         if ((this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
                         {
@@ -659,7 +659,7 @@ namespace Swap_Configuration.AISG
                             return InvokeProcedure.enumRetVal.busy;
                         }
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0f)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;
@@ -692,12 +692,12 @@ namespace Swap_Configuration.AISG
             if (!_busy)
             {
                 this._seqNo = (byte)((_seqNo + 1) & 7);
-                AISGComm.msg_out.frameType = 0;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(AISGComm.EP_ENABLE_DEV, this.AISGVersion);
             }
             else
             {
-                AISGComm.msg_out.frameType = 1;
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
             }
             AISGComm.msg_out.address = this.Address;
             AISGComm.msg_out.seqNo = this._seqNo;
@@ -707,7 +707,7 @@ namespace Swap_Configuration.AISG
             AISGComm.SendMsgWithTimeOut(200);
             if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
             {
-                if (AISGComm.msg_in.frameType == 0)
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                 {
                     int result = AISGComm.decodeMsgIn(this);
                     if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.DECODE_MSG_IN_RESULT.NOERROR))
@@ -739,7 +739,7 @@ namespace Swap_Configuration.AISG
                 }
                 else
                 {
-                    if (AISGComm.msg_in.frameType == 1)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                     {
                         if ((this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
                         {
@@ -747,7 +747,7 @@ namespace Swap_Configuration.AISG
                             return InvokeProcedure.enumRetVal.busy;
                         }
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0f)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         this.Disconnected = true;
                         return InvokeProcedure.enumRetVal.disconnected;

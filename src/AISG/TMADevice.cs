@@ -58,11 +58,11 @@ namespace Swap_Configuration.AISG
         // modulo 8 (7 becomes 0). While the device is busy, the same number is kept so the poll
         // refers to the request still pending.
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 121, this.AISGVersion);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -77,7 +77,7 @@ namespace Swap_Configuration.AISG
       // nor AckNo is advanced, so a retry reuses the same sequence state.
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           // Result flag 32 marks a complete reply. Only then is the receive counter advanced, Busy
@@ -115,7 +115,7 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
@@ -150,13 +150,13 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 120, this.AISGVersion);
         // The subunit number is sent as one octet. Only values 1 to 255 fit without truncation.
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetActiveAlarmsArgs.subunitNr, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -165,7 +165,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -210,12 +210,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -244,12 +244,12 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 119, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaClearActiveAlarmsArgs.subunitNr, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -259,7 +259,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(200);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -290,12 +290,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -323,12 +323,12 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 122, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) functionsArgs.subunitNr, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -337,7 +337,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -381,12 +381,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -414,12 +414,12 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 113, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetModeArgs.subunitNr, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -428,7 +428,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -468,12 +468,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -504,14 +504,14 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 112, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetModeArgs.subunitNr, (byte) 0);
         // The mode goes out as its enum value: 0 for amplifier, 1 for bypass.
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetModeArgs.mode, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -520,7 +520,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -548,12 +548,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -581,12 +581,12 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 115, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetGainArgs.subunitNr, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -595,7 +595,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -632,12 +632,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -666,13 +666,13 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 114, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetGainArgs.subunitNr, (byte) 0);
         AISGComm.aisgMsgOutAddOctet(tmaSetGainArgs.gainFigure, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -681,7 +681,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -709,12 +709,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -742,14 +742,14 @@ namespace Swap_Configuration.AISG
       if (!this.Busy)
       {
         this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
-        AISGComm.msg_out.frameType = (byte) 0;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
         AISGComm.aisgMsgOutAddEp((byte) 117, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) deviceDataArgs.subunitNr, (byte) 0);
         // The field number is sent as one octet after the subunit number.
         AISGComm.aisgMsgOutAddOctet((byte) deviceDataArgs.fieldNo, (byte) 0);
       }
       else
-        AISGComm.msg_out.frameType = (byte) 1;
+        AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
@@ -759,7 +759,7 @@ namespace Swap_Configuration.AISG
       AISGComm.SendMsgWithTimeOut(500);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == 0)
+        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
@@ -805,12 +805,12 @@ namespace Swap_Configuration.AISG
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == 1 && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == 15)
+        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
