@@ -287,7 +287,7 @@ namespace Swap_Configuration.AISG
             // Step one is a broadcast to address 0xff that carries the device's unique id and
             // current address. Step two is addressed to the device itself and requests a reset.
             // After the reset the code waits 3 s before the device is treated as disconnected.
-            AISGComm.msg_out.address = 0xff;
+            AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
             AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
@@ -322,7 +322,7 @@ namespace Swap_Configuration.AISG
             // The address is assigned by broadcasting to 0xff with the unique id, so only the
             // matching device takes the new address. This returns 1 when there was no reply and 0
             // otherwise; a garbled reply is not checked.
-            AISGComm.msg_out.address = 0xff;
+            AISGComm.msg_out.address = AISGComm.BROADCAST_ADDRESS;
             AISGComm.msg_out.frameType = (byte)AISGComm.frameTypes.frameTypeXID;
             AISGComm.msg_out.seqNo = 0;
             AISGComm.msg_out.ackNo = 0;
