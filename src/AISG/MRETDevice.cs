@@ -366,7 +366,7 @@ namespace Swap_Configuration.AISG
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-                AISGComm.aisgMsgOutAddEp(0x88, this.AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.enumProcedures.AntennaNbrAntennas, this.AISGVersion);
             }
             else
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
@@ -462,7 +462,7 @@ namespace Swap_Configuration.AISG
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-                AISGComm.aisgMsgOutAddEp(0x84, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.enumProcedures.AntennaGetDeviceData, AISGVersion);
                 // subunitNr and the field number are each sent as one octet, so only their low
                 // byte reaches the device.
                 AISGComm.aisgMsgOutAddOctet((byte)getDeviceDataArgs.subunitNr, 0);
@@ -605,7 +605,7 @@ namespace Swap_Configuration.AISG
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-                AISGComm.aisgMsgOutAddEp(0x82, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.enumProcedures.AntennaGetTilt, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)getTiltArgs.subunitNr, 0);
             }
             else
@@ -716,7 +716,7 @@ namespace Swap_Configuration.AISG
             {
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-                AISGComm.aisgMsgOutAddEp(0x81, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.enumProcedures.AntennaSetTilt, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)setTiltArgs.subunitNr, 0);
                 // NewTilt goes out as 16 bits, low byte first, and higher bits are dropped. For
                 // example, 300 is sent as 0x2C, 0x01, and -20 as 0xEC, 0xFF.

@@ -525,7 +525,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.msg_out.frameType = (int)msg_frame_type.get_seq;
                 // A standard device data read on procedure 15 uses the negotiated AISGVersion. The
                 // vendor procedures instead force AISG 2.0.
-                AISGComm.aisgMsgOutAddEp(15, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.frameTypes.frameTypeGetData, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)getDeviceDataArgs.fieldNo, 0);
             }
             else
@@ -648,7 +648,7 @@ namespace Swap_Configuration.AISG
             {
                 SeqNo = (byte)((SeqNo + 1) & (byte)0x07);
                 AISGComm.msg_out.frameType = (int)msg_frame_type.get_seq;
-                AISGComm.aisgMsgOutAddEp(52, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.frameTypes.frameTypeGetTilt, AISGVersion);
             }
             else
             {
