@@ -63,7 +63,6 @@ namespace Swap_Configuration.AISG
 
         private static string DisplayHDLC_Bytes(byte[] byteArray, int lengthByteIndex, DisplayFormat displayFormat, string description)
         {
-            string hex;
             // Returns the bare description when the length byte lies outside the buffer, so a
             // truncated frame cannot cause an out-of-range read.
             if (lengthByteIndex < 0 || lengthByteIndex >= byteArray.Length) {
@@ -76,8 +75,7 @@ namespace Swap_Configuration.AISG
                 return description;
             }
 
-            hex = ByteArrayToAsciiString(byteArray, lengthByteIndex + 1, length, displayFormat);
-            return description + ": " + hex;
+            return description + ": " + ByteArrayToAsciiString(byteArray, lengthByteIndex + 1, length, displayFormat);
         }
 
         // convert 'count' bytes to text, hex or decimal. For text, if any bytes are outside the range of 32-126,
@@ -808,8 +806,7 @@ namespace Swap_Configuration.AISG
         {
             // Array.Find returns null when no entry matches; callers report such numbers as
             // illegal.
-            AdditionalDataField additionalDataField = Array.Find(additionalDataFields, a => a._fieldNumber == fieldNumber);
-            return additionalDataField;
+            return Array.Find(additionalDataFields, a => a._fieldNumber == fieldNumber);
         }
 
         private static string InterpretAdditionalData(byte fieldNumber)
@@ -883,8 +880,7 @@ namespace Swap_Configuration.AISG
         {
             // Table order does not matter: the lookup matches on the code, and an unknown code
             // gives null.
-            ReturnCodeForSecondaryDevices returnCodeForSecondaryDevices = Array.Find(returnCodesForSecondaryDevices, a => a._code == returnCode);
-            return returnCodeForSecondaryDevices;
+            return Array.Find(returnCodesForSecondaryDevices, a => a._code == returnCode);
         }
 
         private static string InterpretReturnCodeForSecondaryDevices(byte returnCode)
