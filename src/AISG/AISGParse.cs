@@ -236,10 +236,10 @@ namespace Swap_Configuration.AISG
         // the read is little-endian and signed: bytes F1 FF give -1.5
         private static double GetTilt(byte[] ba, int twoBytesIdx)
         {
-            return (short)GetInt16(ba, twoBytesIdx) * 0.1;
+            return (short)GetUInt16(ba, twoBytesIdx) * 0.1;
         }
 
-        private static int GetInt16(byte[] ba, int firstByteIndex)
+        private static int GetUInt16(byte[] ba, int firstByteIndex)
         {
             // Little-endian: the low byte comes first. The result is never negative; bytes FF FF
             // give 65535.
@@ -328,7 +328,7 @@ namespace Swap_Configuration.AISG
                     byte octet4 = ba[3];
                     // The information-field length is little-endian at bytes 4 and 5; the
                     // procedure handlers below use it as a count.
-                    int numOctets = GetInt16(ba, 4);
+                    int numOctets = GetUInt16(ba, 4);
                     switch (octet4)
                     {
                         case 0x03:
@@ -838,7 +838,7 @@ namespace Swap_Configuration.AISG
                 case DisplayFormat.Text:
                     // Text length is taken from the frame's information length at bytes 4 and 5
                     // and capped at the field's table length.
-                    int length = GetInt16(buffer, 4);
+                    int length = GetUInt16(buffer, 4);
                     length = Math.Min(length, additionalDataField._length);
                     return rval + ByteArrayToAsciiString(buffer, offset, length, DisplayFormat.Text);
 
@@ -855,7 +855,7 @@ namespace Swap_Configuration.AISG
                         }
                         else
                         {
-                            sb.Append(GetInt16(buffer, index).ToString());
+                            sb.Append(GetUInt16(buffer, index).ToString());
                         }
 
                         sb.Append(" ");
