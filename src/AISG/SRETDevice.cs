@@ -426,14 +426,14 @@ namespace Swap_Configuration.AISG
                                         antDriveConfig.Band_Num = AISGComm.msg_in.payload[++result_index];
                                         CSLog.Output.WriteLine(StringResources.Band_Num + antDriveConfig.Band_Num.ToString() + StringResources.singleSpace);
 
-                                        byte[] purdata_0n = new byte[] { AISGComm.msg_in.payload[++result_index] };
-                                        antDriveConfig.DriveRodID = Utils.bytesToString(purdata_0n);
+                                        byte[] idBytes = new byte[] { AISGComm.msg_in.payload[++result_index] };
+                                        antDriveConfig.DriveRodID = Utils.bytesToString(idBytes);
                                         CSLog.Output.WriteLine(StringResources.DriveRodID + antDriveConfig.DriveRodID + StringResources.singleSpace);//CR618
 
                                         // The two octets are read left to right, so the first
                                         // octet becomes the first byte given to bytesToString.
-                                        purdata_0n = new byte[] { AISGComm.msg_in.payload[++result_index], AISGComm.msg_in.payload[++result_index] };
-                                        antDriveConfig.Array_ID = Utils.bytesToString(purdata_0n);
+                                        idBytes = new byte[] { AISGComm.msg_in.payload[++result_index], AISGComm.msg_in.payload[++result_index] };
+                                        antDriveConfig.Array_ID = Utils.bytesToString(idBytes);
                                         CSLog.Output.WriteLine(StringResources.Array_ID + antDriveConfig.Array_ID + StringResources.singleSpace);
                                         CSLog.Output.WriteLine(StringResources.SeparateLine);//CR618
                                         AntDriveConfigs.Add(antDriveConfig);
