@@ -225,8 +225,8 @@ namespace Swap_Configuration.AISG
         private InvokeProcedure.enumRetVal _enableJamRetries(List<object> args)
         {
             EnableJamRetriesArgs jamRetriesArgs = (EnableJamRetriesArgs)args[0];
-            byte[] cmd_getcRETDeviceConfig = Utils.stringToBytes("000219");
-            byte[] no_response_cmd_getcRETDeviceConfig = Utils.stringToBytes("001221");
+            byte[] cmd_enableJamRetries = Utils.stringToBytes("000219");
+            byte[] no_response_cmd_enableJamRetries = Utils.stringToBytes("001221");
             if (this.Disconnected == true)
                 return InvokeProcedure.enumRetVal.fail_retcode;
             if (this.Busy == false)
@@ -234,8 +234,8 @@ namespace Swap_Configuration.AISG
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
-                for (int i = 0; i < cmd_getcRETDeviceConfig.Length; i++)
-                    AISGComm.aisgMsgOutAddOctet(cmd_getcRETDeviceConfig[i], 0);
+                for (int i = 0; i < cmd_enableJamRetries.Length; i++)
+                    AISGComm.aisgMsgOutAddOctet(cmd_enableJamRetries[i], 0);
 
                 // Identifier
                 AISGComm.aisgMsgOutAddOctet(0xbb, 0);
@@ -270,8 +270,8 @@ namespace Swap_Configuration.AISG
                         // further data is read.
                         if (AISGComm.msg_in.payload.Length <= 3 || AISGComm.msg_in.ep != 0x90)
                             return InvokeProcedure.enumRetVal.invalid_response;
-                        if ((AISGComm.msg_in.payload[0] == cmd_getcRETDeviceConfig[0] && AISGComm.msg_in.payload[1] == cmd_getcRETDeviceConfig[1]
-                                || AISGComm.msg_in.payload[0] == no_response_cmd_getcRETDeviceConfig[0] && AISGComm.msg_in.payload[1] == no_response_cmd_getcRETDeviceConfig[1])
+                        if ((AISGComm.msg_in.payload[0] == cmd_enableJamRetries[0] && AISGComm.msg_in.payload[1] == cmd_enableJamRetries[1]
+                                || AISGComm.msg_in.payload[0] == no_response_cmd_enableJamRetries[0] && AISGComm.msg_in.payload[1] == no_response_cmd_enableJamRetries[1])
                                 && (AISGComm.msg_in.payload[2] == 0xbb))
                         {
                             // pfo
@@ -989,8 +989,8 @@ namespace Swap_Configuration.AISG
         /// </summary>
         private InvokeProcedure.enumRetVal antennaUnlockFactoryMode(List<object> args)
         {
-            byte[] cmd_getphysicalrange = Utils.stringToBytes("000219");
-            byte[] no_response_cmd_getphysicalrange = Utils.stringToBytes("001221");
+            byte[] cmd_unlockFactoryMode = Utils.stringToBytes("000219");
+            byte[] no_response_cmd_unlockFactoryMode = Utils.stringToBytes("001221");
             if (this.Disconnected == true)
                 return InvokeProcedure.enumRetVal.fail_retcode;
             if (this.Busy == false)
@@ -998,8 +998,8 @@ namespace Swap_Configuration.AISG
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
-                for (int i = 0; i < cmd_getphysicalrange.Length; i++)
-                    AISGComm.aisgMsgOutAddOctet(cmd_getphysicalrange[i], 0);
+                for (int i = 0; i < cmd_unlockFactoryMode.Length; i++)
+                    AISGComm.aisgMsgOutAddOctet(cmd_unlockFactoryMode[i], 0);
 
                 // Identifier
                 AISGComm.aisgMsgOutAddOctet(0x40, 0);
@@ -1028,8 +1028,8 @@ namespace Swap_Configuration.AISG
                         this.PollStopWatch.Restart();
                         if (AISGComm.msg_in.payload.Length <= 3)
                             return InvokeProcedure.enumRetVal.invalid_response;
-                        if ((AISGComm.msg_in.payload[0] == cmd_getphysicalrange[0] && AISGComm.msg_in.payload[1] == cmd_getphysicalrange[1]
-                                || AISGComm.msg_in.payload[0] == no_response_cmd_getphysicalrange[0] && AISGComm.msg_in.payload[1] == no_response_cmd_getphysicalrange[1])
+                        if ((AISGComm.msg_in.payload[0] == cmd_unlockFactoryMode[0] && AISGComm.msg_in.payload[1] == cmd_unlockFactoryMode[1]
+                                || AISGComm.msg_in.payload[0] == no_response_cmd_unlockFactoryMode[0] && AISGComm.msg_in.payload[1] == no_response_cmd_unlockFactoryMode[1])
                                 && (AISGComm.msg_in.payload[2] == 0x40))
                         {
                             // pfo
@@ -1218,8 +1218,8 @@ namespace Swap_Configuration.AISG
         private InvokeProcedure.enumRetVal antennaSetPhysicalPosition(List<object> args)
         {
             antennaSetPhysicalPositionArgs setPhysicalPositionArgs = (antennaSetPhysicalPositionArgs)args[0];
-            byte[] cmd_setphysicalrange = Utils.stringToBytes("000219");
-            byte[] no_response_cmd_setphysicalrange = Utils.stringToBytes("001221");
+            byte[] cmd_setphysicalposition = Utils.stringToBytes("000219");
+            byte[] no_response_cmd_setphysicalposition = Utils.stringToBytes("001221");
             if (this.Disconnected == true)
                 return InvokeProcedure.enumRetVal.fail_retcode;
             if (this.Busy == false)
@@ -1227,8 +1227,8 @@ namespace Swap_Configuration.AISG
                 this.SeqNo = (byte)((this.SeqNo + 1) & 7);
                 AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
                 AISGComm.aisgMsgOutAddEp(0x90, AISG.enumAISGVersion.enumAISG20);
-                for (int i = 0; i < cmd_setphysicalrange.Length; i++)
-                    AISGComm.aisgMsgOutAddOctet(cmd_setphysicalrange[i], 0);
+                for (int i = 0; i < cmd_setphysicalposition.Length; i++)
+                    AISGComm.aisgMsgOutAddOctet(cmd_setphysicalposition[i], 0);
 
                 // Identifier
                 AISGComm.aisgMsgOutAddOctet(0xd4, 0);
@@ -1263,8 +1263,8 @@ namespace Swap_Configuration.AISG
                         this.PollStopWatch.Restart();
                         if (AISGComm.msg_in.payload.Length <= 4 || AISGComm.msg_in.ep != 0x90)
                             return InvokeProcedure.enumRetVal.invalid_response;
-                        if ((AISGComm.msg_in.payload[0] == cmd_setphysicalrange[0] && AISGComm.msg_in.payload[1] == cmd_setphysicalrange[1]
-                                || AISGComm.msg_in.payload[0] == no_response_cmd_setphysicalrange[0] && AISGComm.msg_in.payload[1] == no_response_cmd_setphysicalrange[1])
+                        if ((AISGComm.msg_in.payload[0] == cmd_setphysicalposition[0] && AISGComm.msg_in.payload[1] == cmd_setphysicalposition[1]
+                                || AISGComm.msg_in.payload[0] == no_response_cmd_setphysicalposition[0] && AISGComm.msg_in.payload[1] == no_response_cmd_setphysicalposition[1])
                                 && (AISGComm.msg_in.payload[2] == 0xd4))
                         {
                             // pfo
