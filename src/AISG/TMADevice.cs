@@ -32,19 +32,19 @@ namespace Swap_Configuration.AISG
     public TMADevice(string deviceID, byte address)
       : base(deviceID, address)
     {
-      this._invokeTMAGetNumberSubunits = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAGetActiveAlarms = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAClearActiveAlarms = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAGetSupportedFunctions = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAGetMode = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMASetMode = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAGetGain = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMASetGain = (Device.InvokeProcedureDelegate) null;
-      this._invokeTMAGetDeviceData = (Device.InvokeProcedureDelegate) null;
+      this._invokeTMAGetNumberSubunits = null;
+      this._invokeTMAGetActiveAlarms = null;
+      this._invokeTMAClearActiveAlarms = null;
+      this._invokeTMAGetSupportedFunctions = null;
+      this._invokeTMAGetMode = null;
+      this._invokeTMASetMode = null;
+      this._invokeTMAGetGain = null;
+      this._invokeTMASetGain = null;
+      this._invokeTMAGetDeviceData = null;
       this.UniqueID = deviceID;
       this.Address = address;
       this.DeviceType = enumDeviceType.enumTMADevice;
-      this.Subunits = (IList<TMADevice.TMASubunit>) new List<TMADevice.TMASubunit>();
+      this.Subunits = new List<TMADevice.TMASubunit>();
       this.Subunits.Clear();
     }
 
@@ -57,9 +57,9 @@ namespace Swap_Configuration.AISG
         // The send sequence number advances only when a new request frame is built, and wraps
         // modulo 8 (7 becomes 0). While the device is busy, the same number is kept so the poll
         // refers to the request still pending.
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 121, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(121, this.AISGVersion);
       }
       else
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;
@@ -68,7 +68,7 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.ackNo = this.AckNo;
       // The poll/final bit is always set, so every frame asks the device for a reply within the
       // timeout.
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       // This call waits longer than most of the other procedures (500 ms against 300 or 200). The
       // reply may take longer while the device counts its subunits.
@@ -77,14 +77,14 @@ namespace Swap_Configuration.AISG
       // nor AckNo is advanced, so a retry reuses the same sequence state.
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           // Result flag 32 marks a complete reply. Only then is the receive counter advanced, Busy
           // cleared and the poll timer restarted, before the payload is even checked.
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             // An empty payload still counts as acknowledged, because AckNo has already advanced,
@@ -94,14 +94,14 @@ namespace Swap_Configuration.AISG
               // Payload byte 0 is the return code (0 is success, 11 is failure) and byte 1 is the
               // subunit count. A count of 3 gives subunits named "1", "2" and "3", replacing those
               // of an earlier connect.
-              if ((int) AISGComm.msg_in.payload[0] == 0 && AISGComm.msg_in.payload.Length > 1)
+              if (AISGComm.msg_in.payload[0] == 0 && AISGComm.msg_in.payload.Length > 1)
               {
                 this.Subunits.Clear();
-                for (byte index = (byte) 0; (int) index < (int) AISGComm.msg_in.payload[1]; ++index)
-                  this.Subunits.Add(new TMADevice.TMASubunit(((int) index + 1).ToString()));
+                for (byte index = 0; index < AISGComm.msg_in.payload[1]; ++index)
+                  this.Subunits.Add(new TMADevice.TMASubunit((index + 1).ToString()));
                 return InvokeProcedure.enumRetVal.no_error;
               }
-              if ((int) AISGComm.msg_in.payload[0] == 11)
+              if (AISGComm.msg_in.payload[0] == 11)
                 return InvokeProcedure.enumRetVal.fail_retcode;
             }
           }
@@ -110,12 +110,12 @@ namespace Swap_Configuration.AISG
           // sending a new request.
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
@@ -149,9 +149,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 120, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(120, this.AISGVersion);
         // The subunit number is sent as one octet. Only values 1 to 255 fit without truncation.
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetActiveAlarmsArgs.subunitNr, (byte) 0);
       }
@@ -160,17 +160,17 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             // At least two bytes are needed: the echoed subunit number in byte 0 and the return
@@ -179,16 +179,16 @@ namespace Swap_Configuration.AISG
             {
               // A reply for another subunit is not used, and the method returns invalid_response,
               // although AckNo has already advanced.
-              if ((int) AISGComm.msg_in.payload[0] == tmaGetActiveAlarmsArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaGetActiveAlarmsArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // The stored alarm list is cleared before parsing. If a later byte is rejected,
                   // the subunit is left holding only the codes read before that byte.
                   this.Subunits[tmaGetActiveAlarmsArgs.subunitNr - 1].alarms.Clear();
                   for (int index = 2; index < AISGComm.msg_in.payload.Length; ++index)
                   {
-                    int payload = (int) AISGComm.msg_in.payload[index];
+                    int payload = AISGComm.msg_in.payload[index];
                     // From byte 2 on, every byte must be one of the three accepted alarm codes. A
                     // single other value makes the whole reply invalid. Bytes 2 onward may also be
                     // empty, which gives an empty alarm list and no_error.
@@ -198,24 +198,24 @@ namespace Swap_Configuration.AISG
                   }
                   return InvokeProcedure.enumRetVal.no_error;
                 }
-                if ((int) AISGComm.msg_in.payload[1] == 11)
+                if (AISGComm.msg_in.payload[1] == 11)
                   return InvokeProcedure.enumRetVal.fail_retcode;
               }
             }
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -243,9 +243,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 119, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(119, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaClearActiveAlarmsArgs.subunitNr, (byte) 0);
       }
       else
@@ -253,49 +253,49 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       // This call has the shortest wait of the procedures here (200 ms).
       AISGComm.SendMsgWithTimeOut(200);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == tmaClearActiveAlarmsArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaClearActiveAlarmsArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // The local alarm list is cleared only after the device reports success, so a
                   // failed clear leaves the last list that was read.
                   this.Subunits[tmaClearActiveAlarmsArgs.subunitNr - 1].alarms.Clear();
                   return InvokeProcedure.enumRetVal.no_error;
                 }
-                if ((int) AISGComm.msg_in.payload[1] == 11)
+                if (AISGComm.msg_in.payload[1] == 11)
                   return InvokeProcedure.enumRetVal.fail_retcode;
               }
             }
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -322,9 +322,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 122, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(122, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) functionsArgs.subunitNr, (byte) 0);
       }
       else
@@ -332,37 +332,37 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == functionsArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == functionsArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // A success reply must be exactly 6 bytes. Bytes 3, 4 and 5 are stored as
                   // MinGain, MaxGain and GainRes, and byte 2 is not read. Any other length gives
                   // invalid_response and leaves the old values.
                   if (AISGComm.msg_in.payload.Length == 6)
                   {
-                    this.Subunits[functionsArgs.subunitNr - 1].MinGain = (int) AISGComm.msg_in.payload[3];
-                    this.Subunits[functionsArgs.subunitNr - 1].MaxGain = (int) AISGComm.msg_in.payload[4];
-                    this.Subunits[functionsArgs.subunitNr - 1].GainRes = (int) AISGComm.msg_in.payload[5];
+                    this.Subunits[functionsArgs.subunitNr - 1].MinGain = AISGComm.msg_in.payload[3];
+                    this.Subunits[functionsArgs.subunitNr - 1].MaxGain = AISGComm.msg_in.payload[4];
+                    this.Subunits[functionsArgs.subunitNr - 1].GainRes = AISGComm.msg_in.payload[5];
                     return InvokeProcedure.enumRetVal.no_error;
                   }
                 }
-                else if ((int) AISGComm.msg_in.payload[1] == 11)
+                else if (AISGComm.msg_in.payload[1] == 11)
                 {
                   // On return code 11 all three gain limits are set to -1. Because a received byte
                   // can only be 0 to 255, -1 can only mean that no limits are known.
@@ -376,17 +376,17 @@ namespace Swap_Configuration.AISG
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -413,9 +413,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 113, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(113, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetModeArgs.subunitNr, (byte) 0);
       }
       else
@@ -423,24 +423,24 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == tmaGetModeArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaGetModeArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // A success reply must be exactly 3 bytes, and byte 2 is the mode. The byte is
                   // cast to enumMode without a range check, so values other than 0 or 1 are stored
@@ -451,7 +451,7 @@ namespace Swap_Configuration.AISG
                     return InvokeProcedure.enumRetVal.no_error;
                   }
                 }
-                else if ((int) AISGComm.msg_in.payload[1] == 11)
+                else if (AISGComm.msg_in.payload[1] == 11)
                 {
                   // On return code 11 the mode is set to enumUnknown (-1), which no reply byte can
                   // produce.
@@ -463,17 +463,17 @@ namespace Swap_Configuration.AISG
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -503,9 +503,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.invalid_argument;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 112, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(112, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetModeArgs.subunitNr, (byte) 0);
         // The mode goes out as its enum value: 0 for amplifier, 1 for bypass.
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetModeArgs.mode, (byte) 0);
@@ -515,45 +515,45 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == tmaSetModeArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaSetModeArgs.subunitNr)
               {
                 // On success the stored Mode is not updated. A tmaGetMode call is needed to
                 // refresh Subunits.
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                   return InvokeProcedure.enumRetVal.no_error;
-                if ((int) AISGComm.msg_in.payload[1] == 11)
+                if (AISGComm.msg_in.payload[1] == 11)
                   return InvokeProcedure.enumRetVal.fail_retcode;
               }
             }
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -580,9 +580,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 115, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(115, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaGetGainArgs.subunitNr, (byte) 0);
       }
       else
@@ -590,34 +590,34 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == tmaGetGainArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaGetGainArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // A success reply must be exactly 3 bytes, and byte 2 is the raw gain figure (0
                   // to 255). On return code 11 GainFigure is set to -1 to mark it as unknown.
                   if (AISGComm.msg_in.payload.Length == 3)
                   {
-                    this.Subunits[tmaGetGainArgs.subunitNr - 1].GainFigure = (int) AISGComm.msg_in.payload[2];
+                    this.Subunits[tmaGetGainArgs.subunitNr - 1].GainFigure = AISGComm.msg_in.payload[2];
                     return InvokeProcedure.enumRetVal.no_error;
                   }
                 }
-                else if ((int) AISGComm.msg_in.payload[1] == 11)
+                else if (AISGComm.msg_in.payload[1] == 11)
                 {
                   this.Subunits[tmaGetGainArgs.subunitNr - 1].GainFigure = -1;
                   return InvokeProcedure.enumRetVal.fail_retcode;
@@ -627,17 +627,17 @@ namespace Swap_Configuration.AISG
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -665,9 +665,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 114, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(114, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) tmaSetGainArgs.subunitNr, (byte) 0);
         AISGComm.aisgMsgOutAddOctet(tmaSetGainArgs.gainFigure, (byte) 0);
       }
@@ -676,45 +676,45 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       AISGComm.SendMsgWithTimeOut(300);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == tmaSetGainArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == tmaSetGainArgs.subunitNr)
               {
                 // On success the stored GainFigure is not updated. A tmaGetGain call is needed to
                 // refresh it.
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                   return InvokeProcedure.enumRetVal.no_error;
-                if ((int) AISGComm.msg_in.payload[1] == 11)
+                if (AISGComm.msg_in.payload[1] == 11)
                   return InvokeProcedure.enumRetVal.fail_retcode;
               }
             }
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -741,9 +741,9 @@ namespace Swap_Configuration.AISG
         return InvokeProcedure.enumRetVal.disconnected;
       if (!this.Busy)
       {
-        this.SeqNo = (byte) ((int) this.SeqNo + 1 & 7);
+        this.SeqNo = (byte) (this.SeqNo + 1 & 7);
         AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;
-        AISGComm.aisgMsgOutAddEp((byte) 117, this.AISGVersion);
+        AISGComm.aisgMsgOutAddEp(117, this.AISGVersion);
         AISGComm.aisgMsgOutAddOctet((byte) deviceDataArgs.subunitNr, (byte) 0);
         // The field number is sent as one octet after the subunit number.
         AISGComm.aisgMsgOutAddOctet((byte) deviceDataArgs.fieldNo, (byte) 0);
@@ -753,25 +753,25 @@ namespace Swap_Configuration.AISG
       AISGComm.msg_out.address = this.Address;
       AISGComm.msg_out.seqNo = this.SeqNo;
       AISGComm.msg_out.ackNo = this.AckNo;
-      AISGComm.msg_out.pf = (byte) 1;
+      AISGComm.msg_out.pf = 1;
       AISGComm.msg_out.parameters = new AISGComm.Identifier();
       // This call has the same longer 500 ms wait as the subunit count query.
       AISGComm.SendMsgWithTimeOut(500);
       if (!AISGComm.aisg_no_reply && !AISGComm.messageGarbled)
       {
-        if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
+        if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
         {
           int result = AISGComm.decodeMsgIn(this);
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInSuccess))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = false;
             this.PollStopWatch.Restart();
             if (AISGComm.msg_in.payload.Length > 1)
             {
-              if ((int) AISGComm.msg_in.payload[0] == deviceDataArgs.subunitNr)
+              if (AISGComm.msg_in.payload[0] == deviceDataArgs.subunitNr)
               {
-                if ((int) AISGComm.msg_in.payload[1] == 0)
+                if (AISGComm.msg_in.payload[1] == 0)
                 {
                   // The expected length is always taken from the AISG 2.0 field table, whatever
                   // this.AISGVersion holds. The reply must be exactly that field length plus 2
@@ -793,24 +793,24 @@ namespace Swap_Configuration.AISG
                     return InvokeProcedure.enumRetVal.no_error;
                   }
                 }
-                else if ((int) AISGComm.msg_in.payload[1] == 11)
+                else if (AISGComm.msg_in.payload[1] == 11)
                   return InvokeProcedure.enumRetVal.fail_retcode;
               }
             }
           }
           if (AISGComm.CheckErrorInDecodeMsgInResult(result, AISGComm.decodeMsgInBusy))
           {
-            this.AckNo = (byte) ((int) this.AckNo + 1 & 7);
+            this.AckNo = (byte) (this.AckNo + 1 & 7);
             this.Busy = true;
             return InvokeProcedure.enumRetVal.busy;
           }
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((int) this.SeqNo + 1 & 7) == (int) AISGComm.msg_in.ackNo)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && (this.SeqNo + 1 & 7) == AISGComm.msg_in.ackNo)
         {
           this.Busy = true;
           return InvokeProcedure.enumRetVal.busy;
         }
-        else if ((int) AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
+        else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
         {
           this.Disconnected = true;
           return InvokeProcedure.enumRetVal.disconnected;
@@ -842,26 +842,26 @@ namespace Swap_Configuration.AISG
         return 1;
       this.Negotiate3GPPRelease(enum3GPPRelease.Release_6);
       this.SNRM();
-      if (this.NotResponding = this.invokeProcedure(this.InvokeGetInfo, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
+      if (this.NotResponding = this.invokeProcedure(this.InvokeGetInfo, TIMEOUT_MSEC, null) != InvokeProcedure.enumRetVal.no_error)
         return 1;
       // An AISG 1.1 device is enabled and gets a single subunit. Its name is the last character of
       // UniqueID, so UniqueID must not be empty.
       if (this.AISGVersion == enumAISGVersion.enumAISG11)
       {
-        if (this.NotResponding = this.invokeProcedure(this.InvokeEnableDevice, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
+        if (this.NotResponding = this.invokeProcedure(this.InvokeEnableDevice, TIMEOUT_MSEC, null) != InvokeProcedure.enumRetVal.no_error)
           return 1;
         // The list is replaced rather than cleared, so subunits from an earlier connect do not
         // remain.
-        this.Subunits = (IList<TMADevice.TMASubunit>) new List<TMADevice.TMASubunit>();
+        this.Subunits = new List<TMADevice.TMASubunit>();
         this.Subunits.Add(new TMADevice.TMASubunit(this.UniqueID.Substring(this.UniqueID.Length - 1, 1)));
       }
       else
       {
         // AISG 2.0 devices subscribe to alarms first, then ask the device how many subunits it
         // has. That query replaces the subunits.
-        if (this.NotResponding = this.invokeProcedure(this.InvokeAlarmSubscribe, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
+        if (this.NotResponding = this.invokeProcedure(this.InvokeAlarmSubscribe, TIMEOUT_MSEC, null) != InvokeProcedure.enumRetVal.no_error)
           return 1;
-        if (this.NotResponding = this.invokeProcedure(this.InvokeTMAGetNumberSubunits, TIMEOUT_MSEC, (List<object>) null) != InvokeProcedure.enumRetVal.no_error)
+        if (this.NotResponding = this.invokeProcedure(this.InvokeTMAGetNumberSubunits, TIMEOUT_MSEC, null) != InvokeProcedure.enumRetVal.no_error)
           return 1;
       }
       return 0;
@@ -878,7 +878,7 @@ namespace Swap_Configuration.AISG
       while (index < this.Subunits.Count)
       {
         List<object> objectList = new List<object>();
-        objectList.Add((object) new TMADevice.tmaClearActiveAlarmsArgs(index + 1));
+        objectList.Add(new TMADevice.tmaClearActiveAlarmsArgs(index + 1));
         if (this.NotResponding = this.invokeProcedure(this.InvokeTMAClearActiveAlarms, TIMEOUT_MSEC, objectList) != InvokeProcedure.enumRetVal.no_error)
           return 1;
         ++index;
@@ -896,7 +896,7 @@ namespace Swap_Configuration.AISG
       while (index < this.Subunits.Count)
       {
         List<object> objectList = new List<object>();
-        objectList.Add((object) new TMADevice.tmaGetActiveAlarmsArgs(index + 1));
+        objectList.Add(new TMADevice.tmaGetActiveAlarmsArgs(index + 1));
         if (this.NotResponding = this.invokeProcedure(this.InvokeTMAGetActiveAlarms, TIMEOUT_MSEC, objectList) != InvokeProcedure.enumRetVal.no_error)
           return 1;
         ++index;
