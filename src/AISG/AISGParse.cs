@@ -2,7 +2,6 @@ namespace Swap_Configuration.AISG
 {
     using System;
     using System.Collections.Generic;
-    using System.Runtime.CompilerServices;
     using System.Text;
 
     internal class AISGParse
@@ -62,10 +61,8 @@ namespace Swap_Configuration.AISG
             new ReturnCodeForSecondaryDevices(31, "", "", true, false),
         };
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string DisplayHDLC_Bytes(byte[] byteArray, int lengthByteIndex, DisplayFormat displayFormat, string description)
         {
-            string hex;
             // Returns the bare description when the length byte lies outside the buffer, so a
             // truncated frame cannot cause an out-of-range read.
             if (lengthByteIndex < 0 || lengthByteIndex >= byteArray.Length) {
@@ -78,13 +75,11 @@ namespace Swap_Configuration.AISG
                 return description;
             }
 
-            hex = ByteArrayToAsciiString(byteArray, lengthByteIndex + 1, length, displayFormat);
-            return description + ": " + hex;
+            return description + ": " + ByteArrayToAsciiString(byteArray, lengthByteIndex + 1, length, displayFormat);
         }
 
         // convert 'count' bytes to text, hex or decimal. For text, if any bytes are outside the range of 32-126,
         // append the total number of such bytes and the hex value of the first one
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToAsciiString(byte[] ba, int offset, int count, DisplayFormat displayFormat)
         {
             string byteString = "";
@@ -146,7 +141,6 @@ namespace Swap_Configuration.AISG
         }
 
         // convert a byte array to a string with line wrap every 16 bytes plus a terminating line wrap
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string[] ByteArrayToStrings(byte[] ba)
         {
             // One line per 16 bytes, rounded up: 17 bytes give 2 lines, and an empty array gives
@@ -186,7 +180,6 @@ namespace Swap_Configuration.AISG
             return lineArray;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToString(byte[] ba, bool singleLine)
         {
             StringBuilder hexString = new StringBuilder();
@@ -210,7 +203,6 @@ namespace Swap_Configuration.AISG
         }
 
         // convert 'count' bytes of a byte array to a hex string
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteArrayToString(byte[] ba, int offset, int count)
         {
             StringBuilder hex = new StringBuilder();
@@ -235,7 +227,6 @@ namespace Swap_Configuration.AISG
             return Math.Min(count, ba.Length - offset);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ByteTo_0x_HexString(byte byteValue)
         {
             return "0x" + byteValue.ToString("X2");
@@ -243,21 +234,18 @@ namespace Swap_Configuration.AISG
 
         // reads two tilt bytes from the specified location in a buffer and returns a scaled value
         // the read is little-endian and signed: bytes F1 FF give -1.5
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static double GetTilt(byte[] ba, int twoBytesIdx)
         {
-            return (short)GetInt16(ba, twoBytesIdx) * 0.1;
+            return (short)GetUInt16(ba, twoBytesIdx) * 0.1;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int GetInt16(byte[] ba, int firstByteIndex)
+        private static int GetUInt16(byte[] ba, int firstByteIndex)
         {
             // Little-endian: the low byte comes first. The result is never negative; bytes FF FF
             // give 65535.
-            return (int)((ba[firstByteIndex]) | ba[firstByteIndex + 1]<<8);
+            return (ba[firstByteIndex]) | ba[firstByteIndex + 1]<<8;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static uint Get_uInt16(byte[] ba, int firstByteIndex)
         {
             return ((uint)(ba[firstByteIndex]) | (uint)ba[firstByteIndex + 1]<<8);
@@ -266,7 +254,6 @@ namespace Swap_Configuration.AISG
         // returns true when received message was a response to the command
         // returnCodeOffset identifies the location of the AISG return code 
         //      (or < 0 when there is no return code in the response)
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ElementaryProcedureCommand(byte[] ba, List<string> strings, string elementaryProcedureName, 
             string directionString, int returnCodeOffset)
         {
@@ -276,7 +263,7 @@ namespace Swap_Configuration.AISG
             // is 3, a response.
             int rspCmd = ((octet3 & 0xF0) >> 4) - (octet3 & 0x0F);
             bool isResponse = Utils.PositiveModuloDifference(rspCmd, 16) == 3;
-            string color = elementaryProcedureName + ' ' + directionString;
+            string line = elementaryProcedureName + ' ' + directionString;
 
             if (isResponse && returnCodeOffset >= 0)
             {
@@ -284,14 +271,13 @@ namespace Swap_Configuration.AISG
                 // negative returnCodeOffset skips this read.
                 byte returnCode = ba[6 + returnCodeOffset];
                 string returnCodeString = InterpretReturnCodeForSecondaryDevices(returnCode);
-                color += returnCodeString;
+                line += returnCodeString;
             }
 
-            strings.Add(color);
+            strings.Add(line);
             return isResponse;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string InterpretFrame(byte[] ba, Direction direction, string timestamp)
         {
             // While live interpretation is off, no text is produced and callers get null.
@@ -300,7 +286,7 @@ namespace Swap_Configuration.AISG
 
             List<string> strings = new List<string>();
             bool responseFrame;
-            string rxData = null;
+            string baudRate = null;
 
             string directionString;
             switch (direction)
@@ -342,7 +328,7 @@ namespace Swap_Configuration.AISG
                     byte octet4 = ba[3];
                     // The information-field length is little-endian at bytes 4 and 5; the
                     // procedure handlers below use it as a count.
-                    int numOctets = GetInt16(ba, 4);
+                    int numOctets = GetUInt16(ba, 4);
                     switch (octet4)
                     {
                         case 0x03:
@@ -504,9 +490,9 @@ namespace Swap_Configuration.AISG
                             if (responseFrame)
                             {
                                 // if it's a response frame, print the results of the probe
-                                for (int serialNumberIndex = 0; serialNumberIndex < numOctets - 1 && 7 + serialNumberIndex < ba.Length; serialNumberIndex++)
+                                for (int codeIndex = 0; codeIndex < numOctets - 1 && 7 + codeIndex < ba.Length; codeIndex++)
                                 {
-                                    strings.Add(string.Format("Antenna {0}: {1}", serialNumberIndex + 1, InterpretReturnCodeForSecondaryDevices(ba[7 + serialNumberIndex])));
+                                    strings.Add(string.Format("Antenna {0}: {1}", codeIndex + 1, InterpretReturnCodeForSecondaryDevices(ba[7 + codeIndex])));
                                 }
                             }
 
@@ -525,13 +511,13 @@ namespace Swap_Configuration.AISG
                         case 0x90:
                             // VendorSpecificProcedure
                             responseFrame = ElementaryProcedureCommand(ba, strings, "VendorSpecificProcedure", directionString, -1);
-                            // rxData receives the baud rate from a request but is not used further
+                            // baudRate receives the baud rate from a request but is not used further
                             // in this method.
-                            rxData = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
+                            baudRate = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
                             // The rate of a baud-rate request is kept until the device accepts it;
                             // the device has already switched when its OK reply comes back.
-                            if (rxData != null)
-                                _requestedBaudRate = rxData;
+                            if (baudRate != null)
+                                _requestedBaudRate = baudRate;
                             else if (responseFrame && ba[8] == 0x90 && ba[9] == (byte)VendorReturnCode.VENDOR_OK && _requestedBaudRate != null)
                             {
                                 SetBaudRate(Convert.ToInt32(_requestedBaudRate));
@@ -598,7 +584,6 @@ namespace Swap_Configuration.AISG
             return "| " + string.Join("\n| ", strings.ToArray());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SwapListItems(List<string> strings, int index0, int index1)
         {
             string t = strings[index0];
@@ -606,7 +591,6 @@ namespace Swap_Configuration.AISG
             strings[index1] = t;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void HandleXID_Data(byte[] ba, List<string> strings)
         {
             // typical buffer: 7E 02BF81FF 21 0500 07 D00A20008A037E
@@ -716,7 +700,6 @@ namespace Swap_Configuration.AISG
 
         // returns baud rate to set to. 
         // If null, don't switch baud rate until return code is received
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string HandleVendorSpecificProcedure(bool isResponse, byte[] ba, List<string> strings, int numOctets)
         {
             string vendorData = null;
@@ -810,7 +793,6 @@ namespace Swap_Configuration.AISG
             return vendorData;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetBaudRate(int baudRate)
         {
             Global.AsyncSerialBaudRate = baudRate;
@@ -820,16 +802,13 @@ namespace Swap_Configuration.AISG
             AISGComm.serial_port.DiscardInBuffer();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static AdditionalDataField FindAdditionalDataField(byte fieldNumber)
         {
             // Array.Find returns null when no entry matches; callers report such numbers as
             // illegal.
-            AdditionalDataField additionalDataField = Array.Find(additionalDataFields, a => a._fieldNumber == fieldNumber);
-            return additionalDataField;
+            return Array.Find(additionalDataFields, a => a._fieldNumber == fieldNumber);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string InterpretAdditionalData(byte fieldNumber)
         {
             var additionalDataField = FindAdditionalDataField(fieldNumber);
@@ -843,7 +822,6 @@ namespace Swap_Configuration.AISG
                 return string.Format("{0}: '{1}'", rval, additionalDataField._description);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string DisplayAdditionalData(byte fieldNumber, byte[] buffer, int offset)
         {
             var additionalDataField = FindAdditionalDataField(fieldNumber);
@@ -860,7 +838,7 @@ namespace Swap_Configuration.AISG
                 case DisplayFormat.Text:
                     // Text length is taken from the frame's information length at bytes 4 and 5
                     // and capped at the field's table length.
-                    int length = GetInt16(buffer, 4);
+                    int length = GetUInt16(buffer, 4);
                     length = Math.Min(length, additionalDataField._length);
                     return rval + ByteArrayToAsciiString(buffer, offset, length, DisplayFormat.Text);
 
@@ -877,7 +855,7 @@ namespace Swap_Configuration.AISG
                         }
                         else
                         {
-                            sb.Append(GetInt16(buffer, index).ToString());
+                            sb.Append(GetUInt16(buffer, index).ToString());
                         }
 
                         sb.Append(" ");
@@ -898,16 +876,13 @@ namespace Swap_Configuration.AISG
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static ReturnCodeForSecondaryDevices FindReturnCodeForSecondaryDevices(byte returnCode)
         {
             // Table order does not matter: the lookup matches on the code, and an unknown code
             // gives null.
-            ReturnCodeForSecondaryDevices returnCodeForSecondaryDevices = Array.Find(returnCodesForSecondaryDevices, a => a._code == returnCode);
-            return returnCodeForSecondaryDevices;
+            return Array.Find(returnCodesForSecondaryDevices, a => a._code == returnCode);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string InterpretReturnCodeForSecondaryDevices(byte returnCode)
         {
             var returnCodeForSecondaryDevices = FindReturnCodeForSecondaryDevices(returnCode);
@@ -928,7 +903,6 @@ namespace Swap_Configuration.AISG
             public DisplayFormat _format;
             public string _description;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public AdditionalDataField(byte fieldNumber, int length, DisplayFormat format,
                                               string description) {
                 _fieldNumber = fieldNumber;
@@ -946,7 +920,6 @@ namespace Swap_Configuration.AISG
             public bool _alarm;
             public bool _downloadModeState;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             public ReturnCodeForSecondaryDevices(byte code, string name, string comment,
                 bool alarm, bool downloadModeState) {
                 _code = code;

@@ -40,7 +40,7 @@ namespace Swap_Configuration.AISG
 
             /// Prepare a poll message and send it to the device
             AISGComm.msg_out.address = device.Address;
-            AISGComm.msg_out.frameType = 0x01; /// S - Frame
+            AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame; /// S - Frame
             AISGComm.msg_out.ackNo = device.AckNo;
             AISGComm.msg_out.seqNo = device.SeqNo;
             AISGComm.msg_out.pf = 1; // Poll/Final Bit
@@ -60,7 +60,7 @@ namespace Swap_Configuration.AISG
                 if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
                 {
                     // Only an S-frame reply carries the alarm report decoded below.
-                    if (AISGComm.msg_in.frameType == 0x00)
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame)
                     {
                         /// If we got response to poll S Frame - check if this is the poll response
                         /// 
@@ -68,11 +68,11 @@ namespace Swap_Configuration.AISG
 
                         // Result bit 32 and bit 16 both advance the receive counter, modulo 8. For
                         // example, 7 becomes 0. Only bit 16 carries alarm data to process.
-                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, 32))
+                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInSuccess))
                         {
                             device.AckNo = (byte)((device.AckNo + 1) % 8);
                         }
-                        else if (AISGComm.CheckErrorInDecodeMsgInResult(res, 16))
+                        else if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInBusy))
                         {
                             device.AckNo = (byte)((device.AckNo + 1) % 8);
 
@@ -175,7 +175,7 @@ namespace Swap_Configuration.AISG
 
                         // After a link reset the device is re-established with SNRM before polling
                         // continues.
-                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, 2))
+                        if (AISGComm.CheckErrorInDecodeMsgInResult(res, AISGComm.decodeMsgInFrameReject))
                         {
                             // Log: Device Link Reset
                             CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_LINK_RESET);
@@ -184,7 +184,7 @@ namespace Swap_Configuration.AISG
                             CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_RECONNECTED);
                         }
                     }
-                    else if (AISGComm.msg_in.frameType == 0x01)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame)
                     {
                         /// If we got response to poll I Frame - check if this is the poll response
                         if (device.syncSeqNo(AISGComm.msg_in.ackNo) != 0)
@@ -197,7 +197,7 @@ namespace Swap_Configuration.AISG
                         }
 
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0F)
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame)
                     {
                         device.Disconnected = true;
                         CSLog.Output.WriteLine(TestMessages.STR_MSG_POLL_DEVICE_DISCONNECTED);

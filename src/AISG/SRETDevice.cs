@@ -426,14 +426,14 @@ namespace Swap_Configuration.AISG
                                         antDriveConfig.Band_Num = AISGComm.msg_in.payload[++result_index];
                                         CSLog.Output.WriteLine(StringResources.Band_Num + antDriveConfig.Band_Num.ToString() + StringResources.singleSpace);
 
-                                        byte[] purdata_0n = new byte[] { AISGComm.msg_in.payload[++result_index] };
-                                        antDriveConfig.DriveRodID = Utils.bytesToString(purdata_0n);
+                                        byte[] idBytes = new byte[] { AISGComm.msg_in.payload[++result_index] };
+                                        antDriveConfig.DriveRodID = Utils.bytesToString(idBytes);
                                         CSLog.Output.WriteLine(StringResources.DriveRodID + antDriveConfig.DriveRodID + StringResources.singleSpace);//CR618
 
                                         // The two octets are read left to right, so the first
                                         // octet becomes the first byte given to bytesToString.
-                                        purdata_0n = new byte[] { AISGComm.msg_in.payload[++result_index], AISGComm.msg_in.payload[++result_index] };
-                                        antDriveConfig.Array_ID = Utils.bytesToString(purdata_0n);
+                                        idBytes = new byte[] { AISGComm.msg_in.payload[++result_index], AISGComm.msg_in.payload[++result_index] };
+                                        antDriveConfig.Array_ID = Utils.bytesToString(idBytes);
                                         CSLog.Output.WriteLine(StringResources.Array_ID + antDriveConfig.Array_ID + StringResources.singleSpace);
                                         CSLog.Output.WriteLine(StringResources.SeparateLine);//CR618
                                         AntDriveConfigs.Add(antDriveConfig);
@@ -525,7 +525,7 @@ namespace Swap_Configuration.AISG
                 AISGComm.msg_out.frameType = (int)msg_frame_type.get_seq;
                 // A standard device data read on procedure 15 uses the negotiated AISGVersion. The
                 // vendor procedures instead force AISG 2.0.
-                AISGComm.aisgMsgOutAddEp(15, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.frameTypes.frameTypeGetData, AISGVersion);
                 AISGComm.aisgMsgOutAddOctet((byte)getDeviceDataArgs.fieldNo, 0);
             }
             else
@@ -648,7 +648,7 @@ namespace Swap_Configuration.AISG
             {
                 SeqNo = (byte)((SeqNo + 1) & (byte)0x07);
                 AISGComm.msg_out.frameType = (int)msg_frame_type.get_seq;
-                AISGComm.aisgMsgOutAddEp(52, AISGVersion);
+                AISGComm.aisgMsgOutAddEp((byte)AISGComm.frameTypes.frameTypeGetTilt, AISGVersion);
             }
             else
             {
