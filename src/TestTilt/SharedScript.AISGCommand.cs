@@ -107,7 +107,7 @@ namespace Swap_Configuration.TestTilt
             {
                 //making new EP call
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x7);
-                msg_out.frameType = 0; //information
+                msg_out.frameType = AISGComm.enumFrameType.I_Frame; //information
 
                 // Append the EP
                 aisgMsgOutAddEp(Command, device.AISGVersion);
@@ -156,7 +156,7 @@ namespace Swap_Configuration.TestTilt
                     msg_out = subunitundertest.Msg_Out;
                 // While the device is busy only a supervisory poll is sent, so the command is not
                 // run twice. With Multi set, the saved frame is restored first.
-                msg_out.frameType = 1; //Supervisory
+                msg_out.frameType = AISGComm.enumFrameType.S_Frame; //Supervisory
             }
             msg_out.address = device.Address;
             msg_out.seqNo = device.SeqNo;
@@ -179,7 +179,7 @@ namespace Swap_Configuration.TestTilt
                     rx += res.ToUpper() + "\r\n";
                 }
 
-                if (msg_in.frameType == 0) //if we have new message from device
+                if (msg_in.frameType == AISGComm.enumFrameType.I_Frame) //if we have new message from device
                 {
                     // The returned value is a bit set of decode errors: 1 malformed, 2 wrong frame
                     // type, 8 wrong EP, 16 sequence error, 32 a valid new reply. Several bits can
@@ -512,14 +512,14 @@ namespace Swap_Configuration.TestTilt
                 }
                 // An RR frame whose ack equals our next sequence number means the command was
                 // accepted but is still running, so the caller keeps polling.
-                if (msg_in.frameType == 1 && ((device.SeqNo + 1) & 0x7) == msg_in.ackNo) //if we have new ACK frame
+                if (msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((device.SeqNo + 1) & 0x7) == msg_in.ackNo) //if we have new ACK frame
                 {
                     device.Busy = true;
                     return result;
                 }
                 // A U-frame is treated as loss of the link. The flag makes every later call fail
                 // at once, before anything is sent.
-                if (msg_in.frameType == 15) //according to standard if we have U-frame we need to regard this as a disconnection
+                if (msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame) //according to standard if we have U-frame we need to regard this as a disconnection
                 {
                     device.Disconnected = true;
                     result.UpdateResult(CSLog.Output.LogTest.Error("U-response received. Communication lost."));

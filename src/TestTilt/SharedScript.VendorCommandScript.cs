@@ -48,7 +48,7 @@ namespace Swap_Configuration.TestTilt
                 // Sequence numbers wrap modulo 8, so the value after 7 is 0.
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x07);
                 
-                AISG.AISGComm.msg_out.frameType = 0; //I-frame format
+                AISG.AISGComm.msg_out.frameType = AISG.AISGComm.enumFrameType.I_Frame; //I-frame format
                 AISG.AISGComm.aisgMsgOutAddEp(0x90, device.AISGVersion);
    
 
@@ -110,7 +110,7 @@ namespace Swap_Configuration.TestTilt
 
                 // A resend switches the frame type to 1. Only the first send goes out with frame
                 // type 0.
-                AISG.AISGComm.msg_out.frameType = 1;//S-frame format
+                AISG.AISGComm.msg_out.frameType = AISG.AISGComm.enumFrameType.S_Frame;//S-frame format
             }
 
             // Address, sequence, ack and poll bit are refreshed on both paths, so a resent frame
@@ -138,7 +138,7 @@ namespace Swap_Configuration.TestTilt
                    
                 }
 
-                if (AISG.AISGComm.msg_in.frameType == 0)//接收响应
+                if (AISG.AISGComm.msg_in.frameType == AISG.AISGComm.enumFrameType.I_Frame)//接收响应
                 {
                     // The reply is decoded before its endpoint is checked, because the decode step
                     // also fills the ep field.
@@ -844,12 +844,12 @@ namespace Swap_Configuration.TestTilt
 
                     return result;
                 }
-                else if (AISG.AISGComm.msg_in.frameType == 1 && ((((device.SeqNo + 1) & 0x07) == AISG.AISGComm.msg_in.ackNo)))//链路确认
+                else if (AISG.AISGComm.msg_in.frameType == AISG.AISGComm.enumFrameType.S_Frame && ((((device.SeqNo + 1) & 0x07) == AISG.AISGComm.msg_in.ackNo)))//链路确认
                 {
                     device.Busy = true;
                     return result;
                 }
-                else if (AISG.AISGComm.msg_in.frameType == 0x0f)//链路唤醒
+                else if (AISG.AISGComm.msg_in.frameType == AISG.AISGComm.enumFrameType.DISC_S_Frame)//链路唤醒
                 {
                     device.Disconnected = true;
                     result.UpdateResult(LogTest.Error("Device has been replaced !!!"));

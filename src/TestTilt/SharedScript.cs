@@ -209,7 +209,7 @@ namespace Swap_Configuration.TestTilt
                 // I-frame is built, so an RR poll sent while the device is busy repeats the
                 // current SeqNo.
                 device.SeqNo = (byte)((device.SeqNo + 1) & 0x07);
-                AISGComm.msg_out.frameType = 0x00;        // I-Frame
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.I_Frame;        // I-Frame
                 AISGComm.aisgMsgOutAddEp(aisg20command, device.AISGVersion);
                 if (payload != null)
                 {
@@ -218,7 +218,7 @@ namespace Swap_Configuration.TestTilt
                 }
             }
             else
-                AISGComm.msg_out.frameType = 0x01;        // RR-Frame
+                AISGComm.msg_out.frameType = AISGComm.enumFrameType.S_Frame;        // RR-Frame
 
             AISGComm.msg_out.address = device.Address;
             AISGComm.msg_out.seqNo = device.SeqNo;
@@ -233,7 +233,7 @@ namespace Swap_Configuration.TestTilt
 
             if (AISGComm.aisg_no_reply == false && AISGComm.messageGarbled == false)
             {
-                if (AISGComm.msg_in.frameType == 0x00) // I-Frame
+                if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.I_Frame) // I-Frame
                 {
                     int result = AISGComm.decodeMsgIn(device);
 
@@ -310,13 +310,13 @@ namespace Swap_Configuration.TestTilt
                     // An RR frame means "busy" only if it acknowledges the I-frame just sent, that
                     // is ackNo == (SeqNo + 1) mod 8. For example, SeqNo 7 expects ackNo 0. Any
                     // other RR falls through and is reported as a decode failure.
-                    if (AISGComm.msg_in.frameType == 0x01 && ((device.SeqNo + 1) & 0x07) == AISGComm.msg_in.ackNo) // RR-Frame with SeqNo+1 == AckNo  
+                    if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.S_Frame && ((device.SeqNo + 1) & 0x07) == AISGComm.msg_in.ackNo) // RR-Frame with SeqNo+1 == AckNo  
                     {
                         CSLog.Output.LogTest.Info("AISGDownload: Received RR-Frame");
                         device.Busy = true;
                         return testResult;
                     }
-                    else if (AISGComm.msg_in.frameType == 0x0F) // DM-Frame 
+                    else if (AISGComm.msg_in.frameType == AISGComm.enumFrameType.DISC_S_Frame) // DM-Frame 
                     {
                         // A DM frame marks the device disconnected, so every later call returns
                         // early at the disconnected check without sending.
