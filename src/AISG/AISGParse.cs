@@ -511,8 +511,7 @@ namespace Swap_Configuration.AISG
                         case 0x90:
                             // VendorSpecificProcedure
                             responseFrame = ElementaryProcedureCommand(ba, strings, "VendorSpecificProcedure", directionString, -1);
-                            // baudRate receives the baud rate from a request but is not used further
-                            // in this method.
+                            // baudRate receives the baud rate from a request.
                             baudRate = HandleVendorSpecificProcedure(responseFrame, ba, strings, numOctets);
                             // The rate of a baud-rate request is kept until the device accepts it;
                             // the device has already switched when its OK reply comes back.
